@@ -1,0 +1,104 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using stationGrid;
+using System;
+
+public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+
+    private GameObject movedHex;
+
+    private Recroot currentRec;
+    private Recroot lastRec;
+
+    public bool tutorialObj;
+
+    public GameObject draggedObj;
+
+    public void Start()
+    {
+        if (!this.tutorialObj)
+        {
+            movedHex = PrepareShip.Current.GetCrewMoved();
+            this.currentRec = this.gameObject.GetComponent<Recroot>();
+        }
+    }
+
+    public void OnBeginDrag(PointerEventData eventData)
+        {
+        if (!this.tutorialObj)
+        {
+            if (this.currentRec.isEmpty)
+            {
+                return;
+            }
+            movedHex.SetActive(true);
+            movedHex.GetComponent<Recroot>().icon.sprite = this.currentRec.icon.sprite;
+            movedHex.GetComponent<Recroot>().AcademyInit(this.currentRec.recrootName, this.currentRec.lvl, this.currentRec.id, this.currentRec.recClass, this.currentRec.gender,this.currentRec.index);
+            movedHex.transform.position = this.transform.position;
+            movedHex.transform.localScale = this.transform.localScale;
+        }
+        else
+        {
+            Tutorial.instance.SetActiveOnRecDrag(false);
+            this.draggedObj.GetComponent<RecrootDrag>().OnBeginDrag(eventData);
+        }
+    }
+
+    public void OnDrag(PointerEventData eventData)
+        {
+            // Следить за перемещением
+        if (!this.tutorialObj)
+        {
+            var currentScale = Screen.width / this.GetComponentInParent<Canvas>().GetComponent<CanvasScaler>().referenceResolution.x;
+            movedHex.GetComponent<RectTransform>().anchoredPosition += eventData.delta / currentScale;
+        }
+        else
+        {
+            var currentScale = Screen.width / this.GetComponentInParent<Canvas>().GetComponent<CanvasScaler>().referenceResolution.x;
+            this.GetComponent<RectTransform>().anchoredPosition += eventData.delta / currentScale;
+            this.draggedObj.GetComponent<RecrootDrag>().OnDrag(eventData);
+        }
+    }
+
+    public void OnEndDrag(PointerEventData eventData)
+        {
+        if (!this.tutorialObj)
+        {
+            movedHex.SetActive(false);
+            if (!this.currentRec.isEmpty)
+            {
+                this.lastRec = eventData.pointerEnter.GetComponent<Recroot>();
+                var dropable = eventData.pointerEnter.transform.parent.gameObject.GetComponent<Dropable>();
+                if (this.lastRec != null)
+                {
+                    if (this.lastRec.IsEmpty())
+                    {
+                        this.lastRec.AcademyInit(this.currentRec.recrootName, this.currentRec.lvl, this.currentRec.id, this.currentRec.recClass, this.currentRec.gender, this.currentRec.index);
+                        this.currentRec.NowIsEmpty();
+                        if (StationManager._tutorial) Tutorial.instance.NextStep();
+                    }
+                    else
+                    {
+                        this.currentRec.AcademyInit(this.lastRec.recrootName, this.lastRec.lvl, this.lastRec.id, this.lastRec.recClass, this.lastRec.gender, this.lastRec.index);
+                        this.lastRec.AcademyInit(movedHex.GetComponent<Recroot>().recrootName, movedHex.GetComponent<Recroot>().lvl, movedHex.GetComponent<Recroot>().id, movedHex.GetComponent<Recroot>().recClass, movedHex.GetComponent<Recroot>().gender, movedHex.GetComponent<Recroot>().index);
+                    }
+                }
+                else if (dropable != null)
+                {
+                    var crewObj = UnityEngine.Object.Instantiate(PrepareShip.Current.GetCrewPrefab(), PrepareShip.Current.GetCrewList().transform, false);
+                    crewObj.GetComponent<Recroot>().AcademyInit(this.currentRec.recrootName, this.currentRec.lvl, this.currentRec.id, this.currentRec.recClass, this.currentRec.gender, this.currentRec.index);
+                    crewObj.GetComponent<DragAndDropModule>().id = this.currentRec.id;
+                    crewObj.GetComponent<DragAndDropModule>().isCrew = true;
+                    this.currentRec.NowIsEmpty();
+                }
+            }
+        }
+        else
+        {
+            this.draggedObj.GetComponent<RecrootDrag>().OnEndDrag(eventData);
+            Tutorial.instance.SetActiveOnRecDrag(true);
+        }
+    }
+}

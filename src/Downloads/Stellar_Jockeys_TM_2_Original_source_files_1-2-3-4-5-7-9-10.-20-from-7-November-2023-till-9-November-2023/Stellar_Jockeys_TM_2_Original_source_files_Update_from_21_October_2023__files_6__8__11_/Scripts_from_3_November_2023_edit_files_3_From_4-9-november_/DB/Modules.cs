@@ -1,0 +1,9 @@
+using stationGrid;
+
+public class Modules : DB
+{
+	public override void AddInManager()
+	{
+		ContainerGenerator.Current.SetNewBuildingInList(this);
+	}
+}

@@ -1,0 +1,8 @@
+using stationGrid;
+
+internal class Perks : DB
+{
+	public override void AddInManager()
+	{
+	}
+}
