@@ -40,7 +40,7 @@ namespace stationGrid
         private int currentHex;
         private int newHex;
         private int buildId;
-        public RandomMoving engineer;
+        public EngineerWeekdays engineer;
 
         [HideInInspector]
         public int buildingLevel;

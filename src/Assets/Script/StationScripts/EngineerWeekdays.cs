@@ -6,7 +6,7 @@ namespace stationGrid
     public class EngineerWeekdays : MonoBehaviour
     {
     
-        private bool isBusy = false;
+        public bool isBusy = false;
         private Vector2 moveTarget;
         private Coroutine coroutine;
     
@@ -29,6 +29,20 @@ namespace stationGrid
         }
     
         #region Methods
+
+        public void SetPointOfInterest(Transform point)
+        {
+            isBusy = true;
+            if (coroutine != null)
+                AutoSingletonBehaviour<StationManager>.Current.StopCoroutine(coroutine);
+            moveTarget = point.localPosition;
+            coroutine = AutoSingletonBehaviour<StationManager>.Current.StartCoroutine(Go());
+        }
+
+        public void DeletePointOfinterest()
+        {
+            isBusy = false;
+        }
     
         public IEnumerator Walking()
         {

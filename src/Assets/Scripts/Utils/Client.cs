@@ -8,6 +8,7 @@ using Assets.Battlefield.Scripts.Actions;
 using Assets.Battlefield.Scripts.Bodies;
 using Assets.Battlefield.Scripts.Connection;
 using Assets.Battlefield.Scripts.Manager;
+using GameResults = Assets.Battlefield.Scripts.Manager.GameResults;
 using Assets.Battlefield.Scripts.Results;
 using Assets.Battlefield.Scripts.Structs;
 

@@ -24,7 +24,7 @@ public class BuildInfo: MonoBehaviour
 
 	}
 
-	public void Init(stationGrid.ModuleContainer c, bool shop)
+	public void Init(stationGrid.ModuleContainer c, bool shop = false)
 	{
 		info.SetActive(true);
 		darker.raycastTarget = true;

@@ -20,7 +20,7 @@ namespace stationGrid
         [SerializeField]
         private HexHolder gexPrefab;                //префаб станционной ячейки
         [SerializeField]
-        private RandomMoving engineerPrefab;        //префаб бошки инжинера
+        private EngineerWeekdays engineerPrefab;        //префаб бошки инжинера
         [SerializeField]
         private HexHolder hexBuild;                 //пустышка
         [SerializeField]
@@ -96,7 +96,10 @@ namespace stationGrid
             shopDonateRes,
             shopDonateBP,
             shopDonateInv,
-            shopDonateCrew
+            shopDonateCrew,
+            Shield,
+            Turret,
+            Scientist
         }
         public List<StartGexInfo> gexInfo;    //информация о постройках  
         /// <summary>
@@ -104,7 +107,7 @@ namespace stationGrid
         /// </summary>
         [SerializeField]
         private GameObject buildPanel;
-        private RandomMoving[] engineers;
+        private EngineerWeekdays[] engineers;
 
         private WindowType type; //переменная контролирующяя тип, который мы щас исследуем
         public WindowType Type
@@ -360,7 +363,7 @@ namespace stationGrid
                     Destroy(engineers[i].gameObject);
                 }
             }
-                engineers = new RandomMoving[Globals.resources[4] + node["on_build"].Count];
+                engineers = new EngineerWeekdays[Globals.resources[4] + node["on_build"].Count];
             for (int i = 0; i < engineers.Length; i++)
             {
                 engineers[i] = Instantiate(engineerPrefab, engineersPanel, false);
@@ -695,9 +698,9 @@ namespace stationGrid
             StartCoroutine(TryUpdate(currentSelectedHex.GetIndex(), currentSelectedHex.GetGex.id));
         }
 
-        private RandomMoving GetFreeEngineer()
+        private EngineerWeekdays GetFreeEngineer()
         {
-            foreach (RandomMoving rm in engineers)
+            foreach (EngineerWeekdays rm in engineers)
             {
                 if (!rm.isBusy)
                 {

@@ -25,7 +25,8 @@ public enum DBType
     daily_bonus,
     biochips,
     steelplates,
-    packageItems
+    packageItems,
+    station
 }
 
 public static class DBFactory
@@ -36,7 +37,7 @@ public static class DBFactory
         switch (type)
         {
             case DBType.buildings:
-                result = new Building();
+                result = new Buildings();
                 break;
             case DBType.modules:
                 result = new Modules();

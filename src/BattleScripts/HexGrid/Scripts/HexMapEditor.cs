@@ -100,7 +100,7 @@ namespace BattleGrid
                                     switch (body.type)
                                     {
                                         case ECreatableObjects.ship: ((Ship)body).OpenShip(BattleManager.Current.activeShip.GetShipHexTargets(id)); break;
-                                        case ECreatableObjects.station: ((Station)body).OpenStation(BattleManager.Current.activeShip.GetShipHexTargets(id)); break;
+                                        case ECreatableObjects.station: ((Assets.Battlefield.Scripts.Bodies.SentObjects.Station)body).OpenStation(BattleManager.Current.activeShip.GetShipHexTargets(id)); break;
                                     }
                                 }
                                 else
@@ -143,7 +143,7 @@ namespace BattleGrid
                                 }
                                 else if (body.type == ECreatableObjects.station)
                                 {
-                                    ((Station)body).OpenStation(BattleManager.Current.activeShip.GetShipHexTargets(id));
+                                    ((Assets.Battlefield.Scripts.Bodies.SentObjects.Station)body).OpenStation(BattleManager.Current.activeShip.GetShipHexTargets(id));
                                 }
                             }
                         }
@@ -161,7 +161,7 @@ namespace BattleGrid
                                 switch (body.type)
                                 {
                                     case ECreatableObjects.ship: ((Ship)body).OpenShip(BattleManager.Current.activeShip.GetShipHexTargets(id)); break;
-                                    case ECreatableObjects.station: ((Station)body).OpenStation(BattleManager.Current.activeShip.GetShipHexTargets(id)); break;
+                                    case ECreatableObjects.station: ((Assets.Battlefield.Scripts.Bodies.SentObjects.Station)body).OpenStation(BattleManager.Current.activeShip.GetShipHexTargets(id)); break;
                                 }
                             }
                             else

@@ -660,7 +660,7 @@ namespace Assets.Battlefield.Scripts.Manager {
             }
         }
 
-        public void SelectActiveShip(int shipId, bool isFirst) {
+        public void SelectActiveShip(int shipId, bool isFirst = false) {
             if(isFirst || (state < GameState.actions && _allObjects.ContainsKey(shipId))) {
                 if (((Ship)_allObjects[shipId]).allyState == AllyState.our) {
                     state = GameState.planing;

@@ -1,6 +1,6 @@
 using stationGrid;
 
-internal class Building : DB
+internal class Buildings : DB
 {
 	public override void AddInManager()
 	{

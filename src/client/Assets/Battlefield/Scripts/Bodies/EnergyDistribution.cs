@@ -235,7 +235,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 		    if ((int) flyingRange != (int) lastFlyghtRange)
 		    {
 		        SetEnginesState((int) flyingRange);
-                if (BattleManager.Current.state == Assets.Battlefield.Scripts.Actions.ActionType.move)
+                if (BattleManager.Current.state == Assets.Battlefield.Scripts.Manager.GameState.changeMove)
                 {
                     HexMapEditor.Current.EditCells(BattleManager.Current.activeShip.cell, (int)flyingRange,
                         EColors.moveRange);

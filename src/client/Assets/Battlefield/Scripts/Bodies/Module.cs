@@ -23,6 +23,7 @@ namespace BattleScene.Bodies
             moveImpactWeapon,
             shieldImpactWeapon,
             nuclearWeapon,
+            capmass = nuclearWeapon,
             engine,
             container,
             bridge,

@@ -6,6 +6,7 @@ using Assets.Battlefield.Scripts.Results;
 using BattleScene.Bodies;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using EAllyState = Assets.Battlefield.Scripts.Bodies.AllyState;
 
 namespace Assets.Battlefield.Scripts.Fx
 {

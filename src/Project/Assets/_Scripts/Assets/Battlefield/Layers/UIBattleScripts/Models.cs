@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using SoundsContainer = Assets.Battlefield.Scripts.SoundsContainer;
+using UIManager = Assets.Battlefield.Scripts.Manager.UIManager;
 
 namespace Assets.Battlefield
 {

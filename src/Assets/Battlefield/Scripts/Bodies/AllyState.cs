@@ -1,0 +1,4 @@
+namespace Assets.Battlefield.Scripts.Bodies
+{
+	public enum AllyState { our, friend, enemy }
+}

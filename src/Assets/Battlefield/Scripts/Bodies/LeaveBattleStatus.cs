@@ -1,0 +1,4 @@
+namespace Assets.Battlefield.Scripts.Bodies
+{
+	public enum LeaveBattleStatus { portalGun, possible, impossible }
+}

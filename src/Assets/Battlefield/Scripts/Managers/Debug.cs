@@ -1,0 +1,4 @@
+namespace Assets.Battlefield.Scripts.Utils
+{
+    public static class Debug { }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Battlefield.Scripts.ViewContainers
+{
+    public interface ContainerController
+    {
+        void BeginNewTurn();
+        void ChangeShip();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Assets.Battlefield.Scripts.ViewContainers
+{
+    public class Swipeable : MonoBehaviour
+    {
+    }
+}

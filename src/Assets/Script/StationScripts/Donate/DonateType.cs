@@ -1,0 +1,6 @@
+public enum DonateType
+{
+    blueprint,
+    captain,
+    engineer
+}

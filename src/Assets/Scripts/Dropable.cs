@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marks a drop zone: an item dropped on it goes back to the list.
+public class Dropable : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MultiToggle : MonoBehaviour
+{
+    public bool isLocked;
+}

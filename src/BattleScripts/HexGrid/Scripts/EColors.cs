@@ -1,0 +1,4 @@
+namespace Assets.Battlefield.Scripts.Grid
+{
+    public enum EColors { invisible, movePath, moveRange, shootRange, shootTarget, biochipRange, biochipTarget }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace stationGrid
+{
+    public class GridBuilderHelper : MonoBehaviour
+    {
+        public GameObject darker;
+    }
+}

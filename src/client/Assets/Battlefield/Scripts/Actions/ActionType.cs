@@ -1,0 +1,4 @@
+namespace Assets.Battlefield.Scripts.Actions
+{
+	public enum ActionType { move, shoot, biochip, escape, endTurn }
+}

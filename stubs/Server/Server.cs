@@ -1,0 +1,71 @@
+// Stand-in for the game's web API server (plain; not a rebuilt game server): HTTP on 127.0.0.1, one handler per path.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace StandIn
+{
+    public class Server
+    {
+        public readonly Dictionary<string, Func<JObject, JToken>> Handlers = new Dictionary<string, Func<JObject, JToken>>();
+        public readonly string Dir;
+        public State State;
+        private HttpListener _listener;
+        private Thread _thread;
+
+        public Server(string dir = null)
+        {
+            Dir = dir ?? AppContext.BaseDirectory;
+            Api.Register(this);
+        }
+
+        public void Start(int port)
+        {
+            State = new State(Path.Combine(Dir, "seed.json"));
+            _listener = new HttpListener();
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            _thread = new Thread(Loop) { IsBackground = true };
+            _thread.Start();
+        }
+
+        public void Stop()
+        {
+            _listener.Close();
+            _thread.Join();
+        }
+
+        private void Loop()
+        {
+            while (true)
+            {
+                HttpListenerContext ctx;
+                try { ctx = _listener.GetContext(); } catch { return; }
+                string path = ctx.Request.Url.AbsolutePath;
+                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                Console.WriteLine(path + " " + body);
+                byte[] answer = new byte[0];
+                try
+                {
+                    if (Handlers.TryGetValue(path, out var handler))
+                        answer = Encoding.UTF8.GetBytes(handler(State.Parse(body) as JObject ?? new JObject()).ToString(Formatting.None));
+                    else
+                        ctx.Response.StatusCode = 404;
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                    ctx.Response.StatusCode = 500;
+                }
+                ctx.Response.ContentType = "application/json";
+                ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                ctx.Response.Close();
+            }
+        }
+    }
+}
