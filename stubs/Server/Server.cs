@@ -15,6 +15,7 @@ namespace StandIn
         public readonly Dictionary<string, Func<JObject, JToken>> Handlers = new Dictionary<string, Func<JObject, JToken>>();
         public readonly string Dir;
         public State State;
+        public TextWriter Log = Console.Out;
         private HttpListener _listener;
         private Thread _thread;
 
@@ -48,7 +49,7 @@ namespace StandIn
                 try { ctx = _listener.GetContext(); } catch { return; }
                 string path = ctx.Request.Url.AbsolutePath;
                 string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                Console.WriteLine(path + " " + body);
+                Log.WriteLine(path + " " + body);
                 byte[] answer = new byte[0];
                 try
                 {
@@ -59,7 +60,7 @@ namespace StandIn
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine(e);
+                    Log.WriteLine(e);
                     ctx.Response.StatusCode = 500;
                 }
                 ctx.Response.ContentType = "application/json";

@@ -10,7 +10,7 @@ namespace stationGrid
 {
     public class ModulePanelOpener : MonoBehaviour
     {
-        private static readonly string FAST_BUILD = "http://203.0.113.10/api/build_boost";
+        private static readonly string FAST_BUILD = System.Environment.GetEnvironmentVariable("GAME_FAST_BUILD_URL") ?? "http://203.0.113.10/api/build_boost";
 
         public GameObject error;
         public Text errorText;

@@ -24,9 +24,9 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
 {
     #region URLs
 
-    public static readonly string URL = "http://api.game.example";
+    public static readonly string URL = Environment.GetEnvironmentVariable("GAME_API_URL") ?? "http://api.game.example";
 
-    public static readonly string CHAT_URL = "services.game.example";
+    public static readonly string CHAT_URL = Environment.GetEnvironmentVariable("GAME_CHAT_HOST") ?? "services.game.example";
     public static readonly int CHAT_PORT = 3001;
 
     public static readonly string POST_GET_NOW_TIME = URL + "/api/time/get";

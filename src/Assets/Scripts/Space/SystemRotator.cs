@@ -9,7 +9,7 @@ using SimpleJSON;
 public class SystemRotator : MonoBehaviour
 {
     public static SystemRotator instance;
-    public static readonly string solarSystem = "http://api.orbit.example";
+    public static readonly string solarSystem = System.Environment.GetEnvironmentVariable("GAME_ORBIT_URL") ?? "http://api.orbit.example";
     public static readonly string POST_GET_ANGLES = solarSystem + "/angles/get";
 
     public RectTransform theStar;

@@ -1,0 +1,77 @@
+// The scenes, built in code as the Unity scenes would hold them (scenes are not written), and the helper that gives a
+// script's unset serialized UI fields fresh objects of their declared type.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    public static void Register()
+    {
+        Shell.OnChange.Clear();
+        SceneManager.RegisterScene(0, "Preloader", Preloader);
+        SceneManager.RegisterScene(1, "Station", Station);
+    }
+
+    /// <summary>A new object, under a parent if one is given.</summary>
+    public static GameObject Make(string name, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent;
+        return go;
+    }
+
+    /// <summary>A new object holding the component T, its UI parts made.</summary>
+    public static T Make<T>(string name, Transform parent = null) where T : Component => (T)Add(Make(name, parent), typeof(T));
+
+    /// <summary>Gives each unset serialized field of a UI or GameObject type a fresh child object, named after the field.</summary>
+    public static T Fill<T>(T script) where T : Component
+    {
+        for (Type t = script.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || (f.GetValue(script) as UnityEngine.Object) != null) continue;
+                if (f.FieldType == typeof(GameObject))
+                    f.SetValue(script, Make(f.Name, script.transform));
+                else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType.Assembly == typeof(GameObject).Assembly)
+                    f.SetValue(script, Add(Make(f.Name, script.transform), f.FieldType));
+            }
+        return script;
+    }
+
+    static Component Add(GameObject go, Type type)
+    {
+        if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
+        var c = (Component)typeof(GameObject).GetMethod("AddComponent").MakeGenericMethod(type).Invoke(go, null);
+        if (c is Button || c is InputField)
+        {
+            go.AddComponent<Image>();
+            Make<Text>("Text", go.transform);
+        }
+        return c;
+    }
+
+    /// <summary>A button calling the action, as a persistent onClick listener would.</summary>
+    public static Button Wire(Button button, UnityEngine.Events.UnityAction action)
+    {
+        button.onClick.AddListener(action);
+        return button;
+    }
+
+    static void Preloader()
+    {
+        Fill(Make("DontDestroy").AddComponent<DontDestroy>());
+        var preloader = Fill(Make("Canvas").AddComponent<global::Preloader>());
+        Wire(preloader.confirmButton, preloader.ComfirmAgreement);
+        preloader.confirmButton.transform.parent = preloader.agreementWindow.transform;
+        preloader.agreementScroll.transform.parent = preloader.agreementWindow.transform;
+        preloader.agreementText.transform.parent = preloader.agreementWindow.transform;
+        preloader.confirmButton.GetComponentInChildren<Text>().text = "OK";
+        preloader.confirmButton.interactable = false;
+        preloader.agreementScroll.value = 1;
+        Shell.OnChange[preloader.agreementScroll] = preloader.ActivateButton;
+        preloader.agreementWindow.SetActive(false);
+    }
+}
