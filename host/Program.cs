@@ -18,7 +18,7 @@ public static class Program
             else script = args[i];
         }
         Game.Start(port, Path.GetFullPath(save), server);
-        Console.WriteLine("Commands: show | click <name or label> | type <field> <text> | set <slider/scrollbar/toggle> <value> | wait <seconds> | until <text> | quit");
+        Console.WriteLine("Commands: show | click <name or label> | type <field> <text> | set <slider/scrollbar/toggle> <value> | wait <seconds> | until <text> | gone <text> | quit");
         TextReader input = script == null ? Console.In : File.OpenText(script);
         for (string line; (line = input.ReadLine()) != null;)
         {

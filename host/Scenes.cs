@@ -13,6 +13,8 @@ public static partial class Scenes
         Shell.OnChange.Clear();
         SceneManager.RegisterScene(0, "Preloader", Preloader);
         SceneManager.RegisterScene(1, "Station", Station);
+        SceneManager.RegisterScene(2, "Battle", BattleHost.Build);
+        SceneManager.RegisterScene(3, "TutorialBattle", BattleHost.Build);
     }
 
     /// <summary>A new object, under a parent if one is given.</summary>
@@ -26,14 +28,21 @@ public static partial class Scenes
     /// <summary>A new object holding the component T, its UI parts made.</summary>
     public static T Make<T>(string name, Transform parent = null) where T : Component => (T)Add(Make(name, parent), typeof(T));
 
-    /// <summary>Gives each unset serialized field of a UI or GameObject type a fresh child object, named after the field.</summary>
+    /// <summary>Gives each unset serialized field of a UI or GameObject type a fresh child object, named after the field;
+    /// unset arrays, lists and [Serializable] objects get empty ones, as Unity's serializer never leaves them null.</summary>
     public static T Fill<T>(T script) where T : Component
     {
         for (Type t = script.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || (f.GetValue(script) as UnityEngine.Object) != null) continue;
-                if (f.FieldType == typeof(GameObject))
+                Type ft = f.FieldType;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(script) is object v && !(v is UnityEngine.Object o && o == null)) continue;
+                if (ft.IsArray)
+                    f.SetValue(script, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)
+                    || ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly == script.GetType().Assembly && ft.GetConstructor(Type.EmptyTypes) != null)
+                    f.SetValue(script, Activator.CreateInstance(ft));
+                else if (f.FieldType == typeof(GameObject))
                     f.SetValue(script, Make(f.Name, script.transform));
                 else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType.Assembly == typeof(GameObject).Assembly)
                     f.SetValue(script, Add(Make(f.Name, script.transform), f.FieldType));
@@ -51,6 +60,37 @@ public static partial class Scenes
             Make<Text>("Text", go.transform);
         }
         return c;
+    }
+
+    /// <summary>Sets a script's serialized field, private ones too, as the scene would.</summary>
+    public static T Set<T>(T script, string field, object value) where T : Component
+    {
+        for (Type t = script.GetType(); ; t = t.BaseType)
+            if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
+            {
+                f.SetValue(script, value);
+                return script;
+            }
+    }
+
+    /// <summary>Sets the label of a button made by Make.</summary>
+    public static Button Label(Button button, string label)
+    {
+        button.transform.GetChild(0).GetComponent<Text>().text = label;
+        return button;
+    }
+
+    /// <summary>A new labelled button, calling the action if one is given.</summary>
+    public static Button NewButton(string name, Transform parent, string label, UnityEngine.Events.UnityAction action = null)
+    {
+        Button b = Label(Make<Button>(name, parent), label);
+        return action == null ? b : Wire(b, action);
+    }
+
+    /// <summary>Puts the objects under a parent.</summary>
+    public static void Under(Component parent, params Component[] children)
+    {
+        foreach (Component c in children) c.transform.parent = parent.transform;
     }
 
     /// <summary>A button calling the action, as a persistent onClick listener would.</summary>

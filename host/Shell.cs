@@ -26,6 +26,9 @@ public static class Shell
             case "set": return Set(arg);
             case "wait": Game.Frames(float.Parse(arg, CultureInfo.InvariantCulture)); return "ok";
             case "until": return Until(arg, 30f) ? "ok" : "not shown: " + arg;
+            case "tap": return BattleHost.Tap(arg);
+            case "grid": return BattleHost.Grid();
+            case "gone": return Until(arg, 30f, false) ? "ok" : "still shown: " + arg;
             default: return "unknown command: " + parts[0];
         }
     }
@@ -111,11 +114,11 @@ public static class Shell
         return "ok";
     }
 
-    public static bool Until(string text, float seconds)
+    public static bool Until(string text, float seconds, bool shown = true)
     {
         for (float t = 0; t < seconds; t += 0.25f)
         {
-            if (Show().Contains(text)) return true;
+            if (Show().Contains(text) == shown) return true;
             Game.Frames(0.25f);
         }
         return false;

@@ -104,8 +104,11 @@ namespace COSHMMClient
             return string.Join(",", ids);
         }
 
+        // A dropped session (disconnected, or closed by the server) is opened again, as the library keeps one.
         void Send(params object[] parts)
         {
+            if (tcp == null || tcp.Client.Poll(0, SelectMode.SelectRead) && tcp.Available == 0)
+                Reconnect();
             byte[] line = Encoding.UTF8.GetBytes(string.Join(" ", parts) + "\n");
             stream.Write(line, 0, line.Length);
         }

@@ -22,7 +22,14 @@ namespace StandIn
         public Server(string dir = null)
         {
             Dir = dir ?? AppContext.BaseDirectory;
-            Api.Register(this);
+            // each endpoint file of the stand-in is a static class with Register(Server); TCP servers have Start/Stop(Server)
+            Each("Register");
+        }
+
+        private void Each(string method)
+        {
+            foreach (var t in typeof(Server).Assembly.GetTypes())
+                t.GetMethod(method, new[] { typeof(Server) })?.Invoke(null, new object[] { this });
         }
 
         public void Start(int port)
@@ -33,12 +40,14 @@ namespace StandIn
             _listener.Start();
             _thread = new Thread(Loop) { IsBackground = true };
             _thread.Start();
+            Each("Start");
         }
 
         public void Stop()
         {
             _listener.Close();
             _thread.Join();
+            Each("Stop");
         }
 
         private void Loop()

@@ -99,7 +99,12 @@ namespace UnityEngine
             }
         }
 
-        public Ray ScreenPointToRay(Vector3 pos) => new Ray(transform.position, transform.forward);
+        // Orthographic: orthographicSize is half the screen's height in world units.
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            float k = 2 * orthographicSize / Screen.height;
+            return new Ray(transform.position + transform.rotation * new Vector3((pos.x - Screen.width / 2f) * k, (pos.y - Screen.height / 2f) * k, 0), transform.forward);
+        }
     }
 
     public sealed class Canvas : Behaviour { }

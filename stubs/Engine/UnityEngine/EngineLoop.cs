@@ -68,7 +68,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys everything and forgets scenes, prefabs and resources (for tests).</summary>
+        /// <summary>Destroys everything and forgets scenes, prefabs, resources and the loaded PlayerPrefs (for tests).</summary>
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray())
@@ -76,6 +76,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear();
             SceneManager.Clear();
             Resources.Clear();
+            PlayerPrefs.prefs = null;
             Animator.pending.Clear();
             suspended = 0;
             frame = 0;
@@ -296,6 +297,7 @@ namespace UnityEngine
             foreach (Component c in src.components)
             {
                 var copy = (Component)c.CloneRaw();
+                if (copy is MonoBehaviour) Unserialized(copy);
                 copy._go = go;
                 if (copy is Behaviour b) { b.awoken = b.started = b.isOn = false; behaviours.Add(b); }
                 if (copy is Transform t) { go.transform = t; t.children = new List<Transform>(); }
@@ -309,6 +311,16 @@ namespace UnityEngine
                 go.transform.children.Add(t);
             }
             return go;
+        }
+
+        // As in Unity, a copy keeps only a script's serialized fields (public or [SerializeField]); the others start as in a new instance.
+        static void Unserialized(Component copy)
+        {
+            object fresh = null;
+            for (Type t = copy.GetType(); t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized)
+                        f.SetValue(copy, f.GetValue(fresh ??= Activator.CreateInstance(copy.GetType(), true)));
         }
 
         static void RemapFields(object obj, Type type, Dictionary<object, object> map)

@@ -202,8 +202,30 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // No physics here: nothing is ever hit.
-        public static bool Raycast(Ray ray, out RaycastHit hit) { hit = default; return false; }
+        // Rays meet the triangles of active MeshColliders only; no other shapes, no bodies.
+        public static bool Raycast(Ray ray, out RaycastHit hit)
+        {
+            hit = default;
+            float best = float.MaxValue;
+            foreach (GameObject go in EngineLoop.AllObjects)
+            {
+                Mesh mesh = go.activeInHierarchy ? go.GetComponent<MeshCollider>()?.sharedMesh : null;
+                if (mesh == null) continue;
+                Vector3[] v = System.Array.ConvertAll(mesh.vertices, go.transform.TransformPoint);
+                int[] t = mesh.triangles;
+                for (int i = 0; i + 2 < t.Length; i += 3)
+                {
+                    Vector3 a = v[t[i]], e1 = v[t[i + 1]] - a, e2 = v[t[i + 2]] - a, p = Vector3.Cross(ray.direction, e2), s = ray.origin - a, q = Vector3.Cross(s, e1);
+                    float det = Vector3.Dot(e1, p), u = Vector3.Dot(s, p) / det, w = Vector3.Dot(ray.direction, q) / det, d = Vector3.Dot(e2, q) / det;
+                    if (Math.Abs(det) > 1e-6f && u >= 0 && w >= 0 && u + w <= 1 && d > 0 && d < best)
+                    {
+                        best = d;
+                        hit.point = ray.origin + ray.direction * d;
+                    }
+                }
+            }
+            return best < float.MaxValue;
+        }
     }
 
     public static class Mathf

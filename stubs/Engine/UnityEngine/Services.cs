@@ -22,10 +22,13 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; private set; }
         public static Vector3 acceleration => Vector3.zero;
-        public static int touchCount => 0;
+        public static int touchCount { get; private set; }
         public static float GetAxis(string axisName) => 0f;
+
+        /// <summary>Host API: one finger down at, or lifted from, a screen point.</summary>
+        public static void Touch(Vector3 screenPoint, bool down) { mousePosition = screenPoint; touchCount = down ? 1 : 0; }
     }
 
     public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
@@ -113,7 +116,7 @@ namespace UnityEngine
     // Kept in memory and written to PlayerPrefs.json in persistentDataPath on every change.
     public static class PlayerPrefs
     {
-        static Dictionary<string, object> prefs;
+        internal static Dictionary<string, object> prefs;
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
         static Dictionary<string, object> Prefs => prefs ??= File.Exists(FilePath)

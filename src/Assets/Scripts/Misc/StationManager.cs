@@ -781,7 +781,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
                 progressBar.fillAmount = 0;
                 Debug.Log("Loading progress " + (i + 1) + "/" + 6);
                 DBParser.index = 0;
-                var type = (DBType) i;
+                var type = new[] { DBType.buildings, DBType.modules, DBType.corps, DBType.perks, DBType.biochips, DBType.steelplates }[i];
                 int all_type_data = data_base[type.ToString()].Count;
                 for (int j = 0; j < all_type_data; j++)
                 {

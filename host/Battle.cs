@@ -1,0 +1,233 @@
+// Scene 2, the battle (and the tutorial battle's frame), as the Unity scene would hold it; the grid drawn as text and tapped.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Assets.Battlefield;
+using Assets.Battlefield.Scripts;
+using Assets.Battlefield.Scripts.Bodies;
+using Assets.Battlefield.Scripts.Bodies.SentObjects;
+using Assets.Battlefield.Scripts.Bodies.SmallObjects;
+using Assets.Battlefield.Scripts.Grid;
+using Assets.Battlefield.Scripts.Manager;
+using Assets.Battlefield.Scripts.Manager.UIManager;
+using Assets.Battlefield.Scripts.ShipGrid;
+using Assets.Battlefield.Scripts.ViewContainers;
+using BattleGrid;
+using UnityEngine;
+using UnityEngine.UI;
+using static Scenes;
+
+public static class BattleHost
+{
+    public static void Build()
+    {
+        var gridCamera = Make<CameraZoomSwipe>("GridCamera");
+        gridCamera.gameObject.AddComponent<Camera>().orthographicSize = 100;
+        gridCamera.transform.position = new Vector3(130, 1000, 90);
+        gridCamera.transform.rotation = Quaternion.Euler(new Vector3(90, 0, 0));
+        var uiCamera = Make<CameraZoomSwipe>("UICamera");
+        uiCamera.gameObject.AddComponent<Camera>();
+        uiCamera.transform.position = new Vector3(0, -1000, 0);
+        Make("SoundManager").AddComponent<SoundManager>();
+        Transform canvas = Make("Canvas").transform;
+
+        var sounds = Make<SoundsContainer>("SoundsContainer");
+        Put(sounds, "tracks", System.Enum.GetNames(typeof(SoundsContainer.TrackNames)).Select(n => new Track(n, new AudioClip(), n == "shipMoving2")).ToList());
+        var fx = Make<FxContainer>("FxContainer");
+        fx.crewInterferences = new List<Sprite> { new Sprite(), new Sprite(), new Sprite() };
+        Make<Client>("Client");
+        var chat = Fill(Make<ChatManager>("Chat", canvas));
+
+        var hexGrid = Make<HexGrid>("HexGrid");
+        var chunk = Make<Chunk>("Chunk");
+        Make<HexMesh>("HexMesh", chunk.transform);
+        hexGrid.chunkPrefab = EngineLoop.MakePrefab(chunk);
+
+        var bm = Make<BattleManager>("BattleManager");
+        var editor = bm.gameObject.AddComponent<HexMapEditor>();
+        bm.gameObject.AddComponent<SoundController>();
+        editor.hexGrid = hexGrid;
+        editor.touchParticle = Make<ParticleSystem>("TouchParticle", bm.transform);
+
+        // the HUD: move (the engines icon), end turn and energy buttons, weapons and crew in their scrolls
+        var energy = Make<EnergyDistribution>("EnergyDistribution", Make("EnergyDarker", canvas).transform);
+        energy.gameObject.AddComponent<SoundController>();
+        Button move = Label(Wire(Make<Button>("MoveButton", canvas), bm.GetMoveArea), "Move");
+        Put(energy, "enginesImage", move.GetComponent<Image>());
+        Fill(energy);
+        foreach (Slider s in new[] { energy.engineSlider, energy.shieldSlider, energy.weaponSlider }) s.maxValue = 100;
+        Shell.OnChange[energy.engineSlider] = energy.SetEngines;
+        Shell.OnChange[energy.shieldSlider] = energy.SetShields;
+        Shell.OnChange[energy.weaponSlider] = energy.SetWeapons;
+        GameObject darker = energy.transform.parent.gameObject;
+        Label(Wire(Make<Button>("CloseEnergy", energy.transform), () => { energy.Close(); darker.SetActive(false); }), "OK");
+        Button endTurn = Label(Wire(Make<Button>("EndTurnButton", canvas), bm.EndTurn), "End turn");
+        Button energyButton = Label(Wire(Make<Button>("EnergyButton", canvas), bm.OpenEnergyDistribution), "Energy");
+        Put(Make<EndTurnButtonScroller>("EndTurnButtonScroller", canvas), "rectTransforms",
+            new List<RectTransform> { (RectTransform)move.transform, (RectTransform)endTurn.transform, (RectTransform)energyButton.transform });
+        Label(Wire(Make<Button>("CancelButton", canvas), bm.Cancel), "Cancel");
+        Label(Wire(Make<Button>("SoundButton", canvas), bm.ChangeSoundState), "Sound");
+        Label(Wire(Make<Button>("MusicButton", canvas), bm.ChangeMusicState), "Music");
+        Button evacuation = Label(Wire(Make<Button>("EvacuationButton", canvas), bm.PreEvacuation), "Escape");
+        var weapons = Scroll(Make<WeaponScroller>("Weapons", canvas));
+        Put(weapons, "arrows", new[] { Make("ArrowLeft", weapons.transform), Make("ArrowRight", weapons.transform) });
+        var crew = Scroll(Make<CrewScroller>("Crew", canvas));
+        var ui = Make<UIScroller>("UIScroller", canvas);
+        ui.weaponInfoPanel = (RectTransform)Make("WeaponInfo", canvas).transform;
+        Fill(Make<PhaseManager>("PhaseManager", canvas));
+
+        // the module grid of an opened ship
+        var grid = Fill(Make<BattleShipGrid>("ShipModulesGrid", canvas));
+        grid.gameObject.AddComponent<SoundController>();
+        grid.shipInfoController = Make<ShipInfoController>("ShipInfo", grid.transform);
+        grid.infoPanelsVariables = new[] { AllyState.our, AllyState.friend, AllyState.enemy }
+            .Select(a => new BattleShipGrid.InfoPanelsValiables { allyState = a, topPanel = new Sprite(), downPanel = new Sprite() }).ToList();
+        Label(Wire(Make<Button>("CloseShip", grid.transform), bm.CloseShip), "Close");
+        var hex = Make<ModuleHex>("ModuleHex");
+        hex.gameObject.AddComponent<Image>();
+        hex.btn = hex.gameObject.AddComponent<Button>();
+        Fill(hex).hpSlider.fillRect = (RectTransform)Make<Image>("Fill", hex.hpSlider.transform).transform;
+        grid.hexPrefab = EngineLoop.MakePrefab(hex);
+
+        Put(bm, "gridCameraZoonSwipe", gridCamera);
+        Put(bm, "uiCameraZoonSwipe", uiCamera);
+        Put(bm, "_hexGrid", hexGrid);
+        Put(bm, "uiEnergyDistribution", energy);
+        Put(bm, "energyDistributionDarker", darker);
+        Put(bm, "evacuationButton", evacuation.GetComponent<Image>());
+        Put(bm, "cancelAllButton", Label(Wire(Make<Button>("CancelAllButton", canvas), bm.CancelAll), "Cancel all").gameObject);
+        Put(bm, "percents", Texts(bm, "Percent", 3));
+        Put(bm, "weaponInfoTexts", Texts(ui.weaponInfoPanel, "WeaponInfo", 3));
+        Put(bm, "crewContent", crew.scrollRect.content);
+        Put(bm, "weaponContainerContent", weapons.scrollRect.content);
+        Put(bm, "objPrefabs", Bodies());
+        Put(bm, "shipButtonPrefab", Prefab<PlayerShipView>("ShipButton"));
+        Put(bm, "weaponContainerPrefab", Prefab<WeaponContainer>("Weapon"));
+        Put(bm, "crewViewPrefab", Prefab<PlayerCrewView>("CrewMember"));
+        Put(bm, "creatableObjectsMaterial", new Material());
+        bm.biochipViewPrefab = Prefab<BiochipView>("Biochip");
+        bm.chat = chat;
+        bm.timerSound = Make<SoundController>("TimerSound", bm.transform);
+        bm.shipDeploymentSounds2 = Make<SoundController>("DeploymentSound", bm.transform);
+        bm.shipModulesGrid = grid;
+        Fill(bm);
+        Label(bm, "leaveBattleButton", "Leave");
+        GameObject end = Field<GameObject>(bm, "endWindow");
+        Field<Button>(bm, "confirmButton").transform.parent = Field<Text>(bm, "battleEnd").transform.parent = end.transform;
+        Label(bm, "confirmButton", "Yes");
+        Label(Wire(Make<Button>("No", end.transform), () => end.SetActive(false)), "No");
+        Field<Text>(bm, "tips").transform.parent = Field<GameObject>(bm, "downloadWindow").transform;
+        foreach (GameObject hidden in new[] { end, Field<GameObject>(bm, "battleResultPanel"), darker, grid.gameObject }) hidden.SetActive(false);
+    }
+
+    static T Scroll<T>(T scroller) where T : Component
+    {
+        var rect = Make<ScrollRect>("ScrollRect", scroller.transform);
+        rect.content = (RectTransform)Make("Content", rect.transform).transform;
+        Put(scroller, "scrollRect", rect);
+        Put(scroller, "scrollbar", Make<Scrollbar>("Scrollbar", scroller.transform));
+        return scroller;
+    }
+
+    // The bodies BattleManager instantiates, one prefab a type, with the components their scripts look up.
+    static List<PrefabsStruct> Bodies()
+    {
+        var list = new List<PrefabsStruct>();
+        void Add<T>(ECreatableObjects type, System.Action<T> build = null) where T : PhysicalBody
+        {
+            T body = Make<T>(type.ToString());
+            body.gameObject.AddComponent<SoundController>();
+            body.gameObject.AddComponent<MeshRenderer>();
+            build?.Invoke(body);
+            list.Add(new PrefabsStruct { type = type, obj = EngineLoop.MakePrefab(Fill(body)) });
+        }
+        Add<Ship>(ECreatableObjects.ship, s => Put(s, "_illumination", Make<MeshRenderer>("Illumination", s.transform).gameObject.AddComponent<ParticleSystem>()));
+        Add<Assets.Battlefield.Scripts.Bodies.SentObjects.Station>(ECreatableObjects.station);
+        Add<Asteroid>(ECreatableObjects.asteroid, a => a.sprites = a.maps = new List<Texture> { new Texture(), new Texture(), new Texture() });
+        Add<Mine>(ECreatableObjects.mine, m => m.gameObject.AddComponent<ParticleSystem>());
+        Add<Collaps>(ECreatableObjects.collaps, c => c.gameObject.AddComponent<ParticleSystem>());
+        Add<Capsule>(ECreatableObjects.capsule);
+        Add<Drone>(ECreatableObjects.drone);
+        Add<Rocket>(ECreatableObjects.rocket);
+        Add<DestroyedShip>(ECreatableObjects.destroyedShip);
+        return list;
+    }
+
+    // The UI prefabs: a button with its image and sound, the script's UI parts made.
+    static T Prefab<T>(string name) where T : MonoBehaviour
+    {
+        var go = Make(name);
+        go.AddComponent<Image>();
+        go.AddComponent<Button>();
+        go.AddComponent<SoundController>();
+        T script = Fill(go.AddComponent<T>());
+        if (script is PlayerCrewView) Field<Transform>(script, "biochipsContent").parent = Field<Image>(script, "biochipsBg").transform;
+        return EngineLoop.MakePrefab(script);
+    }
+
+    static List<Text> Texts(Component parent, string name, int count) =>
+        Enumerable.Range(0, count).Select(i => Make<Text>(name + i, parent.transform)).ToList();
+
+    static Button Label(Button b, string text)
+    {
+        b.GetComponentInChildren<Text>().text = text;
+        return b;
+    }
+
+    static void Label(Component script, string field, string text) => Label(Field<Button>(script, field), text);
+
+    static T Field<T>(object script, string name) => (T)script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(script);
+
+    static void Put(object script, string name, object value)
+    {
+        for (System.Type t = script.GetType(); t != null; t = t.BaseType)
+            t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)?.SetValue(script, value);
+    }
+
+    /// <summary>"tap X Z": a finger on the hex cell of those coordinates, through the grid camera.</summary>
+    public static string Tap(string arg)
+    {
+        string[] p = arg.Split(' ');
+        HexCell cell = p.Length < 2 ? null : HexGrid.GetCellByCoord(new HexCoordinates(int.Parse(p[0]), int.Parse(p[1])));
+        if (cell == null || Camera.main == null) return "no cell: " + arg;
+        Input.Touch(OnScreen(cell.position), true);
+        Game.Frames(0.05f);
+        Input.Touch(OnScreen(cell.position), false);
+        Game.Frames(0.1f);
+        return "ok";
+    }
+
+    // Where the orthographic grid camera shows a world point.
+    static Vector3 OnScreen(Vector3 world)
+    {
+        Camera cam = Camera.main;
+        float k = 2 * cam.orthographicSize / Screen.height;
+        Vector3 d = world - cam.transform.position;
+        return new Vector3(Vector3.Dot(d, cam.transform.rotation * Vector3.right) / k + Screen.width / 2f, Vector3.Dot(d, cam.transform.up) / k + Screen.height / 2f);
+    }
+
+    /// <summary>"grid": what the battle field draws: the bodies on their cells, the coloured cells, an opened ship's modules.</summary>
+    public static string Grid()
+    {
+        if (BattleManager.Current == null || HexMapEditor.Current == null) return "no battle";
+        var sb = new StringBuilder();
+        string At(HexCell c) => c == null ? "-" : c.coordinates.X + " " + c.coordinates.Z;
+        foreach (PhysicalBody b in BattleManager.Current.allObjectsList.Where(b => b.gameObject.activeSelf))
+        {
+            var s = b as Ship;
+            sb.AppendLine("[" + b.type + "] " + b.id + " " + b.name + " at " + At(b.cell) + (s == null ? "" : " " + s.allyState + " hp " + s.generalParameters.currentHP + "/" +
+                s.generalParameters.hp + (s.changedMoveCell != s.cell ? " moving to " + At(s.changedMoveCell) : "") + (s == BattleManager.Current.activeShip ? " (active)" : "")));
+        }
+        foreach (EColors c in System.Enum.GetValues(typeof(EColors)))
+            if (c != EColors.invisible && HexMapEditor.Current.GetColoredCells(c).Count > 0)
+                sb.AppendLine("[" + c + "] " + string.Join(", ", HexMapEditor.Current.GetColoredCells(c).Distinct().Select(At)));
+        if (BattleManager.Current.shipModulesGrid.gameObject.activeInHierarchy)
+            foreach (ModuleHex h in BattleManager.Current.shipModulesGrid.grid)
+            {
+                var m = Field<BattleScene.Bodies.Module>(h, "module");
+                sb.AppendLine("[module] " + h.index + (m == null ? " empty" : " " + m.type + " hp " + m.generalParameters.currentHP + "/" + m.generalParameters.hp
+                    + (Field<Image>(h, "protectedImage").gameObject.activeSelf ? " protected" : "") + (h.text > 0 ? " target x" + h.text : "")));
+            }
+        return sb.ToString().TrimEnd();
+    }
+}

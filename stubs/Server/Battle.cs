@@ -1,0 +1,357 @@
+// Stand-in for the game's battle server (plain; not a rebuilt game server): a room per match, on its own port of 127.0.0.1.
+// It speaks the client's protocol (Client.cs, TcpConnection.cs, Message.cs): to the client frames of int32 length + messages
+// [short type, string token, int32 length, body], from it bare messages; bodies in DataStorage's BinaryWriter format.
+// Ships are built from the players' ships in the state and db.db. On Connected it sends the game parameters with the bodies,
+// the ships and the start of the turn; when every player has ended the turn it plays it plainly (moves land on their hex,
+// shots take hp off the aimed module, server-played ships fire at the nearest enemy in range) and sends the ships, one
+// AllIterationsResult per result and the Final one.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace StandIn
+{
+    public class Battle
+    {
+        public const int SizeX = 16, SizeZ = 12, TurnTime = 120, Iterations = 5;
+        const short Ships = 11000, StartGameInfo = 11110, AllIterationsResult = 11111, StartTurn = 11113;
+        const short Connected = 11110, ActionRecieved = 11111, LeaveTheBattle = 11112, EndActionsPhase = 11113;
+        static readonly string[] ModuleTypes = { "simpleShotWeapon", "throughShotWeapon", "atomizationShotWeapon", "massDestructionWeapon",
+            "mortarWeapon", "moveImpactWeapon", "shieldImpactWeapon", "nuclearWeapon", "engine", "container", "bridge", "radar",
+            "scanner", "shield", "combat_computer", "interferer", "reactor", "dronStation", "roketLauncher", "building" };
+        static readonly string[] CrewTypes = { "captain", "pilot", "gunner", "mechanic", "tactician", "signalman" };
+        static readonly string[] Effects = { "blackmark", "discharge", "injury", "mf_enemy_captain" };
+
+        public static readonly List<Battle> Rooms = new List<Battle>();
+
+        public class Module { public int desc, index, type, hp, cur, energy, accuracy, damage, overheat, range, flight, radar, scanner; public bool Working => cur > 0; }
+        public class Crew { public int id, type, module; public List<int[]> chips = new List<int[]>(); }
+        public class Body
+        {
+            public int type = 7, id, x, z, px, pz, desc, mure, mass, evacuate = -1, side;
+            public string name;
+            public Player owner;
+            public float[] energy = { 33, 33, 33 };
+            public List<Module> modules = new List<Module>();
+            public List<Crew> crews = new List<Crew>();
+            public int Sum(Func<Module, int> f) => modules.Where(m => m.Working).Sum(f);
+            public int Max(Func<Module, int> f) => modules.Where(m => m.Working).Select(f).DefaultIfEmpty().Max();
+        }
+        public class Player { public string hash, clientToken; public int side; public bool bot; public Stream stream; public HashSet<int> ended = new HashSet<int>(); }
+        class Plan { public int ship, type, x, z, weapon, module; }
+
+        public readonly string Token = NewToken(), Mode;
+        public readonly int Port;
+        public readonly List<Body> Bodies = new List<Body>();
+        public readonly List<Player> Players = new List<Player>();
+        /// <summary>What the room received, one line per message: "Connected", "Recieved", "move ship 1 to (3, 5)"...</summary>
+        public readonly List<string> Received = new List<string>();
+        readonly List<Plan> plans = new List<Plan>();
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly Server server;
+        readonly JToken db;
+        int nextId = 1;
+
+        public static string NewToken() => Guid.NewGuid().ToString("N");
+
+        public static void Stop(Server s)
+        {
+            lock (Rooms)
+            {
+                Rooms.ForEach(r => { r.listener.Stop(); r.Players.ForEach(p => p.stream?.Close()); });
+                Rooms.Clear();
+            }
+        }
+
+        /// <summary>A room for the matched players (token hash, ship ids); PvE, pirates, station and tutorial add server-played enemies.</summary>
+        public static Battle Create(Server s, string mode, List<(string hash, int[] ships)> players)
+        {
+            var b = new Battle(s, mode);
+            bool together = mode != "duel" && mode != "scramble" && mode != "groupfight";
+            foreach (var (hash, ships) in players)
+            {
+                var p = new Player { hash = hash, side = together ? 0 : b.Players.Count };
+                b.Players.Add(p);
+                JObject state = s.State.Find("token", hash);
+                foreach (int id in ships)
+                    b.AddShip(p, (JObject)state["ships"].First(x => (int)x["id"] == id), (JArray)state["station"]["crew_id"]);
+            }
+            if (together)
+            {
+                var pirates = new Player { hash = "pirate", side = 1, bot = true };
+                b.Players.Add(pirates);
+                if (mode == "station")
+                    b.AddStation(pirates, (JObject)(s.State.Players.FirstOrDefault(x => !players.Any(p => p.hash == (string)x["token"])) ?? s.State.Players[0])["station"]);
+                else
+                    foreach (Body ship in b.Bodies.ToList())
+                        b.AddShip(pirates, new JObject { ["name"] = "Pirate", ["ship_corp_id"] = b.Db("corps", ship.desc, "description_id")["id"],
+                            ["modules_id"] = new JArray(ship.modules.Select(m => new JObject { ["id"] = b.Db("modules", m.desc, "description_id")["id"], ["hex"] = m.index })) }, null);
+            }
+            lock (Rooms) Rooms.Add(b);
+            return b;
+        }
+
+        Battle(Server s, string mode)
+        {
+            server = s;
+            Mode = mode;
+            db = State.Parse(File.ReadAllText(Path.Combine(s.Dir, "data", "db.db")));
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(() =>
+            {
+                try { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => Serve(c)) { IsBackground = true }.Start(); } }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        JToken Db(string table, int value, string key = "id") => db[table].First(x => (int)x[key] == value);
+
+        void Place(Body b)
+        {
+            int row = 4 + 2 * Bodies.Count(x => x.side == b.side), col = b.side == 0 ? 5 : 9;
+            b.z = b.pz = row;
+            b.x = b.px = col - row / 2;
+            b.id = nextId++;
+            Bodies.Add(b);
+        }
+
+        void AddShip(Player p, JObject ship, JArray crew)
+        {
+            JToken corp = Db("corps", (int)ship["ship_corp_id"]);
+            var b = new Body { name = (string)ship["name"], owner = p, side = p.side, desc = (int)corp["description_id"], mure = (int)corp["mure"], mass = (int)corp["mass"] };
+            foreach (JToken m in ship["modules_id"])
+            {
+                JToken d = Db("modules", (int)m["id"]);
+                string type = (string)d["type"];
+                int hp = (int)d["hp"];
+                b.modules.Add(new Module { desc = (int)d["description_id"], index = (int)m["hex"], type = Array.IndexOf(ModuleTypes, type), hp = hp,
+                    cur = (int?)m["current_hp"] ?? hp, energy = (int?)d["produced_energy"] ?? -((int?)d["consume_energy"] ?? 0),
+                    accuracy = (int?)d["accuracy"] ?? 0, damage = (int?)d["damage"] ?? 0, overheat = (int?)d["overheat"] ?? 0, range = (int?)d["fire_range"] ?? 0,
+                    flight = (int?)d["flight_range"] ?? 0, radar = type == "radar" ? (int)d["detecting_range"] : 0, scanner = type == "scanner" ? (int)d["detecting_range"] : 0 });
+            }
+            int seat = b.modules.Find(m => m.type == Array.IndexOf(ModuleTypes, "bridge"))?.index ?? 0;
+            foreach (JToken c in crew?.Where(c => ship["crew_id"].Any(id => (int)id == (int)c["id"])) ?? Enumerable.Empty<JToken>())
+                b.crews.Add(new Crew { id = (int)c["id"], type = Array.IndexOf(CrewTypes, (string)c["class"]), module = seat,
+                    chips = c["biochips_id"].Select(id => Db("biochips", (int)id)).Select(d => new[] { (int)d["description_id"], (bool)d["is_passive"] ? 0 : 1,
+                        Array.IndexOf(Effects, (string)d["modificator"]["effect"]) }).ToList() });
+            Place(b);
+        }
+
+        void AddStation(Player p, JObject station)
+        {
+            var b = new Body { type = 8, name = "Station", owner = p, side = p.side };
+            foreach (JToken h in station["buildings_id"])
+            {
+                JToken d = Db("buildings", (int)h["id"]);
+                b.modules.Add(new Module { desc = (int)d["description_id"], index = (int)h["hex"], type = 19, hp = (int)d["hp"], cur = (int)d["hp"] });
+            }
+            Place(b);
+        }
+
+        void Serve(TcpClient c)
+        {
+            Player player = null;
+            try
+            {
+                var r = new BinaryReader(c.GetStream());
+                while (true)
+                {
+                    short type = r.ReadInt16();
+                    string token = r.ReadString();
+                    byte[] body = r.ReadBytes(r.ReadInt32());
+                    lock (this)
+                    {
+                        if (type == Connected && player == null)
+                        {
+                            player = Players.Find(p => p.hash == token) ?? Players.Find(p => !p.bot && p.stream == null);
+                            player.stream = c.GetStream();
+                            // a client without a token of its own (PvE) knows its ships by the empty token
+                            player.clientToken = token == player.hash ? token : "";
+                            Received.Add("Connected");
+                            Send(player, StartGameInfo, w =>
+                            {
+                                w.Write(SizeX); w.Write(SizeZ); w.Write(TurnTime);
+                                var team = Bodies.Where(x => x.side == player.side && x.owner != player && x.type == 7).ToList();
+                                w.Write(team.Count);
+                                team.ForEach(x => w.Write(x.id));
+                                w.Write("stand-in 1");
+                                w.Write(0);
+                                WriteBodies(w, player);
+                            });
+                            SendShips(player);
+                            Send(player, StartTurn, w => w.Write(-1));
+                        }
+                        else if (type == ActionRecieved) Action(player, new BinaryReader(new MemoryStream(body)));
+                        else if (type == EndActionsPhase) EndTurn(player, Bodies.Where(x => x.owner == player).Select(x => x.id));
+                        else if (type == LeaveTheBattle) Add(player, new Plan { ship = BitConverter.ToInt32(body, 0), type = 5 }, "leave ship ");
+                        else Received.Add(type == 11114 ? "Recieved" : "message " + type);
+                    }
+                }
+            }
+            catch (Exception e) { if (!(e is IOException || e is ObjectDisposedException)) server.Log.WriteLine(e); }
+        }
+
+        void Action(Player p, BinaryReader r)
+        {
+            var a = new Plan { type = r.ReadByte(), ship = r.ReadInt32() };
+            switch (a.type)
+            {
+                case 0: a.x = r.ReadInt32(); a.z = r.ReadInt32(); Add(p, a, "move ship "); break;
+                case 1: a.x = r.ReadInt32(); a.z = r.ReadInt32(); a.weapon = r.ReadByte(); a.module = r.ReadInt32(); Add(p, a, "shot ship "); break;
+                case 2: a.x = r.ReadInt32(); a.z = r.ReadInt32(); a.weapon = r.ReadInt32(); a.module = r.ReadInt32(); Add(p, a, "biochip ship "); break;
+                case 3: Add(p, a, "escape ship "); break;
+                case 4:
+                    Body ship = Bodies.Find(b => b.id == a.ship && b.owner == p);
+                    float[] e = { r.ReadSingle(), r.ReadSingle(), r.ReadSingle() };
+                    if (ship != null) ship.energy = e;
+                    Received.Add("end turn ship " + a.ship + " energy " + string.Join("/", e));
+                    EndTurn(p, new[] { a.ship });
+                    break;
+            }
+        }
+
+        void Add(Player p, Plan a, string what)
+        {
+            if (Bodies.Any(b => b.id == a.ship && b.owner == p)) plans.Add(a);
+            Received.Add(what + a.ship + (a.type >= 3 ? "" : " to (" + a.x + ", " + a.z + ")") + (a.type == 1 ? " weapon " + a.weapon + " module " + a.module
+                : a.type == 2 ? " crew " + a.weapon + " biochip " + a.module : ""));
+        }
+
+        void EndTurn(Player p, IEnumerable<int> ships)
+        {
+            p.ended.UnionWith(ships);
+            if (Players.All(x => x.bot || Bodies.All(b => b.owner != x || x.ended.Contains(b.id))))
+                Play();
+        }
+
+        static int Distance(int x1, int z1, int x2, int z2) => Math.Max(Math.Max(Math.Abs(x1 - x2), Math.Abs(z1 - z2)), Math.Abs(x1 + z1 - x2 - z2));
+
+        // The turn, plainly: escapes count down, moves land on their hex, then every shot hits the body on its hex.
+        void Play()
+        {
+            var results = new List<Action<BinaryWriter>>();
+            var gone = new List<Body>();
+            int iteration = 1;
+            Body Ship(int id) => Bodies.Find(b => b.id == id && !gone.Contains(b));
+            foreach (Plan a in plans.Where(a => a.type >= 3)) Ship(a.ship).evacuate = a.type == 3 ? 3 : 1;
+            foreach (Body b in Bodies.Where(b => b.evacuate >= 0))
+                if (--b.evacuate <= 0)
+                {
+                    gone.Add(b);
+                    results.Add(w => { w.Write(6); w.Write(b.id); w.Write(1); });
+                }
+            foreach (Plan a in plans.Where(a => a.type == 0))
+            {
+                Body b = Ship(a.ship);
+                if (b != null && a.x + a.z / 2 >= 0 && a.x + a.z / 2 < SizeX && a.z >= 0 && a.z < SizeZ && !Bodies.Any(o => o.x == a.x && o.z == a.z)
+                    && Distance(b.x, b.z, a.x, a.z) <= b.Sum(m => m.flight) * b.energy[0] / 100f)
+                { b.x = a.x; b.z = a.z; }
+            }
+            var shots = plans.Where(a => a.type == 1).ToList();
+            foreach (Body bot in Bodies.Where(b => b.owner.bot && b.type == 7))
+                foreach (Module gun in bot.modules.Where(m => m.Working && m.damage > 0))
+                {
+                    Body target = Bodies.Where(b => b.side != bot.side && b.type == 7 && Distance(b.x, b.z, bot.x, bot.z) <= gun.range)
+                        .OrderBy(b => Distance(b.x, b.z, bot.x, bot.z)).FirstOrDefault();
+                    if (target != null) shots.Add(new Plan { ship = bot.id, x = target.x, z = target.z, weapon = gun.index, module = -1 });
+                }
+            foreach (Plan a in shots)
+            {
+                Body from = Ship(a.ship), to = Bodies.Find(b => b.x == a.x && b.z == a.z && !gone.Contains(b));
+                Module gun = from?.modules.Find(m => m.index == a.weapon && m.Working);
+                if (gun == null) continue;
+                int it = 1 + iteration++ % (Iterations - 1);
+                Module hit = to?.modules.Find(m => m.index == a.module && m.Working) ?? to?.modules.Find(m => m.Working);
+                int damage = (int)(gun.damage * from.energy[2] / 100);
+                if (a.module < 0)
+                    results.Add(w => { w.Write(1); w.Write(from.id); w.Write(it); w.Write(a.x); w.Write(a.z); w.Write(a.weapon); w.Write(to?.id ?? -1); });
+                else
+                    results.Add(w => { w.Write(0); w.Write(from.id); w.Write(it); w.Write(to?.id ?? -1); w.Write(a.weapon); w.Write(a.module); w.Write(damage); });
+                if (hit == null) continue;
+                hit.cur = Math.Max(0, hit.cur - damage);
+                bool destroyed = !to.modules.Any(m => m.Working);
+                if (destroyed) gone.Add(to);
+                if (!hit.Working)
+                    results.Add(w => { w.Write(2); w.Write(to.id); w.Write(it); w.Write(from.id); w.Write(to.type); w.Write(!destroyed); });
+            }
+            foreach (Plan a in plans.Where(a => a.type == 2))
+                Ship(a.ship)?.crews.Find(c => c.id == a.weapon)?.chips.Where(c => c[0] == a.module).ToList().ForEach(c => c[1] = 0);
+            plans.Clear();
+            foreach (Player p in Players.Where(p => p.stream != null))
+            {
+                p.ended.Clear();
+                SendShips(p);
+                results.ForEach(r => Send(p, AllIterationsResult, r));
+                Send(p, AllIterationsResult, w => w.Write(5));
+                Send(p, StartTurn, w => w.Write(-1));
+            }
+            Bodies.RemoveAll(gone.Contains);
+            Bodies.ForEach(b => { b.px = b.x; b.pz = b.z; });
+        }
+
+        void SendShips(Player p) => Send(p, Ships, w => { w.Write(Iterations); w.Write(Bodies.Count); WriteBodies(w, p); });
+
+        void WriteBodies(BinaryWriter w, Player to)
+        {
+            foreach (Body b in Bodies)
+            {
+                w.Write(b.type); w.Write(b.id);
+                if (b.type == 8) { w.Write(b.x); w.Write(b.z); WriteModules(w, b); continue; }
+                w.Write(b.owner == to ? to.clientToken : b.owner.hash);
+                w.Write(b.px); w.Write(b.pz); w.Write(b.x); w.Write(b.z);
+                WriteGeneral(w, b.Sum(m => m.hp), b.Sum(m => m.cur), b.Max(m => m.accuracy), b.Sum(m => Math.Max(0, m.energy)), b.Max(m => m.scanner), b.Max(m => m.radar), b.Sum(m => m.flight));
+                w.Write(b.mass); w.Write(b.desc); w.Write(b.mure); w.Write(b.name); w.Write(0); w.Write(0); w.Write(0);
+                WriteModules(w, b);
+                foreach (float e in b.energy) w.Write(e);
+                var scanned = Bodies.Where(o => o.side != b.side && Distance(o.x, o.z, b.x, b.z) <= b.Max(m => m.scanner)).ToList();
+                w.Write(Bodies.Count); Bodies.ForEach(o => w.Write(o.id));
+                w.Write(scanned.Count); scanned.ForEach(o => w.Write(o.id));
+                w.Write(1);
+                w.Write(b.crews.Count);
+                foreach (Crew c in b.crews)
+                {
+                    w.Write(c.id); w.Write(c.type); w.Write(c.chips.Count);
+                    foreach (int[] chip in c.chips) { w.Write(chip[0]); w.Write(chip[1] == 1); w.Write(chip[2]); }
+                    w.Write(false); w.Write(c.module);
+                }
+                w.Write(Math.Max(0, b.evacuate));
+            }
+        }
+
+        static void WriteModules(BinaryWriter w, Body b)
+        {
+            w.Write(b.modules.Count);
+            foreach (Module m in b.modules)
+            {
+                w.Write(m.desc);
+                WriteGeneral(w, m.hp, m.cur, m.accuracy, m.energy, m.scanner, m.radar, m.flight);
+                w.Write(m.index); w.Write(!m.Working); w.Write(m.type); w.Write(m.damage); w.Write(m.overheat); w.Write(m.range); w.Write(m.Working ? 0 : 2);
+            }
+        }
+
+        // GeneralParametersStruct: hp, currentHP, accuracy, energy, currentEnergy, shield, noise, scanner, radar, flight range, extraction, action time
+        static void WriteGeneral(BinaryWriter w, int hp, int cur, int accuracy, int energy, int scanner, int radar, int flight)
+        {
+            foreach (int v in new[] { hp, cur, accuracy, energy, energy, 0, 0, scanner, radar, flight, 0, 0 }) w.Write(v);
+        }
+
+        void Send(Player p, short type, Action<BinaryWriter> body)
+        {
+            var b = new MemoryStream();
+            body(new BinaryWriter(b));
+            var m = new MemoryStream();
+            var w = new BinaryWriter(m);
+            w.Write(type); w.Write(Token); w.Write((int)b.Length); w.Write(b.ToArray());
+            var frame = new MemoryStream();
+            new BinaryWriter(frame).Write((int)m.Length);
+            m.WriteTo(frame);
+            try { p.stream.Write(frame.ToArray()); } catch (Exception) { }
+        }
+    }
+}
