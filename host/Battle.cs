@@ -32,9 +32,8 @@ public static class BattleHost
         Transform canvas = Make("Canvas").transform;
 
         var sounds = Make<SoundsContainer>("SoundsContainer");
-        Put(sounds, "tracks", System.Enum.GetNames(typeof(SoundsContainer.TrackNames)).Select(n => new Track(n, new AudioClip(), n == "shipMoving2")).ToList());
-        var fx = Make<FxContainer>("FxContainer");
-        fx.crewInterferences = new List<Sprite> { new Sprite(), new Sprite(), new Sprite() };
+        Set(sounds, "tracks", System.Enum.GetNames(typeof(SoundsContainer.TrackNames)).Select(n => new Track(n, new AudioClip(), n == "shipMoving2")).ToList());
+        Fill(Make<FxContainer>("FxContainer")).crewInterferences = new List<Sprite> { new Sprite(), new Sprite(), new Sprite() };
         Make<Client>("Client");
         var chat = Fill(Make<ChatManager>("Chat", canvas));
 
@@ -52,25 +51,25 @@ public static class BattleHost
         // the HUD: move (the engines icon), end turn and energy buttons, weapons and crew in their scrolls
         var energy = Make<EnergyDistribution>("EnergyDistribution", Make("EnergyDarker", canvas).transform);
         energy.gameObject.AddComponent<SoundController>();
-        Button move = Label(Wire(Make<Button>("MoveButton", canvas), bm.GetMoveArea), "Move");
-        Put(energy, "enginesImage", move.GetComponent<Image>());
+        Button move = NewButton("MoveButton", canvas, "Move", bm.GetMoveArea);
+        Set(energy, "enginesImage", move.GetComponent<Image>());
         Fill(energy);
         foreach (Slider s in new[] { energy.engineSlider, energy.shieldSlider, energy.weaponSlider }) s.maxValue = 100;
         Shell.OnChange[energy.engineSlider] = energy.SetEngines;
         Shell.OnChange[energy.shieldSlider] = energy.SetShields;
         Shell.OnChange[energy.weaponSlider] = energy.SetWeapons;
         GameObject darker = energy.transform.parent.gameObject;
-        Label(Wire(Make<Button>("CloseEnergy", energy.transform), () => { energy.Close(); darker.SetActive(false); }), "OK");
-        Button endTurn = Label(Wire(Make<Button>("EndTurnButton", canvas), bm.EndTurn), "End turn");
-        Button energyButton = Label(Wire(Make<Button>("EnergyButton", canvas), bm.OpenEnergyDistribution), "Energy");
-        Put(Make<EndTurnButtonScroller>("EndTurnButtonScroller", canvas), "rectTransforms",
+        NewButton("CloseEnergy", energy.transform, "OK", () => { energy.Close(); darker.SetActive(false); });
+        Button endTurn = NewButton("EndTurnButton", canvas, "End turn", bm.EndTurn);
+        Button energyButton = NewButton("EnergyButton", canvas, "Energy", bm.OpenEnergyDistribution);
+        Set(Make<EndTurnButtonScroller>("EndTurnButtonScroller", canvas), "rectTransforms",
             new List<RectTransform> { (RectTransform)move.transform, (RectTransform)endTurn.transform, (RectTransform)energyButton.transform });
-        Label(Wire(Make<Button>("CancelButton", canvas), bm.Cancel), "Cancel");
-        Label(Wire(Make<Button>("SoundButton", canvas), bm.ChangeSoundState), "Sound");
-        Label(Wire(Make<Button>("MusicButton", canvas), bm.ChangeMusicState), "Music");
-        Button evacuation = Label(Wire(Make<Button>("EvacuationButton", canvas), bm.PreEvacuation), "Escape");
+        NewButton("CancelButton", canvas, "Cancel", bm.Cancel);
+        NewButton("SoundButton", canvas, "Sound", bm.ChangeSoundState);
+        NewButton("MusicButton", canvas, "Music", bm.ChangeMusicState);
+        Button evacuation = NewButton("EvacuationButton", canvas, "Escape", bm.PreEvacuation);
         var weapons = Scroll(Make<WeaponScroller>("Weapons", canvas));
-        Put(weapons, "arrows", new[] { Make("ArrowLeft", weapons.transform), Make("ArrowRight", weapons.transform) });
+        Set(weapons, "arrows", new[] { Make("ArrowLeft", weapons.transform), Make("ArrowRight", weapons.transform) });
         var crew = Scroll(Make<CrewScroller>("Crew", canvas));
         var ui = Make<UIScroller>("UIScroller", canvas);
         ui.weaponInfoPanel = (RectTransform)Make("WeaponInfo", canvas).transform;
@@ -82,40 +81,40 @@ public static class BattleHost
         grid.shipInfoController = Make<ShipInfoController>("ShipInfo", grid.transform);
         grid.infoPanelsVariables = new[] { AllyState.our, AllyState.friend, AllyState.enemy }
             .Select(a => new BattleShipGrid.InfoPanelsValiables { allyState = a, topPanel = new Sprite(), downPanel = new Sprite() }).ToList();
-        Label(Wire(Make<Button>("CloseShip", grid.transform), bm.CloseShip), "Close");
+        NewButton("CloseShip", grid.transform, "Close", bm.CloseShip);
         var hex = Make<ModuleHex>("ModuleHex");
         hex.gameObject.AddComponent<Image>();
         hex.btn = hex.gameObject.AddComponent<Button>();
         Fill(hex).hpSlider.fillRect = (RectTransform)Make<Image>("Fill", hex.hpSlider.transform).transform;
         grid.hexPrefab = EngineLoop.MakePrefab(hex);
 
-        Put(bm, "gridCameraZoonSwipe", gridCamera);
-        Put(bm, "uiCameraZoonSwipe", uiCamera);
-        Put(bm, "_hexGrid", hexGrid);
-        Put(bm, "uiEnergyDistribution", energy);
-        Put(bm, "energyDistributionDarker", darker);
-        Put(bm, "evacuationButton", evacuation.GetComponent<Image>());
-        Put(bm, "cancelAllButton", Label(Wire(Make<Button>("CancelAllButton", canvas), bm.CancelAll), "Cancel all").gameObject);
-        Put(bm, "percents", Texts(bm, "Percent", 3));
-        Put(bm, "weaponInfoTexts", Texts(ui.weaponInfoPanel, "WeaponInfo", 3));
-        Put(bm, "crewContent", crew.scrollRect.content);
-        Put(bm, "weaponContainerContent", weapons.scrollRect.content);
-        Put(bm, "objPrefabs", Bodies());
-        Put(bm, "shipButtonPrefab", Prefab<PlayerShipView>("ShipButton"));
-        Put(bm, "weaponContainerPrefab", Prefab<WeaponContainer>("Weapon"));
-        Put(bm, "crewViewPrefab", Prefab<PlayerCrewView>("CrewMember"));
-        Put(bm, "creatableObjectsMaterial", new Material());
+        Set(bm, "gridCameraZoonSwipe", gridCamera);
+        Set(bm, "uiCameraZoonSwipe", uiCamera);
+        Set(bm, "_hexGrid", hexGrid);
+        Set(bm, "uiEnergyDistribution", energy);
+        Set(bm, "energyDistributionDarker", darker);
+        Set(bm, "evacuationButton", evacuation.GetComponent<Image>());
+        Set(bm, "cancelAllButton", NewButton("CancelAllButton", canvas, "Cancel all", bm.CancelAll).gameObject);
+        Set(bm, "percents", Texts(bm, "Percent", 3));
+        Set(bm, "weaponInfoTexts", Texts(ui.weaponInfoPanel, "WeaponInfo", 3));
+        Set(bm, "crewContent", crew.scrollRect.content);
+        Set(bm, "weaponContainerContent", weapons.scrollRect.content);
+        Set(bm, "objPrefabs", Bodies());
+        Set(bm, "shipButtonPrefab", Prefab<PlayerShipView>("ShipButton"));
+        Set(bm, "weaponContainerPrefab", Prefab<WeaponContainer>("Weapon"));
+        Set(bm, "crewViewPrefab", Prefab<PlayerCrewView>("CrewMember"));
+        Set(bm, "creatableObjectsMaterial", new Material());
         bm.biochipViewPrefab = Prefab<BiochipView>("Biochip");
         bm.chat = chat;
         bm.timerSound = Make<SoundController>("TimerSound", bm.transform);
         bm.shipDeploymentSounds2 = Make<SoundController>("DeploymentSound", bm.transform);
         bm.shipModulesGrid = grid;
         Fill(bm);
-        Label(bm, "leaveBattleButton", "Leave");
+        Label(Field<Button>(bm, "leaveBattleButton"), "Leave");
         GameObject end = Field<GameObject>(bm, "endWindow");
         Field<Button>(bm, "confirmButton").transform.parent = Field<Text>(bm, "battleEnd").transform.parent = end.transform;
-        Label(bm, "confirmButton", "Yes");
-        Label(Wire(Make<Button>("No", end.transform), () => end.SetActive(false)), "No");
+        Label(Field<Button>(bm, "confirmButton"), "Yes");
+        NewButton("No", end.transform, "No", () => end.SetActive(false));
         Field<Text>(bm, "tips").transform.parent = Field<GameObject>(bm, "downloadWindow").transform;
         foreach (GameObject hidden in new[] { end, Field<GameObject>(bm, "battleResultPanel"), darker, grid.gameObject }) hidden.SetActive(false);
     }
@@ -124,8 +123,8 @@ public static class BattleHost
     {
         var rect = Make<ScrollRect>("ScrollRect", scroller.transform);
         rect.content = (RectTransform)Make("Content", rect.transform).transform;
-        Put(scroller, "scrollRect", rect);
-        Put(scroller, "scrollbar", Make<Scrollbar>("Scrollbar", scroller.transform));
+        Set(scroller, "scrollRect", rect);
+        Set(scroller, "scrollbar", Make<Scrollbar>("Scrollbar", scroller.transform));
         return scroller;
     }
 
@@ -141,7 +140,7 @@ public static class BattleHost
             build?.Invoke(body);
             list.Add(new PrefabsStruct { type = type, obj = EngineLoop.MakePrefab(Fill(body)) });
         }
-        Add<Ship>(ECreatableObjects.ship, s => Put(s, "_illumination", Make<MeshRenderer>("Illumination", s.transform).gameObject.AddComponent<ParticleSystem>()));
+        Add<Ship>(ECreatableObjects.ship, s => Set(s, "_illumination", Make<MeshRenderer>("Illumination", s.transform).gameObject.AddComponent<ParticleSystem>()));
         Add<Assets.Battlefield.Scripts.Bodies.SentObjects.Station>(ECreatableObjects.station);
         Add<Asteroid>(ECreatableObjects.asteroid, a => a.sprites = a.maps = new List<Texture> { new Texture(), new Texture(), new Texture() });
         Add<Mine>(ECreatableObjects.mine, m => m.gameObject.AddComponent<ParticleSystem>());
@@ -168,21 +167,7 @@ public static class BattleHost
     static List<Text> Texts(Component parent, string name, int count) =>
         Enumerable.Range(0, count).Select(i => Make<Text>(name + i, parent.transform)).ToList();
 
-    static Button Label(Button b, string text)
-    {
-        b.GetComponentInChildren<Text>().text = text;
-        return b;
-    }
-
-    static void Label(Component script, string field, string text) => Label(Field<Button>(script, field), text);
-
     static T Field<T>(object script, string name) => (T)script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(script);
-
-    static void Put(object script, string name, object value)
-    {
-        for (System.Type t = script.GetType(); t != null; t = t.BaseType)
-            t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)?.SetValue(script, value);
-    }
 
     /// <summary>"tap X Z": a finger on the hex cell of those coordinates, through the grid camera.</summary>
     public static string Tap(string arg)

@@ -102,7 +102,7 @@ public static partial class Scenes
 
     static void Preloader()
     {
-        Fill(Make("DontDestroy").AddComponent<DontDestroy>());
+        Diagnostics(Fill(Make("DontDestroy").AddComponent<DontDestroy>()).transform);
         var preloader = Fill(Make("Canvas").AddComponent<global::Preloader>());
         Wire(preloader.confirmButton, preloader.ComfirmAgreement);
         preloader.confirmButton.transform.parent = preloader.agreementWindow.transform;

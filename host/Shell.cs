@@ -28,6 +28,8 @@ public static class Shell
             case "until": return Until(arg, 30f) ? "ok" : "not shown: " + arg;
             case "tap": return BattleHost.Tap(arg);
             case "grid": return BattleHost.Grid();
+            case "hex": return Scenes.HexLine(arg);
+            case "drag": return Scenes.DragLine(arg);
             case "gone": return Until(arg, 30f, false) ? "ok" : "still shown: " + arg;
             default: return "unknown command: " + parts[0];
         }

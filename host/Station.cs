@@ -21,19 +21,14 @@ public static partial class Scenes
         Make<ZalteNix.SpaceStationMVC.UIManager>("UIManager", c);
         Fill(Make<ContainerGenerator>("ContainerGenerator", c));
         Fill(Make<CyberneticManager>("CyberneticManager", c));
-        Fill(Make<DailyDonusManager>("DailyBonus", c)).dailyWindow.SetActive(false);
-        var mail = Fill(Make<MailManager>("Mail", c));
-        mail.unReadCount.text = "0";
         Windows(c);
         Loading(c);
-        Grid();
         Fill(StationCanvas.AddComponent<ChatManager>());
-        Set(Manager, "solarRotator", Fill(Make<SystemRotator>("space", c)));
         Settings(c);
         StationBuildings(c);
         StationShips(c);
-        StationSpace(c);
         StationBattle(c);
+        StationSpace(c);
         StationTutorial(c);
         StationMeta(c);
         StationExtras(c);
@@ -90,23 +85,6 @@ public static partial class Scenes
         NewButton("closeWarning", w.warning.transform, "OK", () => w.warning.gameObject.SetActive(false));
         w.confirmWindow.SetActive(false);
         w.warning.gameObject.SetActive(false);
-    }
-
-    /// <summary>The station panel with its hex grid, plain: the cells of the station's buildings (issue 4 finishes it).</summary>
-    static void Grid()
-    {
-        var grid = Make<GridBuilder>("grid", Manager.stationPanel.transform);
-        var hex = Fill(Set(Make<HexHolder>("hex"), "isConst", true));
-        hex.gameObject.AddComponent<Image>();
-        Set(grid, "gexPrefab", EngineLoop.MakePrefab(hex));
-        Set(grid, "engineerPrefab", EngineLoop.MakePrefab(Make<EngineerWeekdays>("engineer")));
-        Set(grid, "stationPanel", Manager.stationPanel);
-        var opener = Make<ModulePanelOpener>("windowModule", Manager.stationPanel.transform);
-        foreach (var (field, n) in new[] { ("moduleButtons", 4), ("crewButtons", 2), ("bigButtons", 4) })
-            Set(opener, field, Enumerable.Range(0, n).Select(i => Make<Button>(field, opener.transform)).ToArray());
-        Manager.stationGrid = Fill(grid);
-        Manager.windowModule = grid.panelOpener = opener;
-        Manager.stationPanel.SetActive(false);
     }
 
     /// <summary>The settings window: sound and music, language, bind account, log in and out, password recovery.</summary>

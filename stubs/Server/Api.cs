@@ -72,7 +72,7 @@ namespace StandIn
             return new JObject { ["status"] = "error", ["errortext"] = text };
         }
 
-        private static JToken Data(Server s, string file)
+        public static JToken Data(Server s, string file)
         {
             return State.Parse(File.ReadAllText(Path.Combine(s.Dir, "data", file)));
         }

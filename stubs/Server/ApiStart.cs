@@ -9,10 +9,6 @@ namespace StandIn
         public static void Register(Server s)
         {
             var h = s.Handlers;
-            h["/api/item/check"] = r => Api.Ok();
-            h["/api/sectors/get"] = r => Api.Ok(new JObject { ["sectors"] = new JArray() });
-            h["/angles/get"] = r => new JObject();
-            h["/api/mail/inbox"] = r => Api.Ok(new JObject { ["messages"] = new JArray() });
             h["/api/fetchos"] = r =>
             {
                 var p = s.State.Player(r);

@@ -173,7 +173,7 @@ namespace StandIn
                             player.stream = c.GetStream();
                             // a client without a token of its own (PvE) knows its ships by the empty token
                             player.clientToken = token == player.hash ? token : "";
-                            Received.Add("Connected");
+                            Got("Connected");
                             Send(player, StartGameInfo, w =>
                             {
                                 w.Write(SizeX); w.Write(SizeZ); w.Write(TurnTime);
@@ -190,7 +190,7 @@ namespace StandIn
                         else if (type == ActionRecieved) Action(player, new BinaryReader(new MemoryStream(body)));
                         else if (type == EndActionsPhase) EndTurn(player, Bodies.Where(x => x.owner == player).Select(x => x.id));
                         else if (type == LeaveTheBattle) Add(player, new Plan { ship = BitConverter.ToInt32(body, 0), type = 5 }, "leave ship ");
-                        else Received.Add(type == 11114 ? "Recieved" : "message " + type);
+                        else Got(type == 11114 ? "Recieved" : "message " + type);
                     }
                 }
             }
@@ -210,7 +210,7 @@ namespace StandIn
                     Body ship = Bodies.Find(b => b.id == a.ship && b.owner == p);
                     float[] e = { r.ReadSingle(), r.ReadSingle(), r.ReadSingle() };
                     if (ship != null) ship.energy = e;
-                    Received.Add("end turn ship " + a.ship + " energy " + string.Join("/", e));
+                    Got("end turn ship " + a.ship + " energy " + string.Join("/", e.Select(f => f.ToString(System.Globalization.CultureInfo.InvariantCulture))));
                     EndTurn(p, new[] { a.ship });
                     break;
             }
@@ -219,8 +219,14 @@ namespace StandIn
         void Add(Player p, Plan a, string what)
         {
             if (Bodies.Any(b => b.id == a.ship && b.owner == p)) plans.Add(a);
-            Received.Add(what + a.ship + (a.type >= 3 ? "" : " to (" + a.x + ", " + a.z + ")") + (a.type == 1 ? " weapon " + a.weapon + " module " + a.module
+            Got(what + a.ship + (a.type >= 3 ? "" : " to (" + a.x + ", " + a.z + ")") + (a.type == 1 ? " weapon " + a.weapon + " module " + a.module
                 : a.type == 2 ? " crew " + a.weapon + " biochip " + a.module : ""));
+        }
+
+        void Got(string line)
+        {
+            Received.Add(line);
+            server.Log.WriteLine("battle " + Port + ": " + line);
         }
 
         void EndTurn(Player p, IEnumerable<int> ships)

@@ -72,9 +72,14 @@ namespace StandIn
                     Log.WriteLine(e);
                     ctx.Response.StatusCode = 500;
                 }
-                ctx.Response.ContentType = "application/json";
-                ctx.Response.OutputStream.Write(answer, 0, answer.Length);
-                ctx.Response.Close();
+                try
+                {
+                    ctx.Response.ContentType = "application/json";
+                    ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                    ctx.Response.Close();
+                }
+                catch (ObjectDisposedException) { return; } // stopped meanwhile
+                catch (HttpListenerException) { }
             }
         }
     }

@@ -11,12 +11,14 @@ namespace StandIn
     public class State
     {
         public readonly JArray Players;
+        public readonly JArray Sectors;
         private readonly string _seed;
 
         public State(string seedPath)
         {
             _seed = File.ReadAllText(seedPath);
             Players = (JArray)Parse(_seed)["players"];
+            Sectors = (JArray)Parse(_seed)["sectors"];
         }
 
         public static JToken Parse(string json)

@@ -215,6 +215,7 @@ public class ShipsOnSector : MonoBehaviour
             plate armor;
             for (int i = 0; i < ships.Count; i++)
             {
+                shipObj = null;
                 if (!shipList.Contains(shipList.Find(shipId => shipId.id == ships[i]["id"].AsInt && !shipId.isEmpty)))
                 {
                     if (ships[i]["ship_corp_id"].AsInt == 0)

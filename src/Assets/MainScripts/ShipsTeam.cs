@@ -40,7 +40,7 @@ public class ShipsTeam : AutoSingletonBehaviour<ShipsTeam>
             team.transform.SetAsFirstSibling();
             team.GetComponent<Team>().AddTeam(ships);
             teams.Add(team.GetComponent<Team>());
-            team.GetComponent<Team>().id = teams.Count;
+            team.GetComponent<Team>().id = teams.Count > 1 ? teams[teams.Count - 2].id + 1 : 1;
 
             teamShips newTeam = new teamShips();
             newTeam.id = team.GetComponent<Team>().id;

@@ -157,7 +157,7 @@ namespace stationGrid {
 
 		public void Initialize(ModuleContainer container, bool top, bool hangare, bool ship, bool empty, bool plate) {
 			_container = container;
-			if (container.info.type == DBType.station) {
+			if (container.info.type == DBType.buildings) {
 				_container.station_req_lvl = StationManager.objects.Find(obj => obj.id == _container.id && obj.type == _container.info.type).station_req;
 			}
 			else {
@@ -191,7 +191,7 @@ namespace stationGrid {
 					darker.gameObject.SetActive(false);
 			} catch {
 			}
-			if(_container.info.type == DBType.station) {
+			if(_container.info.type == DBType.buildings) {
 				button.onClick.AddListener(() => {
 					AutoSingletonBehaviour<StationManager>.Current.windowModule.shopButtonObj.SetObj(gameObject);
 				});
@@ -244,7 +244,7 @@ namespace stationGrid {
 				}
 				if(textPrice != null) {
 					textPrice.SetActive(true);
-					if(_container.info.type != DBType.station) {
+					if(_container.info.type != DBType.buildings) {
 						textPrice.GetComponent<Text>().text = "" + _container.GetCurrentPrice_Credits();
 						if(_container.GetCurrentPrice_Credits() > Globals.resources[(int)Globals.General.credits]) {
 							textPrice.GetComponent<Text>().color = Color.red;

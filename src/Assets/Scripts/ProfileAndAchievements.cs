@@ -47,13 +47,12 @@ public class ProfileAndAchievements : MonoBehaviour {
 
 		string json = JsonParcer.JsonParcer.ToJson(request);
 
+		WindowController.instance.OpenWindowWithAnimation(window);
 		yield return ResponseRequestClass.SendResponce(StationManager.POST_GET_STATISTIC, json);
 		ParceStatistic();
 
 		yield return ResponseRequestClass.SendResponce(StationManager.POST_GET_TOP, json);
 		ParceTop();
-
-		WindowController.instance.OpenWindowWithAnimation(window);
 	}
 
 	private void ParceTop(){
@@ -80,7 +79,7 @@ public class ProfileAndAchievements : MonoBehaviour {
 			rankText.text = user["rank"];
 
 			if(user["raiting"].AsInt != 0)
-				rankInd.value = 1 / (DontDestroy.GetRankById(true, user["rank"].AsInt).req / user["raiting"].AsInt);
+				rankInd.value = 1 / ((float)DontDestroy.GetRankById(true, user["rank"].AsInt).req / user["raiting"].AsInt);
 			else
 				rankInd.value = 0;
 
@@ -92,7 +91,7 @@ public class ProfileAndAchievements : MonoBehaviour {
 			levelText.text = user["level_id"];
 
 			if(user["exp"].AsInt != 0)
-				levelInd.value = 1 / (DontDestroy.GetRankById(false, user["level_id"].AsInt).req / user["exp"].AsInt);
+				levelInd.value = 1 / ((float)DontDestroy.GetRankById(false, user["level_id"].AsInt).req / user["exp"].AsInt);
 			else
 				levelInd.value = 0;
 			levelInd.gameObject.GetComponentInChildren<Text>().text = user["exp"] + "/" + DontDestroy.GetRankById(false, user["level_id"].AsInt).req;
@@ -150,6 +149,7 @@ public class ProfileAndAchievements : MonoBehaviour {
 	/// Загружает ачивки, для того, чтобы их отобразить в экране Profile and achievements.
 	/// </summary>
 	public static IEnumerator LoadAchieves(){
+		achieves.Clear();
 		#region Localization creation
 
 		List<Achievement.AchieveLoc> localization = new List<Achievement.AchieveLoc>();

@@ -34,7 +34,7 @@ public class TimeChecker : MonoBehaviour {
         }
         _answerTime = DateTime.UtcNow;
         Debug.Log(www.text);
-        float ping_delta = (float)(_requestTime - _answerTime).TotalSeconds - 1f;
+        float ping_delta = (float)(_answerTime - _requestTime).TotalSeconds - 1f;
         node = JSON.Parse(www.text);
         var actual_time = DateTime.Parse(node["time"].Value).AddSeconds(ping_delta);
         _time_delta = Mathf.Ceil((float)(actual_time - _answerTime).TotalSeconds);

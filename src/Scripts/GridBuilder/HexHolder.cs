@@ -336,6 +336,7 @@ namespace stationGrid
                         }
                         else if (_hex.wType == GridBuilder.WindowType.CorporationOffice)
                         {
+                            buttons[2].gameObject.SetActive(true);
                             buttons[2].button.onClick.AddListener(() =>
                             {
                                 CorporationManager.instance.OpenCorp();
@@ -448,6 +449,7 @@ namespace stationGrid
                         {
                             GridBuilder.Current.FastBuild();
                         });
+                        buttons[0].gameObject.SetActive(true);
                         buttons[0].GetComponentInChildren<Button>().onClick.RemoveAllListeners();
                         buttons[0].GetComponentInChildren<Button>().onClick.AddListener(() =>
                         {

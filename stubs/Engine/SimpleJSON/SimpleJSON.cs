@@ -70,7 +70,8 @@ namespace SimpleJSON
         public virtual IEnumerator GetEnumerator() { yield break; }
 
         public static implicit operator JSONNode(string s) { return s == null ? (JSONNode)new JSONNull() : new JSONData(s, true); }
-        public static implicit operator string(JSONNode d) { return d == null ? null : d.Value; }
+        // a JSON null reads as "null" (the game compares it so); a missing key reads as null
+        public static implicit operator string(JSONNode d) { return d is null || d is JSONLazyCreator ? null : d.Value; }
 
         static bool IsNull(object o) { return o == null || o is JSONNull || o is JSONLazyCreator; }
         public static bool operator ==(JSONNode a, object b) { return ReferenceEquals(a, b) || (IsNull(a) ? IsNull(b) : a.Equals(b)); }

@@ -39,6 +39,9 @@ namespace UnityEngine
         /// <summary>Gives an Animator the state machine behaviours its controller would hold (they get OnStateExit when a trigger fires).</summary>
         public static void AddStateMachineBehaviour(Animator animator, StateMachineBehaviour behaviour) => animator.stateBehaviours.Add(behaviour);
 
+        /// <summary>Adds a listener as the scene's persistent one: called first, kept by RemoveAllListeners.</summary>
+        public static void AddPersistentListener(UnityEvent e, UnityAction call) => e.listeners.Insert(e.persistent++, call);
+
         /// <summary>Runs one frame: scene activation, Start, Update, coroutines, end-of-frame coroutines, deferred destroys.</summary>
         public static void Frame(float deltaTime)
         {
@@ -83,6 +86,7 @@ namespace UnityEngine
             Time.time = 0;
             Time.timeScale = 1;
             Application.quitting = false;
+            Application.ClearLogHandlers();
         }
 
         // ---- lifecycle ----

@@ -162,7 +162,8 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(routine);
+        // As in Unity, only a coroutine this behaviour started is stopped.
+        public void StopCoroutine(Coroutine routine) { if (routine?.owner == (object)this) EngineLoop.StopCoroutine(routine); }
         public void StopAllCoroutines() => EngineLoop.StopAllCoroutines(this);
     }
 

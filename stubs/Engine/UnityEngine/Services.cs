@@ -82,6 +82,7 @@ namespace UnityEngine
         }
 
         internal static void Raise(string message, string stackTrace, LogType type) => logMessageReceived?.Invoke(message, stackTrace, type);
+        internal static void ClearLogHandlers() => logMessageReceived = null;
     }
 
     public interface ILogger

@@ -11,8 +11,9 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal List<Delegate> listeners = new List<Delegate>();
+        internal int persistent; // the first listeners are the scene's own: RemoveAllListeners keeps them, as in Unity
 
-        public void RemoveAllListeners() => listeners.Clear();
+        public void RemoveAllListeners() => listeners.RemoveRange(persistent, listeners.Count - persistent);
 
         // For Instantiate: a fresh event whose listeners on objects inside the copy point to the copies.
         internal UnityEventBase CloneFor(IDictionary<object, object> map)

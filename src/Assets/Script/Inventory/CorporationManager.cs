@@ -49,7 +49,7 @@ public class CorporationManager : MonoBehaviour
             Destroy(slot.gameObject);
         foreach (DBType type in new[] { DBType.modules, DBType.corps, DBType.steelplates })
         {
-            JSONNode items = inventory[type.ToString()];
+            JSONNode items = inventory[type == DBType.corps ? "corp" : type.ToString()];
             for (int i = 0; i < items.Count; i++)
                 Instantiate(slotPrefab, list, false).Init(items[i]["id"].AsInt, items[i]["current_hp"].AsInt, items[i]["amount"].AsInt, type, this, isCorporate);
         }

@@ -438,11 +438,11 @@ public class DBParser
         obj.fire_range = _dbJson[type.ToString()][id]["fire_range"].AsInt;
         obj.action_time = _dbJson[type.ToString()][id]["action_time"].AsInt;
         obj.req_level = _dbJson[type.ToString()][id]["req_lvl"].AsInt;
-        obj.wType = GridBuilder.WindowType.Shield;
+        obj.wType = GridBuilder.WindowType.Workroom;
 
         if (obj.fire_range > 0)
         {
-            obj.wType = GridBuilder.WindowType.Turret;
+            obj.wType = GridBuilder.WindowType.Arsenal;
         }
 
         obj.price_credits = _dbJson[type.ToString()][id]["price"]["credits"].AsInt;

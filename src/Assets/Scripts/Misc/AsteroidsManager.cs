@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using Assets.Battlefield.Scripts.Fx;
+using JsonParcer;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,6 +13,7 @@ public class AsteroidsManager : MonoBehaviour
     public GameObject asteroidPrefab;
     public Transform asteroidParent;
     public Text timer;
+    public Digger digger;
 
     private GameObject _asteroid;
 
@@ -18,7 +22,7 @@ public class AsteroidsManager : MonoBehaviour
         instance = this;
     }
 
-    // time: when the digging of the asteroid ends ("null" while nobody digs)
+    // time: when the digging of the asteroid ends ("null" while nobody digs); a click on the asteroid sends the digger
     public void SpawnAsteroid(int size, string startTime, string time)
     {
         if (_asteroid != null)
@@ -26,20 +30,40 @@ public class AsteroidsManager : MonoBehaviour
         StopAllCoroutines();
         _asteroid = Instantiate(asteroidPrefab, asteroidParent, false);
         _asteroid.transform.localScale = Vector3.one * size;
+        _asteroid.GetComponent<Button>().onClick.AddListener(() => StartCoroutine(Send(StationManager.POST_SEND_DIGGER)));
         timer.text = string.Empty;
         if (!string.IsNullOrEmpty(time) && time != "null")
-            StartCoroutine(Timer(DateTime.Parse(time)));
+            StartCoroutine(Dig(size, DateTime.Parse(time)));
     }
 
-    private IEnumerator Timer(DateTime end)
+    // the drone digs the asteroid until the end time, then the server tells how the asteroid stands
+    private IEnumerator Dig(int size, DateTime end)
     {
-        float left = StationManager.NowDateToFloat(end);
-        while (left > 0)
+        Asteroid asteroid = _asteroid.GetComponent<Asteroid>();
+        asteroid.isBusy = true;
+        if (!digger.busy)
+            digger.Work(size, asteroid);
+        for (float left; (left = StationManager.NowDateToFloat(end)) > 0;)
         {
             timer.text = StationManager.FormatFloatToTime(left);
             yield return new WaitForSeconds(1f);
-            left -= 1;
         }
         timer.text = string.Empty;
+        asteroid.isBusy = false;
+        yield return StartCoroutine(Send(StationManager.POST_CHECK_ASTEROID));
+    }
+
+    private IEnumerator Send(string url)
+    {
+        var request = new Dictionary<string, string>();
+        request.Add("token", Tokenizer.GetMd5Hash());
+        yield return StartCoroutine(ResponseRequestClass.SendResponce(url, request.ToJson()));
+        if (ResponseRequestClass.request.Contains("error"))
+            yield break;
+        if (ResponseRequestClass.asteroid.Count > 0)
+            SpawnAsteroid(ResponseRequestClass.asteroid["size"].AsInt, ResponseRequestClass.asteroid["start_time"].Value,
+                ResponseRequestClass.asteroid["time"].Value);
+        else
+            Destroy(_asteroid);
     }
 }

@@ -1036,7 +1036,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
         if (ResponseRequestClass.user["raiting"].AsInt != 0)
         {
             rankSlider.value = (float) (1 /
-                                        (DontDestroy.GetRankById(true, ResponseRequestClass.user["rank"].AsInt).req /
+                                        ((float)DontDestroy.GetRankById(true, ResponseRequestClass.user["rank"].AsInt).req /
                                          ResponseRequestClass.user["raiting"].AsInt));
         }
         else

@@ -5,7 +5,7 @@ using stationGrid;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Assembly timer of a ship in the hangar list.
+// Assembly timer of a ship in the hangar list; its info button opens the ship view (ShipInfo) while it runs.
 public class GetInfo : MonoBehaviour
 {
     public Button getHard;
@@ -41,6 +41,7 @@ public class GetInfo : MonoBehaviour
         getHard.onClick.RemoveAllListeners();
         getHard.onClick.AddListener(Confirm);
         getHard.gameObject.SetActive(true);
+        holder.Assembly(false);
         while (nowTime > 0)
         {
             holder.time.text = StationManager.FormatFloatToTime(nowTime);
@@ -49,6 +50,7 @@ public class GetInfo : MonoBehaviour
         }
         holder.time.text = string.Empty;
         getHard.gameObject.SetActive(false);
+        holder.InnactiveButton();
         GetActive = true;
         GetShipColor = Color.white;
         GetComponent<DragAndDropModule>().enabled = true;

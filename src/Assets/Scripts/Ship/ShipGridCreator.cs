@@ -579,7 +579,7 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
     {
         AssemblyShipRequest request = new AssemblyShipRequest();
         request.modules = new List<ModuleInShip>();
-        request.hangar = GridBuilder.Current.CurrentSelectedHex.GetGex.id.ToString();
+        request.hangar = ResponseRequestClass.buildings.Find(bld => bld.type == GridBuilder.WindowType.Hangare).id.ToString();
         request.name = name;
         request.corp = ContainerGenerator.Current.GetAllModules().Find(corpId => corpId.info.desc_id == nowShip.descID && corpId.info.type == DBType.corps).id.ToString();
         if (platePanelPrefab.GetContainer != null)

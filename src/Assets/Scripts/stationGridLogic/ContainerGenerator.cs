@@ -1051,8 +1051,8 @@ namespace stationGrid
 
         public void ShowContainer(GridBuilder.WindowType soFarType)
         {
-            if (soFarType >= GridBuilder.WindowType.shopDefendStation &&
-                soFarType <= GridBuilder.WindowType.shopStationProgress)
+            if (soFarType >= GridBuilder.WindowType.shopStationProgress &&
+                soFarType <= GridBuilder.WindowType.shopDefendStation)
             {
                 for (var i = 0; i < shopContent.transform.childCount; i++)
                 {
@@ -1130,8 +1130,8 @@ namespace stationGrid
         {
             if (c.info.desc_id != 1 && c.needParentLevel > 0)
             {
-                if (c.parentType >= GridBuilder.WindowType.shopDefendStation &&
-                    c.parentType <= GridBuilder.WindowType.shopStationProgress)
+                if (c.parentType >= GridBuilder.WindowType.shopStationProgress &&
+                    c.parentType <= GridBuilder.WindowType.shopDefendStation)
                 {
                     var num = Instantiate(shopContainer, shopContent.transform, false);
                     num.GetComponent<ModuleContainerHolder>()
@@ -1216,7 +1216,6 @@ namespace stationGrid
 
         public void AddContainerInHangare(ModuleContainer c)
         {
-            if (c.parentType >= GridBuilder.WindowType.Arsenal && c.parentType <= GridBuilder.WindowType.Workroom) return;
 
 
             if (c.parentType == GridBuilder.WindowType.Shipyard)

@@ -113,9 +113,9 @@ namespace MedCenter
                     {
                         DB perk = StationManager.objects.Find(prk => prk.type == DBType.perks && prk.id == perkArray[k].AsInt);
                         if (perk.curable)
-                            perks.Add(perk.id);
+                            perks.Add(perk.desc_id);
                         else
-                            incurs.Add(perk.id);
+                            incurs.Add(perk.desc_id);
                     }
                 }
 
@@ -521,7 +521,7 @@ namespace MedCenter
                 JSONArray answer = ResponseRequestClass.deadCrew.AsArray;
                 string hard = ResponseRequestClass.deadCrew[i][ResponseRequestClass.deadCrew[i].Count - 1].ToString();
 
-                dead_crews[i].Init(answer, hard, i);
+                dead_crews[i].Init(answer[i]["crew"].AsArray, hard, i);
                 yield return null;
             }
         }

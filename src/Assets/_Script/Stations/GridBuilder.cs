@@ -678,8 +678,6 @@ namespace stationGrid
                     }
                     int price = currentSelectedHex.GetPrice;
                     Debug.Log(price);
-                    Globals.resources[0] -= price;
-                    Globals.resources[4]--;
                     currentSelectedHex.engineer = GetFreeEngineer();
                     currentSelectedHex.BuildStart(true);
                 }

@@ -142,9 +142,10 @@ public class BattleSceneChange : MonoBehaviour
 
     private void ActivateSectors()
     {
+        for (int i = 0; i < infos.Length; i++)
+            infos[i].Init();
         foreach (StartInfo info in infos)
         {
-            info.Init();
             info.button.onClick.AddListener(
             () =>
             {

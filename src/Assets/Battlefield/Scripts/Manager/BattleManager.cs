@@ -640,7 +640,7 @@ namespace Assets.Battlefield.Scripts.Manager {
                 state = GameState.waiting;
 
                 try {
-                    StopCoroutine(PhaseManager.Current.timer);
+                    PhaseManager.Current.StopCoroutine(PhaseManager.Current.timer);
                 }
                 catch(Exception) {
                 }
@@ -736,6 +736,7 @@ namespace Assets.Battlefield.Scripts.Manager {
             if (state < GameState.actions && !activeShip.isDeactivated) {
                 endWindow.SetActive(true);
                 battleEnd.text = DontDestroy.GetLoc(224);
+                confirmButton.onClick.RemoveAllListeners();
                 confirmButton.onClick.AddListener(() => ExitShip());
                 confirmButton.onClick.AddListener(() => endWindow.SetActive(false));
             } else {
@@ -751,6 +752,7 @@ namespace Assets.Battlefield.Scripts.Manager {
             {                
                 endWindow.SetActive(true);
                 battleEnd.text = DontDestroy.GetLoc(344);
+                confirmButton.onClick.RemoveAllListeners();
                 confirmButton.onClick.AddListener(() => CreateAndSaveEvacutaionAction(activeShip.id));
                 confirmButton.onClick.AddListener(() => endWindow.SetActive(false));
             }
@@ -764,6 +766,7 @@ namespace Assets.Battlefield.Scripts.Manager {
         {
             endWindow.SetActive(true);
             battleEnd.text = DontDestroy.GetLoc(515);
+            confirmButton.onClick.RemoveAllListeners();
             confirmButton.onClick.AddListener(() => LoadMetaScene());
             confirmButton.onClick.AddListener(() => endWindow.SetActive(false));
         }

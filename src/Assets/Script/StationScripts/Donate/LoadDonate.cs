@@ -30,6 +30,8 @@ public class LoadDonate : MonoBehaviour
             DonateItem item = Instantiate(itemPrefab, content, false);
             item.Init(node[i]["title"], Resources.Load<Sprite>("Donate/" + node[i]["id"].AsInt), node[i]["price"].AsInt,
                 (DonateType)Enum.Parse(typeof(DonateType), node[i]["type"]), node[i]["id"].AsInt, node[i]["value"].AsInt, node[i]["effects"]);
+            // the second engineer is offered once the first is bought
+            item.item.SetActive(!(item.id == 33 && items.Exists(x => x.id == 32)));
             items.Add(item);
         }
     }

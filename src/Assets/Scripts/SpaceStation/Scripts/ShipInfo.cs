@@ -30,6 +30,7 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
 
     public void Close()
     {
+        StopAllCoroutines();
         GridStateInfo.SetPreviousState();
         openShipHangare = new ShipGridCreator.ship();
         openShipSector = new ShipsOnSector.ship();

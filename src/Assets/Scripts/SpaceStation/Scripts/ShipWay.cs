@@ -153,7 +153,7 @@ public class ShipWay : MonoBehaviour
     private IEnumerator GetShipTravel()
     {
         Debug.Log("TRAVEL!!!");
-        if (!startTimer)
+        if (!startTimer || travelDone)
         {
             Dictionary<string, string> request = new Dictionary<string, string>();
             request.Add("token", Tokenizer.GetMd5Hash());

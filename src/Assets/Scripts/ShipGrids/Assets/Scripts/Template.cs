@@ -8,7 +8,7 @@ public class Template : MonoBehaviour {
 	public int id;
 
 	public void DeleteTemplate(){
-		StartCoroutine(ShipGridCreator.Current.DeleteTemplate(id));
+		ShipGridCreator.Current.StartCoroutine(ShipGridCreator.Current.DeleteTemplate(id));
 		Destroy(gameObject);
 	}
 

@@ -54,11 +54,11 @@ public class Mail : MonoBehaviour {
 
     public void Open()
     {
-        bg.color = new Color(255, 255, 255, 100);
         foreach(var v in MailManager.Current.mailList)
         {
             v.bg.color = new Color(255, 255, 255, 255);
         }
+        bg.color = new Color(255, 255, 255, 100);
         if(!isRead)
         {
             StartCoroutine(IsRead());
@@ -80,6 +80,7 @@ public class Mail : MonoBehaviour {
         {
             isRead = true;
             letterIcon.color = readColor;
+            MailManager.Current.unReadCount.text = (int.Parse(MailManager.Current.unReadCount.text) - 1).ToString();
             MailManager.Current.OpenMessage(message);
         }
     }

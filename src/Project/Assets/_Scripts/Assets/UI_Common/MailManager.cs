@@ -114,7 +114,6 @@ public class MailManager : AutoSingletonBehaviour<MailManager> {
         empty.SetActive(false);
         letter.SetActive(true);
         letter.GetComponentInChildren<Text>().text = message;
-        unReadCount.text = (int.Parse(unReadCount.text)-1).ToString();
         CheckUnreadMessages();
     }
 

@@ -63,7 +63,7 @@ namespace Assets.Battlefield
 
             if (ship.allyState == AllyState.our)
             {
-                if (shipID == id)
+                if (shipID == BattleManager.Current.activeShip.id)
                 {
                     GetComponent<Image>().color = Color.white;
                 }

@@ -1,0 +1,167 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using stationGrid;
+using Xunit;
+
+// J4–J7: the station view, its buildings, production and shop, as a player runs them through the host.
+public class BuildingsTests
+{
+    static JObject Station => (JObject)Game.Server.State.Find("user.name", "Builder")["station"];
+
+    // registers, waits for the station and opens its grid
+    static void Enter()
+    {
+        ContainerGenerator.Current?.GetAllModules().Clear();
+        Player.Agree();
+        Shell.Run("type nameField Builder");
+        Assert.True(Shell.Until("OK (disabled)", 10, false));
+        Shell.Run("click regConfButton");
+        Assert.True(Shell.Until("Bind account to your e-mail", 60));
+        Assert.True(Shell.Until("tipField", 60, false));
+        Shell.Run("click closeWarning");
+        Shell.Run("click openStation");
+    }
+
+    static string Click(params string[] keys)
+    {
+        foreach (string key in keys)
+            Assert.Equal("ok", Shell.Run("click " + key));
+        Game.Frames(2);
+        return Shell.Show();
+    }
+
+    [Fact]
+    public void StationShowsItsResourcesAndItsBuildingsOnTheirHexes()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            string cells = Shell.Run("hex");
+            Assert.Contains("0: Command center lvl 1", cells);
+            Assert.Contains("1: Solar battery lvl 1", cells);
+            Assert.Contains("2: Arsenal lvl 1", cells);
+            Assert.Contains("4: empty", cells);
+            Assert.Contains("[text] credits: 1500", Shell.Show());
+            Shell.Run("hex 2");
+            Assert.Contains("[text] hexName: Arsenal (Lvl. 1)", Click("info"));
+            Assert.Contains("[text] buildDescription: Produces weapons.", Shell.Show());
+        });
+    }
+
+    [Fact]
+    public void BuyingABuildingDebitsItsPriceShowsItsTimerAndABoostFinishesIt()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 4");
+            string shop = Click("build", "shopResources", "Solar battery");
+            Assert.Contains("[button] buy: 300", shop);
+            string shown = Click("buy", "placeBuilding");
+            Assert.Contains("[text] credits: 1200", shown);
+            Assert.Contains("[text] engineers: 1/2", shown);
+            Assert.Equal(4, (int)Station["on_build"].Single()["hex"]);
+            Shell.Run("click openStation");
+            Shell.Run("hex 4");
+            Game.Frames(2);
+            Assert.Matches(@"sliderText: 00:0[01]:\d\d", Shell.Show());
+            Assert.Contains("4: Solar battery lvl 1 (building)", Shell.Run("hex"));
+            Assert.Contains("[text] artifacts: 49", Click("boost"));
+            Assert.Empty(Station["on_build"]);
+            Assert.Contains(Station["buildings_id"], b => (int)b["hex"] == 4 && (int)b["id"] == 3);
+        });
+    }
+
+    [Fact]
+    public void UpgradingBeyondTheCreditsIsRefused()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 0");
+            string shown = Click("upgrade", "confirmButton");
+            Assert.Contains("Not enough resources", shown);
+            Assert.Contains("[text] credits: 1500", shown);
+            Assert.Equal(1500, (int)Station["credits"]);
+            Assert.Empty(Station["on_build"]);
+        });
+    }
+
+    [Fact]
+    public void AnUpgradeDebitsTheNextLevelOnceAndCancellingItRefunds()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 5");
+            Click("build", "Workroom", "buy", "placeBuilding");
+            Click("openStation");
+            Shell.Run("hex 5");
+            Click("boost");
+            Click("openStation");
+            Shell.Run("hex 5");
+            string shown = Click("upgrade", "confirmButton");
+            Assert.Contains("[text] credits: 400", shown);
+            Assert.Contains("[text] engineers: 1/2", shown);
+            Assert.Equal(8, (int)Station["on_build"].Single()["id"]);
+            Shell.Run("click openStation");
+            Shell.Run("hex 5");
+            Assert.Contains("[text] credits: 800", Click("cancelBuild"));
+            Assert.Contains("5: Workroom lvl 1", Shell.Run("hex"));
+            Assert.Empty(Station["on_build"]);
+        });
+    }
+
+    [Fact]
+    public void ABuildingDraggedOntoAnEmptyLitHexMovesThere()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Assert.Equal("ok", Shell.Run("hex 1 9"));
+            Game.Frames(2);
+            Assert.Contains(Station["buildings_id"], b => (int)b["id"] == 3 && (int)b["hex"] == 9);
+            Shell.Run("click openStation");
+            string cells = Shell.Run("hex");
+            Assert.Contains("1: empty", cells);
+            Assert.Contains("9: Solar battery lvl 1", cells);
+        });
+    }
+
+    [Fact]
+    public void QueueingAnItemShowsItsCountdownAndCancellingRemovesIt()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 2");
+            Assert.Contains("[button] produce: Laser turret", Click("enter"));
+            string shown = Click("Laser turret", "confirmButton");
+            Assert.Contains("[button] cancelItem: Cancel", shown);
+            Assert.Matches(@"sliderText: 00:01:\d\d", shown);
+            Assert.Contains("[text] credits: 900", shown);
+            Assert.Single(Game.Server.State.Find("user.name", "Builder")["item_production"]["modules"]);
+            shown = Click("cancelItem", "confirmButton");
+            Assert.DoesNotContain("cancelItem", shown);
+            Assert.Contains("[text] credits: 1500", shown);
+        });
+    }
+
+    [Fact]
+    public void ShopCardsShowTheBuildingsOfEachTabWithTheirCounts()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 4");
+            string shop = Click("build");
+            Assert.Contains("[button] select: Workroom", shop);
+            Assert.Contains("[button] select: Arsenal (disabled)", shop);
+            Assert.DoesNotContain("Solar battery", shop);
+            shop = Click("shopResources");
+            Assert.Contains("[button] select: Solar battery", shop);
+            Assert.Contains("[text] price: 1/4", shop);
+            Assert.DoesNotContain("Workroom", shop);
+        });
+    }
+}
