@@ -33,7 +33,8 @@ public static class BattleHost
 
         var sounds = Make<SoundsContainer>("SoundsContainer");
         Set(sounds, "tracks", System.Enum.GetNames(typeof(SoundsContainer.TrackNames)).Select(n => new Track(n, new AudioClip(), n == "shipMoving2")).ToList());
-        Fill(Make<FxContainer>("FxContainer")).crewInterferences = new List<Sprite> { new Sprite(), new Sprite(), new Sprite() };
+        var fx = Fill(Make<FxContainer>("FxContainer"));
+        fx.crewInterferences = new List<Sprite> { new Sprite(), new Sprite(), new Sprite() };
         Make<Client>("Client");
         var chat = Fill(Make<ChatManager>("Chat", canvas));
 
@@ -110,6 +111,7 @@ public static class BattleHost
         bm.shipDeploymentSounds2 = Make<SoundController>("DeploymentSound", bm.transform);
         bm.shipModulesGrid = grid;
         Fill(bm);
+        BattleEndHost.Build(bm, fx, gridCamera.gameObject);
         Label(Field<Button>(bm, "leaveBattleButton"), "Leave");
         GameObject end = Field<GameObject>(bm, "endWindow");
         Field<Button>(bm, "confirmButton").transform.parent = Field<Text>(bm, "battleEnd").transform.parent = end.transform;
@@ -167,7 +169,7 @@ public static class BattleHost
     static List<Text> Texts(Component parent, string name, int count) =>
         Enumerable.Range(0, count).Select(i => Make<Text>(name + i, parent.transform)).ToList();
 
-    static T Field<T>(object script, string name) => (T)script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(script);
+    internal static T Field<T>(object script, string name) => (T)script.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(script);
 
     /// <summary>"tap X Z": a finger on the hex cell of those coordinates, through the grid camera.</summary>
     public static string Tap(string arg)
@@ -200,7 +202,7 @@ public static class BattleHost
         foreach (PhysicalBody b in BattleManager.Current.allObjectsList.Where(b => b.gameObject.activeSelf))
         {
             var s = b as Ship;
-            sb.AppendLine("[" + b.type + "] " + b.id + " " + b.name + " at " + At(b.cell) + (s == null ? "" : " " + s.allyState + " hp " + s.generalParameters.currentHP + "/" +
+            sb.AppendLine("[" + b.type + "] " + b.id + " " + b.name + " at " + At(b.cell) + (b.visiable ? "" : " hidden") + (s == null ? "" : " " + s.allyState + " hp " + s.generalParameters.currentHP + "/" +
                 s.generalParameters.hp + (s.changedMoveCell != s.cell ? " moving to " + At(s.changedMoveCell) : "") + (s == BattleManager.Current.activeShip ? " (active)" : "")));
         }
         foreach (EColors c in System.Enum.GetValues(typeof(EColors)))

@@ -45,10 +45,12 @@ namespace COSHMMClient
             Send("hello", token);
         }
 
+        // Opens the session again and asks for the player's running battle (answered as a match).
         public void Reconnect()
         {
             Disconnect();
             Connect(address, port);
+            Send("reconnect");
         }
 
         public void Disconnect()
@@ -108,7 +110,10 @@ namespace COSHMMClient
         void Send(params object[] parts)
         {
             if (tcp == null || tcp.Client.Poll(0, SelectMode.SelectRead) && tcp.Available == 0)
-                Reconnect();
+            {
+                Disconnect();
+                Connect(address, port);
+            }
             byte[] line = Encoding.UTF8.GetBytes(string.Join(" ", parts) + "\n");
             stream.Write(line, 0, line.Length);
         }

@@ -2,9 +2,12 @@
 // It speaks the client's protocol (Client.cs, TcpConnection.cs, Message.cs): to the client frames of int32 length + messages
 // [short type, string token, int32 length, body], from it bare messages; bodies in DataStorage's BinaryWriter format.
 // Ships are built from the players' ships in the state and db.db. On Connected it sends the game parameters with the bodies,
-// the ships and the start of the turn; when every player has ended the turn it plays it plainly (moves land on their hex,
-// shots take hp off the aimed module, server-played ships fire at the nearest enemy in range) and sends the ships, one
-// AllIterationsResult per result and the Final one.
+// the ships and the start of the turn; when every player has ended the turn (or its time is out: ForceEndTurn) it plays it
+// plainly (moves land on their hex or collide with its holder, shots take hp off the aimed module, a body with none left is
+// destroyed, server-played bodies fire at the nearest enemy ship in range, a station's slow guns a turn later) and sends
+// each player the ships it sees (radar), one AllIterationsResult per result (Disappearing where its sight changed) and the
+// Final one; when a side has no bodies left, GameOver with each player's ships' and crews' changes, which the state takes.
+// A player who comes back with the same token (reconnect) gets the battle as it stands.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,9 +21,11 @@ namespace StandIn
 {
     public class Battle
     {
-        public const int SizeX = 16, SizeZ = 12, TurnTime = 120, Iterations = 5;
-        const short Ships = 11000, StartGameInfo = 11110, AllIterationsResult = 11111, StartTurn = 11113;
-        const short Connected = 11110, ActionRecieved = 11111, LeaveTheBattle = 11112, EndActionsPhase = 11113;
+        public const int SizeX = 16, SizeZ = 12, Iterations = 5;
+        /// <summary>Seconds of real time a turn lasts.</summary>
+        public static int TurnTime = 120;
+        const short Ships = 11000, StartGameInfo = 11110, AllIterationsResult = 11111, GameOver = 11112, StartTurn = 11113, ForceEndTurn = 11114;
+        const short Connected = 11110, ActionRecieved = 11111, LeaveTheBattle = 11112, EndActionsPhase = 11113, GameEnded = 11115;
         static readonly string[] ModuleTypes = { "simpleShotWeapon", "throughShotWeapon", "atomizationShotWeapon", "massDestructionWeapon",
             "mortarWeapon", "moveImpactWeapon", "shieldImpactWeapon", "nuclearWeapon", "engine", "container", "bridge", "radar",
             "scanner", "shield", "combat_computer", "interferer", "reactor", "dronStation", "roketLauncher", "building" };
@@ -29,12 +34,14 @@ namespace StandIn
 
         public static readonly List<Battle> Rooms = new List<Battle>();
 
-        public class Module { public int desc, index, type, hp, cur, energy, accuracy, damage, overheat, range, flight, radar, scanner; public bool Working => cur > 0; }
-        public class Crew { public int id, type, module; public List<int[]> chips = new List<int[]>(); }
+        public class Module { public int desc, index, type, hp, cur, energy, accuracy, damage, overheat, range, flight, radar, scanner, actionTime; public bool Working => cur > 0; }
+        public class Crew { public int id, type, module; public JObject json; public List<int[]> chips = new List<int[]>(); }
         public class Body
         {
             public int type = 7, id, x, z, px, pz, desc, mure, mass, evacuate = -1, side;
+            public bool destroyed;
             public string name;
+            public JObject json;
             public Player owner;
             public float[] energy = { 33, 33, 33 };
             public List<Module> modules = new List<Module>();
@@ -42,8 +49,8 @@ namespace StandIn
             public int Sum(Func<Module, int> f) => modules.Where(m => m.Working).Sum(f);
             public int Max(Func<Module, int> f) => modules.Where(m => m.Working).Select(f).DefaultIfEmpty().Max();
         }
-        public class Player { public string hash, clientToken; public int side; public bool bot; public Stream stream; public HashSet<int> ended = new HashSet<int>(); }
-        class Plan { public int ship, type, x, z, weapon, module; }
+        public class Player { public string hash, clientToken; public int side; public bool bot; public Stream stream; public HashSet<int> ended = new HashSet<int>(); public List<Body> ships = new List<Body>(); }
+        class Plan { public int ship, type, x, z, weapon, module, wait; }
 
         public readonly string Token = NewToken(), Mode;
         public readonly int Port;
@@ -51,7 +58,11 @@ namespace StandIn
         public readonly List<Player> Players = new List<Player>();
         /// <summary>What the room received, one line per message: "Connected", "Recieved", "move ship 1 to (3, 5)"...</summary>
         public readonly List<string> Received = new List<string>();
-        readonly List<Plan> plans = new List<Plan>();
+        readonly List<Plan> plans = new List<Plan>(), delayed = new List<Plan>();
+        /// <summary>True once GameOver is sent.</summary>
+        public bool Over;
+        int turn;
+        Timer timer;
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly Server server;
         readonly JToken db;
@@ -63,7 +74,7 @@ namespace StandIn
         {
             lock (Rooms)
             {
-                Rooms.ForEach(r => { r.listener.Stop(); r.Players.ForEach(p => p.stream?.Close()); });
+                Rooms.ForEach(r => { r.listener.Stop(); r.timer?.Dispose(); r.Players.ForEach(p => p.stream?.Close()); });
                 Rooms.Clear();
             }
         }
@@ -119,12 +130,13 @@ namespace StandIn
             b.x = b.px = col - row / 2;
             b.id = nextId++;
             Bodies.Add(b);
+            b.owner.ships.Add(b);
         }
 
         void AddShip(Player p, JObject ship, JArray crew)
         {
             JToken corp = Db("corps", (int)ship["ship_corp_id"]);
-            var b = new Body { name = (string)ship["name"], owner = p, side = p.side, desc = (int)corp["description_id"], mure = (int)corp["mure"], mass = (int)corp["mass"] };
+            var b = new Body { name = (string)ship["name"], owner = p, side = p.side, desc = (int)corp["description_id"], mure = (int)corp["mure"], mass = (int)corp["mass"], json = ship };
             foreach (JToken m in ship["modules_id"])
             {
                 JToken d = Db("modules", (int)m["id"]);
@@ -133,11 +145,12 @@ namespace StandIn
                 b.modules.Add(new Module { desc = (int)d["description_id"], index = (int)m["hex"], type = Array.IndexOf(ModuleTypes, type), hp = hp,
                     cur = (int?)m["current_hp"] ?? hp, energy = (int?)d["produced_energy"] ?? -((int?)d["consume_energy"] ?? 0),
                     accuracy = (int?)d["accuracy"] ?? 0, damage = (int?)d["damage"] ?? 0, overheat = (int?)d["overheat"] ?? 0, range = (int?)d["fire_range"] ?? 0,
-                    flight = (int?)d["flight_range"] ?? 0, radar = type == "radar" ? (int)d["detecting_range"] : 0, scanner = type == "scanner" ? (int)d["detecting_range"] : 0 });
+                    flight = (int?)d["flight_range"] ?? 0, radar = type == "radar" ? (int)d["detecting_range"] : 0, scanner = type == "scanner" ? (int)d["detecting_range"] : 0,
+                    actionTime = (int?)d["action_time"] ?? 0 });
             }
             int seat = b.modules.Find(m => m.type == Array.IndexOf(ModuleTypes, "bridge"))?.index ?? 0;
             foreach (JToken c in crew?.Where(c => ship["crew_id"].Any(id => (int)id == (int)c["id"])) ?? Enumerable.Empty<JToken>())
-                b.crews.Add(new Crew { id = (int)c["id"], type = Array.IndexOf(CrewTypes, (string)c["class"]), module = seat,
+                b.crews.Add(new Crew { id = (int)c["id"], type = Array.IndexOf(CrewTypes, (string)c["class"]), module = seat, json = (JObject)c,
                     chips = c["biochips_id"].Select(id => Db("biochips", (int)id)).Select(d => new[] { (int)d["description_id"], (bool)d["is_passive"] ? 0 : 1,
                         Array.IndexOf(Effects, (string)d["modificator"]["effect"]) }).ToList() });
             Place(b);
@@ -149,7 +162,8 @@ namespace StandIn
             foreach (JToken h in station["buildings_id"])
             {
                 JToken d = Db("buildings", (int)h["id"]);
-                b.modules.Add(new Module { desc = (int)d["description_id"], index = (int)h["hex"], type = 19, hp = (int)d["hp"], cur = (int)d["hp"] });
+                b.modules.Add(new Module { desc = (int)d["description_id"], index = (int)h["hex"], type = 19, hp = (int)d["hp"], cur = (int)d["hp"],
+                    damage = (int?)d["damage"] ?? 0, range = (int?)d["fire_range"] ?? 0, actionTime = (int?)d["action_time"] ?? 0 });
             }
             Place(b);
         }
@@ -157,9 +171,10 @@ namespace StandIn
         void Serve(TcpClient c)
         {
             Player player = null;
+            Stream stream = c.GetStream();
             try
             {
-                var r = new BinaryReader(c.GetStream());
+                var r = new BinaryReader(stream);
                 while (true)
                 {
                     short type = r.ReadInt16();
@@ -170,7 +185,7 @@ namespace StandIn
                         if (type == Connected && player == null)
                         {
                             player = Players.Find(p => p.hash == token) ?? Players.Find(p => !p.bot && p.stream == null);
-                            player.stream = c.GetStream();
+                            player.stream = stream;
                             // a client without a token of its own (PvE) knows its ships by the empty token
                             player.clientToken = token == player.hash ? token : "";
                             Got("Connected");
@@ -182,19 +197,22 @@ namespace StandIn
                                 team.ForEach(x => w.Write(x.id));
                                 w.Write("stand-in 1");
                                 w.Write(0);
-                                WriteBodies(w, player);
+                                WriteBodies(w, player, Seen(player, new List<Body>()));
                             });
                             SendShips(player);
                             Send(player, StartTurn, w => w.Write(-1));
+                            if (turn == 0) NextTurn();
                         }
                         else if (type == ActionRecieved) Action(player, new BinaryReader(new MemoryStream(body)));
                         else if (type == EndActionsPhase) EndTurn(player, Bodies.Where(x => x.owner == player).Select(x => x.id));
                         else if (type == LeaveTheBattle) Add(player, new Plan { ship = BitConverter.ToInt32(body, 0), type = 5 }, "leave ship ");
-                        else Got(type == 11114 ? "Recieved" : "message " + type);
+                        else Got(type == 11114 ? "Recieved" : type == GameEnded ? "GameEnded" : "message " + type);
                     }
                 }
             }
             catch (Exception e) { if (!(e is IOException || e is ObjectDisposedException)) server.Log.WriteLine(e); }
+            // dropped: the player may come back with its token
+            lock (this) if (player?.stream == stream) player.stream = null;
         }
 
         void Action(Player p, BinaryReader r)
@@ -232,19 +250,44 @@ namespace StandIn
         void EndTurn(Player p, IEnumerable<int> ships)
         {
             p.ended.UnionWith(ships);
-            if (Players.All(x => x.bot || Bodies.All(b => b.owner != x || x.ended.Contains(b.id))))
+            if (!Over && Players.All(x => x.bot || Bodies.All(b => b.owner != x || x.ended.Contains(b.id))))
                 Play();
         }
 
+        void NextTurn()
+        {
+            int t = ++turn;
+            timer?.Dispose();
+            timer = new Timer(_ => { lock (this) if (turn == t && !Over) TimeOut(); }, null, TurnTime * 1000, Timeout.Infinite);
+        }
+
+        // The turn's time is out: the connected players are told to end it, a dropped player's ships end it as they stand.
+        void TimeOut()
+        {
+            Got("turn time is out");
+            var humans = Players.Where(p => !p.bot).ToList();
+            foreach (Player p in humans.Where(p => p.stream != null && Bodies.Any(b => b.owner == p && !p.ended.Contains(b.id))))
+                Send(p, ForceEndTurn, w => { });
+            foreach (Player p in humans.Where(p => p.stream == null))
+                EndTurn(p, Bodies.Where(b => b.owner == p).Select(b => b.id));
+        }
+
+        // What a player sees: its side, and what is in the radar range of its side's bodies that are not gone.
+        HashSet<Body> Seen(Player p, List<Body> gone) => Bodies.Where(b => b.side == p.side || Bodies.Any(o => o.side == p.side && !gone.Contains(o)
+            && Distance(o.x, o.z, b.x, b.z) <= o.Max(m => m.radar))).ToHashSet();
+
         static int Distance(int x1, int z1, int x2, int z2) => Math.Max(Math.Max(Math.Abs(x1 - x2), Math.Abs(z1 - z2)), Math.Abs(x1 + z1 - x2 - z2));
 
-        // The turn, plainly: escapes count down, moves land on their hex, then every shot hits the body on its hex.
+        // The turn, plainly: escapes count down, moves land on their hex (or collide with its holder), then every shot hits the body
+        // on its hex; each player is sent what it saw before or sees after the turn.
         void Play()
         {
             var results = new List<Action<BinaryWriter>>();
             var gone = new List<Body>();
             int iteration = 1;
             Body Ship(int id) => Bodies.Find(b => b.id == id && !gone.Contains(b));
+            var humans = Players.Where(p => !p.bot).ToList();
+            var before = humans.ToDictionary(p => p, p => Seen(p, gone));
             foreach (Plan a in plans.Where(a => a.type >= 3)) Ship(a.ship).evacuate = a.type == 3 ? 3 : 1;
             foreach (Body b in Bodies.Where(b => b.evacuate >= 0))
                 if (--b.evacuate <= 0)
@@ -254,34 +297,47 @@ namespace StandIn
                 }
             foreach (Plan a in plans.Where(a => a.type == 0))
             {
-                Body b = Ship(a.ship);
-                if (b != null && a.x + a.z / 2 >= 0 && a.x + a.z / 2 < SizeX && a.z >= 0 && a.z < SizeZ && !Bodies.Any(o => o.x == a.x && o.z == a.z)
-                    && Distance(b.x, b.z, a.x, a.z) <= b.Sum(m => m.flight) * b.energy[0] / 100f)
-                { b.x = a.x; b.z = a.z; }
+                Body b = Ship(a.ship), holder = Bodies.Find(o => o != b && !gone.Contains(o) && o.x == a.x && o.z == a.z);
+                if (b == null || a.x + a.z / 2 < 0 || a.x + a.z / 2 >= SizeX || a.z < 0 || a.z >= SizeZ
+                    || Distance(b.x, b.z, a.x, a.z) > b.Sum(m => m.flight) * b.energy[0] / 100f) continue;
+                if (holder == null) { b.x = a.x; b.z = a.z; }
+                else results.Add(w => { w.Write(3); w.Write(b.id); w.Write(1); w.Write(holder.id); });
             }
-            var shots = plans.Where(a => a.type == 1).ToList();
-            foreach (Body bot in Bodies.Where(b => b.owner.bot && b.type == 7))
-                foreach (Module gun in bot.modules.Where(m => m.Working && m.damage > 0))
+            // the delayed shots whose turn has come fire; server-played bodies aim at the nearest enemy ship, a station's slow gun a turn later
+            var shots = plans.Where(a => a.type == 1).Concat(delayed.Where(d => --d.wait == 0)).ToList();
+            delayed.RemoveAll(shots.Contains);
+            foreach (Body bot in Bodies.Where(b => b.owner.bot))
+                foreach (Module gun in bot.modules.Where(m => m.Working && m.damage > 0 && !delayed.Any(d => d.ship == bot.id && d.weapon == m.index)))
                 {
                     Body target = Bodies.Where(b => b.side != bot.side && b.type == 7 && Distance(b.x, b.z, bot.x, bot.z) <= gun.range)
                         .OrderBy(b => Distance(b.x, b.z, bot.x, bot.z)).FirstOrDefault();
-                    if (target != null) shots.Add(new Plan { ship = bot.id, x = target.x, z = target.z, weapon = gun.index, module = -1 });
+                    if (target == null) continue;
+                    var shot = new Plan { ship = bot.id, x = target.x, z = target.z, weapon = gun.index, module = target.modules.First(m => m.Working).index };
+                    if (bot.type == 8 && gun.actionTime > 1)
+                    {
+                        shot.wait = gun.actionTime - 1;
+                        delayed.Add(shot);
+                        results.Add(w => { w.Write(7); w.Write(bot.id); w.Write(1); w.Write(shot.x); w.Write(shot.z); w.Write(shot.weapon); w.Write(true); });
+                    }
+                    else shots.Add(shot);
                 }
             foreach (Plan a in shots)
             {
                 Body from = Ship(a.ship), to = Bodies.Find(b => b.x == a.x && b.z == a.z && !gone.Contains(b));
                 Module gun = from?.modules.Find(m => m.index == a.weapon && m.Working);
-                if (gun == null) continue;
+                if (gun == null || to == null && a.module >= 0) continue;
                 int it = 1 + iteration++ % (Iterations - 1);
                 Module hit = to?.modules.Find(m => m.index == a.module && m.Working) ?? to?.modules.Find(m => m.Working);
-                int damage = (int)(gun.damage * from.energy[2] / 100);
+                int damage = Math.Max(0, (int)(gun.damage * from.energy[2] / 100));
+                if (a.wait == 0 && from.type == 8 && gun.actionTime > 1)
+                    results.Add(w => { w.Write(7); w.Write(from.id); w.Write(it); w.Write(a.x); w.Write(a.z); w.Write(a.weapon); w.Write(false); });
                 if (a.module < 0)
-                    results.Add(w => { w.Write(1); w.Write(from.id); w.Write(it); w.Write(a.x); w.Write(a.z); w.Write(a.weapon); w.Write(to?.id ?? -1); });
+                    results.Add(w => { w.Write(1); w.Write(from.id); w.Write(it); w.Write(a.x); w.Write(a.z); w.Write(a.weapon); w.Write(-1); });
                 else
-                    results.Add(w => { w.Write(0); w.Write(from.id); w.Write(it); w.Write(to?.id ?? -1); w.Write(a.weapon); w.Write(a.module); w.Write(damage); });
+                    results.Add(w => { w.Write(0); w.Write(from.id); w.Write(it); w.Write(to.id); w.Write(a.weapon); w.Write(a.module); w.Write(damage); });
                 if (hit == null) continue;
                 hit.cur = Math.Max(0, hit.cur - damage);
-                bool destroyed = !to.modules.Any(m => m.Working);
+                bool destroyed = to.destroyed = !to.modules.Any(m => m.Working);
                 if (destroyed) gone.Add(to);
                 if (!hit.Working)
                     results.Add(w => { w.Write(2); w.Write(to.id); w.Write(it); w.Write(from.id); w.Write(to.type); w.Write(!destroyed); });
@@ -289,29 +345,105 @@ namespace StandIn
             foreach (Plan a in plans.Where(a => a.type == 2))
                 Ship(a.ship)?.crews.Find(c => c.id == a.weapon)?.chips.Where(c => c[0] == a.module).ToList().ForEach(c => c[1] = 0);
             plans.Clear();
-            foreach (Player p in Players.Where(p => p.stream != null))
+            Over = Players.Any(p => Bodies.All(b => b.side != p.side || gone.Contains(b)));
+            foreach (Player p in humans)
             {
                 p.ended.Clear();
-                SendShips(p);
+                HashSet<Body> after = Seen(p, gone);
+                var shown = Bodies.Where(b => before[p].Contains(b) || after.Contains(b)).ToList();
+                Send(p, Ships, w => { w.Write(Iterations); w.Write(shown.Count); WriteBodies(w, p, shown); });
                 results.ForEach(r => Send(p, AllIterationsResult, r));
+                foreach (Body b in shown.Where(b => !gone.Contains(b) && before[p].Contains(b) != after.Contains(b)))
+                    Send(p, AllIterationsResult, w => { w.Write(4); w.Write(b.id); w.Write(after.Contains(b) ? 1 : Iterations - 1); });
                 Send(p, AllIterationsResult, w => w.Write(5));
-                Send(p, StartTurn, w => w.Write(-1));
+                if (!Over) Send(p, StartTurn, w => w.Write(-1));
             }
             Bodies.RemoveAll(gone.Contains);
             Bodies.ForEach(b => { b.px = b.x; b.pz = b.z; });
+            if (!Over) NextTurn();
+            else humans.ForEach(p => Send(p, GameOver, w => End(w, p)));
         }
 
-        void SendShips(Player p) => Send(p, Ships, w => { w.Write(Iterations); w.Write(Bodies.Count); WriteBodies(w, p); });
-
-        void WriteBodies(BinaryWriter w, Player to)
+        // The battle's end for a player, as WinLose reads it: won, rewards shown, each ship's changes with its crew's, then the
+        // player's (after, before) pairs: stars, rank, rating, level, experience. The player's state takes the changes: battles
+        // and levels, modules' hp; a winner's ship that stayed brings credits, technology and energy; a destroyed ship is lost
+        // and its crew die; a crew member whose module was destroyed is injured (a curable perk).
+        void End(BinaryWriter w, Player p)
         {
-            foreach (Body b in Bodies)
+            JObject state = server.State.Find("token", p.hash), user = (JObject)state["user"], station = (JObject)state["station"];
+            bool win = Bodies.Any(b => b.side == p.side);
+            w.Write(win); w.Write(true); w.Write(p.ships.Count);
+            foreach (Body b in p.ships)
+            {
+                JObject ship = b.json;
+                int battles = (int)ship["battles"], lvl = (int)ship["lvl"];
+                ship["battles"] = battles + 1;
+                ship["lvl"] = Level("ship_levels", battles + 1, lvl);
+                for (int i = 0; i < b.modules.Count; i++) ship["modules_id"][i]["current_hp"] = b.modules[i].cur;
+                w.Write(b.id); w.Write(battles); w.Write(battles + 1); w.Write(lvl); w.Write((int)ship["lvl"]);
+                void Gain(string key, int amount)
+                {
+                    int had = (int)station[key];
+                    station[key] = Math.Min(had + (win && !b.destroyed ? amount : 0), (int)station["max_" + key]);
+                    w.Write(had); w.Write((int)station[key]);
+                }
+                Gain("credits", 100); Gain("technology", 20); w.Write(0); w.Write(0); Gain("energy", 20);
+                w.Write(b.destroyed);
+                w.Write(b.crews.Count);
+                foreach (Crew c in b.crews)
+                {
+                    JObject crew = c.json;
+                    int cb = (int?)crew["battles"] ?? 0, cl = (int)crew["lvl"];
+                    bool injured = !b.destroyed && !b.modules.Any(m => m.index == c.module && m.Working);
+                    var perks = crew["perks_id"].Select(id => (int)Db("perks", (int)id)["description_id"]).ToList();
+                    JToken perk = db["perks"].FirstOrDefault(x => (bool)x["curable"] && crew["perks_id"].All(id => (int)id != (int)x["id"]));
+                    if (injured && perk != null) ((JArray)crew["perks_id"]).Add(perk["id"]);
+                    crew["battles"] = cb + 1;
+                    crew["lvl"] = Level("crew_levels", cb + 1, cl);
+                    w.Write((string)crew["name"]); w.Write(c.type); w.Write(cl); w.Write((int)crew["lvl"]); w.Write(cb); w.Write(cb + 1);
+                    w.Write(b.destroyed ? 2 : injured ? 1 : 0);
+                    w.Write(perks.Count); perks.ForEach(w.Write);
+                    var now = crew["perks_id"].Select(id => (int)Db("perks", (int)id)["description_id"]).ToList();
+                    w.Write(now.Count); now.ForEach(w.Write);
+                }
+                if (b.destroyed)
+                {
+                    ship.Remove();
+                    b.crews.ForEach(c => c.json.Remove());
+                    ((JArray)state["dead_crew"]).Add(new JObject { ["crew"] = new JArray(b.crews.Select(c => c.json)), ["price"] = 10 * b.crews.Count });
+                }
+            }
+            string[] stat = Mode == "station" ? new[] { "stations", "winStations" } : Mode == "duel" || Mode == "scramble" || Mode == "groupfight" ? new[] { "PvP", "winPvP" } : new[] { "PvE", "winPvE" };
+            state["statistics"][stat[0]] = (int)state["statistics"][stat[0]] + 1;
+            if (win) state["statistics"][stat[1]] = (int)state["statistics"][stat[1]] + 1;
+            int exp = (int)user["exp"], rating = (int)user["raiting"], level = (int)user["level_id"], rank = (int)user["rank"];
+            user["exp"] = exp + (win ? 50 : 10);
+            user["raiting"] = Math.Max(0, rating + (win ? 25 : -10));
+            user["level_id"] = Rank("user_levels", (int)user["exp"]);
+            user["rank"] = Rank("ranks", (int)user["raiting"]);
+            foreach (int v in new[] { win ? Math.Max(1, 3 - p.ships.Count(s => s.destroyed)) : 0, 0, (int)user["rank"], rank, (int)user["raiting"], rating,
+                (int)user["level_id"], level, (int)user["exp"], exp }) w.Write(v);
+        }
+
+        // The level reached after that many battles (never below the one had); the rank or level whose requirement is not yet met.
+        int Level(string table, int battles, int had) => Math.Max(had, db[table].Where(x => (int)x["fights"] <= battles).Max(x => (int)x["lvl"]));
+        int Rank(string table, int points) => (int)(db[table].FirstOrDefault(x => (int)x["req"] > points) ?? db[table].Last())["id"];
+
+        void SendShips(Player p)
+        {
+            var shown = Seen(p, new List<Body>());
+            Send(p, Ships, w => { w.Write(Iterations); w.Write(shown.Count); WriteBodies(w, p, shown); });
+        }
+
+        void WriteBodies(BinaryWriter w, Player to, IEnumerable<Body> bodies)
+        {
+            foreach (Body b in bodies)
             {
                 w.Write(b.type); w.Write(b.id);
                 if (b.type == 8) { w.Write(b.x); w.Write(b.z); WriteModules(w, b); continue; }
                 w.Write(b.owner == to ? to.clientToken : b.owner.hash);
                 w.Write(b.px); w.Write(b.pz); w.Write(b.x); w.Write(b.z);
-                WriteGeneral(w, b.Sum(m => m.hp), b.Sum(m => m.cur), b.Max(m => m.accuracy), b.Sum(m => Math.Max(0, m.energy)), b.Max(m => m.scanner), b.Max(m => m.radar), b.Sum(m => m.flight));
+                WriteGeneral(w, b.modules.Sum(m => m.hp), b.Sum(m => m.cur), b.Max(m => m.accuracy), b.Sum(m => Math.Max(0, m.energy)), b.Max(m => m.scanner), b.Max(m => m.radar), b.Sum(m => m.flight));
                 w.Write(b.mass); w.Write(b.desc); w.Write(b.mure); w.Write(b.name); w.Write(0); w.Write(0); w.Write(0);
                 WriteModules(w, b);
                 foreach (float e in b.energy) w.Write(e);

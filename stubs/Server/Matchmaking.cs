@@ -1,6 +1,7 @@
 // Stand-in for the game's matchmaking server (plain; not a rebuilt game server): TCP on 127.0.0.1:4001, one text line per
 // message (the stand-in MMClient's protocol). A duel, scramble or group fight waits for a second player; PvE, pirates, station
 // and tutorial fights start at once against server-played enemies; a corporation lobby starts when its creator forces it.
+// A player back after a drop (reconnect) is sent its running battle again.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,6 +67,13 @@ namespace StandIn
             string mode = a[0];
             if (mode == "hello") { p.token = a[1]; return; }
             if (mode == "leave") { Leave(a[1]); return; }
+            if (mode == "reconnect")
+            {
+                Battle room;
+                lock (Battle.Rooms) room = Battle.Rooms.Find(r => !r.Over && r.Players.Any(x => x.hash == p.token));
+                Send(p, room == null ? "error Battle not found" : "match 127.0.0.1:" + room.Port + " " + room.Token);
+                return;
+            }
             if (mode == "start")
             {
                 Entry creator = queue.Find(e => e.queue == a[1]);

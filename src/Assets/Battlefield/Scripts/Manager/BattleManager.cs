@@ -996,8 +996,8 @@ namespace Assets.Battlefield.Scripts.Manager {
 
         public void EndGame(bool tutorial) {
             battleResultPanel.SetActive(true);
-            BattleResults.Current.Init(tutorial);
             Client.Current.GameEnd();
+            BattleResults.Current.Init(tutorial);
         }
 
         public static void RefreshList<TData>(ref List<TData> list, DataStorage ds) where TData : IDeepDeserializable, new()

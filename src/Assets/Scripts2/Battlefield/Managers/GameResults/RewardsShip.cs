@@ -44,7 +44,7 @@ namespace Assets.Battlefield.Scripts.Manager.GameResults
                 energyValueText.text = "" + (shipChanges.energyAfter - shipChanges.energyBefore);
                 totalEnergyText.gameObject.SetActive(true);
                 totalEnergyValueText.gameObject.SetActive(true);
-                totalEnergyValueText.text = "" + shipChanges.energyBefore;
+                totalEnergyValueText.text = "" + shipChanges.energyAfter;
             }
             if (shipChanges.blueprintsBefore > 0)
             {
