@@ -49,11 +49,11 @@ public static partial class Scenes
         Set(ships, "prefab", EngineLoop.MakePrefab(away.gameObject));
         Fill(ships);
 
-        // the search panel: waiting text, the lobby's members and countdown (its cancel stays with the modes)
+        // the search panel: waiting text, its cancel, the lobby's members and countdown
         var search = Make("search", c);
         Set(battle, "search", search);
         Set(battle, "searchText", Make<Text>("searchText", search.transform));
-        battle.leaveButton = NewButton("leaveSearch", select.transform, "Cancel", battle.SendLeave);
+        battle.leaveButton = NewButton("leaveSearch", search.transform, "Cancel", battle.SendLeave);
         battle.leaveButton.interactable = false;
         battle.countDownText = Make<Text>("countDown", search.transform);
         battle.members = Make("members", search.transform);

@@ -44,6 +44,8 @@ public static class Game
     {
         for (float t = 0; t < seconds && !Quit; t += 0.05f)
         {
+            // game time runs ahead of the clock: a frame waits for the stand-in's answers, so they come in game time
+            for (int ms = 0; EngineLoop.NetworkBusy && ms < 5000; ms++) Thread.Sleep(1);
             EngineLoop.Frame(0.05f);
             Thread.Sleep(2);
         }

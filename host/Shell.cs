@@ -116,9 +116,11 @@ public static class Shell
         return "ok";
     }
 
+    // the wait counts game time, and at least as many real seconds (up to 10) for the stand-in's answers
     public static bool Until(string text, float seconds, bool shown = true)
     {
-        for (float t = 0; t < seconds; t += 0.25f)
+        var real = System.Diagnostics.Stopwatch.StartNew();
+        for (float t = 0; t < seconds || real.Elapsed.TotalSeconds < Math.Min(seconds, 10); t += 0.25f)
         {
             if (Show().Contains(text) == shown) return true;
             Game.Frames(0.25f);

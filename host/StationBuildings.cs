@@ -55,7 +55,14 @@ public static partial class Scenes
         var opener = Make<ModulePanelOpener>("windowModule", c);
         Manager.windowModule = grid.panelOpener = opener;
         var shop = Make<Window>("shopWindow", opener.transform);
-        grid.shopWindow = grid.cyrebneticWindow = shop;
+        grid.shopWindow = shop;
+        // the cybernetic centre's window: the inventory's blueprints (CyberneticManager)
+        var cyber = grid.cyrebneticWindow = Fill(Make<Window>("cyberneticWindow", c));
+        var cm = StationCanvas.GetComponentInChildren<CyberneticManager>();
+        Under(cyber, cm.blueprintList);
+        cm.blueprintPrefab = EngineLoop.MakePrefab(Fill(Make<Blueprint>("blueprint")));
+        NewButton("closeCybernetic", cyber.transform, "Close", () => cyber.CloseWindowWithAnimation());
+        cyber.gameObject.SetActive(false);
         Set(opener, "openWindowType", Enumerable.Range(0, 6).Select(i => i == 1 ? shop.gameObject : Make("window" + i, opener.transform)).ToArray());
         Set(opener, "shopAttachmensText", new[] { ("shopDefence", "Defence", GridBuilder.WindowType.shopDefendStation), ("shopResources", "Resources", GridBuilder.WindowType.shopResources),
             ("shopProgress", "Progress", GridBuilder.WindowType.shopStationProgress) }

@@ -164,4 +164,36 @@ public class BuildingsTests
             Assert.DoesNotContain("Workroom", shop);
         });
     }
+
+    [Fact]
+    public void SellingAnInventoryModuleCreditsHalfItsWorthAndTakesItFromTheInventory()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 3");
+            Click("enter");
+            Shell.Run("drag Scout MkI shipGrid");
+            Shell.Run("drag Laser turret ShipHex#1");
+            Assert.Contains("sell the module / hull for 300 credits?", Click("sell"));
+            string shown = Click("confirmButton");
+            Assert.Contains("[text] credits: 1800", shown);
+            Assert.DoesNotContain("item: Laser turret", shown);
+            Assert.Equal(1800, (int)Station["credits"]);
+            Assert.Equal(1, (int)Game.Server.State.Find("user.name", "Builder")["inventory"]["modules"].Single(m => (int)m["id"] == 46)["amount"]);
+        });
+    }
+
+    [Fact]
+    public void TheCyberneticCentreShowsTheBlueprintsOfTheInventory()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 6");
+            string shown = Click("enter");
+            Assert.Contains("[text] blueprintName: Plasma gun Mk1", shown);
+            Assert.Contains("[text] amountText: 12/20", shown);
+        });
+    }
 }

@@ -33,6 +33,7 @@ public static class Player
             Game.Start(Port, Save);
             // the game's statics as a new process has them (tests share one process)
             StationManager.isEntered = false;
+            StationManager.mmClient = null;
             StationManager.objects.Clear();
             ResponseRequestClass.ClearAll();
             Tokenizer.ClearToken();

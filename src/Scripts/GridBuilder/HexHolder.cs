@@ -329,6 +329,7 @@ namespace stationGrid
                         }
                         else if (_hex.wType == GridBuilder.WindowType.CyberneticCenter)
                         {
+                            buttons[2].gameObject.SetActive(true);
                             buttons[2].button.onClick.AddListener(() =>
                             {
                                 WindowController.instance.OpenWindowWithAnimation(cyrebneticWindow);

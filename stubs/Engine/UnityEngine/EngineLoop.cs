@@ -24,6 +24,9 @@ namespace UnityEngine
         /// <summary>Live scene objects (not prefabs), in creation order.</summary>
         public static IEnumerable<GameObject> AllObjects => objects.Where(o => !o.destroyed && !o.transform.root.gameObject.asset).ToArray();
 
+        /// <summary>True while a WWW request waits for its answer.</summary>
+        public static bool NetworkBusy => WWW.pending > 0;
+
         /// <summary>True once Application.Quit() was called.</summary>
         public static bool QuitRequested => Application.quitting;
 

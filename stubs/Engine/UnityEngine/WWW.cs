@@ -9,6 +9,7 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient client = new HttpClient();
+        internal static int pending;
         volatile bool done;
 
         public string url { get; }
@@ -24,6 +25,7 @@ namespace UnityEngine
             if (postData != null) request.Content = new ByteArrayContent(postData);
             foreach (var h in headers ?? new Dictionary<string, string>())
                 if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value)) request.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
+            System.Threading.Interlocked.Increment(ref pending);
             Task.Run(async () =>
             {
                 try
@@ -34,6 +36,7 @@ namespace UnityEngine
                 }
                 catch (Exception e) { error = e.GetBaseException().Message; }
                 done = true;
+                System.Threading.Interlocked.Decrement(ref pending);
             });
         }
     }

@@ -224,7 +224,7 @@ public class BattleSceneChange : MonoBehaviour
     }
 
     public Animator anim;
-    private static string mode;
+    private static string mode = string.Empty;
 
     public void Mode(string choose)
     {
