@@ -753,6 +753,7 @@ public class ResponseRequestClass
         last_request_url = string.Empty;
 
         yield return null;
+        _request = www.text;
     }
 
     public static void ParceUser()

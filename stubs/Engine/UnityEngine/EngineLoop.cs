@@ -260,7 +260,8 @@ namespace UnityEngine
             bool more;
             try { more = c.routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); more = false; }
-            if (!more || c.done) { StopCoroutine(c); return; }
+            // as in Unity, a coroutine waiting on this one goes on as soon as it ends
+            if (!more || c.done) { StopCoroutine(c); foreach (Coroutine p in coroutines.ToArray()) if (p.wait == (object)c) Step(p); return; }
             object y = c.routine.Current;
             c.resumeFrame = frame + 1;
             if (y is IEnumerator nested && !(y is CustomYieldInstruction)) y = StartCoroutine(c.owner, nested);
