@@ -20,17 +20,8 @@ public class BattlePlaybackTests
     // A new guest takes its first ship (Falcon) from the sector Alpha into a fight of that mode.
     static void Fight(string mode, bool wait = true)
     {
-        StationManager.mmClient = null;
         Assets.Battlefield.Scripts.Manager.GameResults.WinLose.gameOver = false;
-        Player.Agree();
-        Shell.Run("type nameField Tester");
-        Shell.Until("OK (disabled)", 10, false);
-        Shell.Run("click regConfButton");
-        for (int i = 0; i < 100 && !StationManager.isEntered; i++) Game.Frames(0.1f);
-        Shell.Run("click Alpha belt");
-        Assert.True(Shell.Until("Falcon", 10));
-        Game.Frames(0.1f);
-        Shell.Run("click battleShip");
+        Player.FightModes();
         Shell.Run("click " + mode);
         Assert.True(!wait || Shell.Until("Turn: planning", 10));
     }

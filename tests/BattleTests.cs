@@ -16,16 +16,7 @@ public class BattleTests
     // Signs in as a new guest, opens the sector Alpha and a ship's fight modes, and picks one.
     static void AskForFight(string mode, System.Action beforeMode = null)
     {
-        StationManager.mmClient = null;
-        Player.Agree();
-        Shell.Run("type nameField Tester");
-        Shell.Until("OK (disabled)", 10, false);
-        Shell.Run("click regConfButton");
-        for (int i = 0; i < 100 && !StationManager.isEntered; i++) Game.Frames(0.1f);
-        Shell.Run("click Alpha belt");
-        Assert.True(Shell.Until("Falcon", 10));
-        Game.Frames(0.1f);
-        Shell.Run("click battleShip");
+        Player.FightModes();
         beforeMode?.Invoke();
         Assert.Equal("ok", Shell.Run("click " + mode));
     }

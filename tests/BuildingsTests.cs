@@ -2,6 +2,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using stationGrid;
 using Xunit;
+using static Player;
 
 // J4–J7: the station view, its buildings, production and shop, as a player runs them through the host.
 public class BuildingsTests
@@ -12,22 +13,10 @@ public class BuildingsTests
     static void Enter()
     {
         ContainerGenerator.Current?.GetAllModules().Clear();
-        Player.Agree();
-        Shell.Run("type nameField Builder");
-        Assert.True(Shell.Until("OK (disabled)", 10, false));
-        Shell.Run("click regConfButton");
-        Assert.True(Shell.Until("Bind account to your e-mail", 60));
+        Player.Register("Builder");
         Assert.True(Shell.Until("tipField", 60, false));
         Shell.Run("click closeWarning");
         Shell.Run("click openStation");
-    }
-
-    static string Click(params string[] keys)
-    {
-        foreach (string key in keys)
-            Assert.Equal("ok", Shell.Run("click " + key));
-        Game.Frames(2);
-        return Shell.Show();
     }
 
     [Fact]

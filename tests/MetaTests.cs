@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
+using static Player;
 
 // J20–J24: daily bonus, profile and rating, mail, premium and artifact shops, corporation storage, as a player runs them.
 public class MetaTests
@@ -12,11 +13,7 @@ public class MetaTests
     // registers and waits for the station, where the daily bonus window opens by itself
     static void Enter()
     {
-        Player.Agree();
-        Shell.Run("type nameField Meta");
-        Assert.True(Shell.Until("OK (disabled)", 10, false));
-        Shell.Run("click regConfButton");
-        Assert.True(Shell.Until("[button] door1", 60));
+        Player.Register("Meta", "[button] door1");
         Shell.Run("click closeWarning");
     }
 
@@ -24,14 +21,6 @@ public class MetaTests
     {
         for (int i = 0; i < 120 && !done(); i++) Game.Frames(0.25f);
         return done();
-    }
-
-    static string Click(params string[] keys)
-    {
-        foreach (string key in keys)
-            Assert.Equal("ok", Shell.Run("click " + key));
-        Game.Frames(2);
-        return Shell.Show();
     }
 
     [Fact]

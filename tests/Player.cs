@@ -54,4 +54,35 @@ public static class Player
         Shell.Run("click OK");
         Assert.True(Shell.Until("regConfButton", 60));
     }
+
+    /// <summary>Signs a new player in under that name and waits until the station shows that text (if any).</summary>
+    public static void Register(string name, string shown = "Bind account to your e-mail")
+    {
+        Agree();
+        Shell.Run("type nameField " + name);
+        Assert.True(Shell.Until("OK (disabled)", 60, false));
+        Shell.Run("click regConfButton");
+        if (shown != null) Assert.True(Shell.Until(shown, 60));
+    }
+
+    /// <summary>Clicks those keys in turn (each must be clickable), runs two seconds and shows the screen.</summary>
+    public static string Click(params string[] keys)
+    {
+        foreach (string key in keys)
+            Assert.Equal("ok", Shell.Run("click " + key));
+        Game.Frames(2);
+        return Shell.Show();
+    }
+
+    /// <summary>A new guest, Tester, opens the sector Alpha and its first ship's (Falcon's) fight modes.</summary>
+    public static void FightModes()
+    {
+        StationManager.mmClient = null;
+        Register("Tester", null);
+        for (int i = 0; i < 100 && !StationManager.isEntered; i++) Game.Frames(0.1f);
+        Shell.Run("click Alpha belt");
+        Assert.True(Shell.Until("Falcon", 10));
+        Game.Frames(0.1f);
+        Shell.Run("click battleShip");
+    }
 }

@@ -10,11 +10,7 @@ public class ShipsTests
     static JObject Enter(string name, int cell)
     {
         ContainerGenerator.Current?.GetAllModules().Clear();
-        Player.Agree();
-        Shell.Run("type nameField " + name);
-        Assert.True(Shell.Until("OK (disabled)", 60, false));
-        Shell.Run("click regConfButton");
-        Assert.True(Shell.Until("Bind account to your e-mail", 60));
+        Player.Register(name);
         Assert.True(Shell.Until("tipField", 60, false));
         Run("click closeWarning");
         if (cell >= 0)

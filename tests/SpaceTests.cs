@@ -10,11 +10,7 @@ public class SpaceTests
     // Signs in as a new guest; the player's state on the stand-in.
     static JObject Enter(string name)
     {
-        Player.Agree();
-        Shell.Run("type nameField " + name);
-        Shell.Until("OK (disabled)", 10, false);
-        Shell.Run("click regConfButton");
-        Assert.True(Shell.Until("Bind account to your e-mail", 60));
+        Player.Register(name);
         return Game.Server.State.Find("user.name", name);
     }
 
