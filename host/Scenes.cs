@@ -13,8 +13,8 @@ public static partial class Scenes
         Shell.OnChange.Clear();
         SceneManager.RegisterScene(0, "Preloader", Preloader);
         SceneManager.RegisterScene(1, "Station", Station);
-        SceneManager.RegisterScene(2, "Battle", BattleHost.Build);
-        SceneManager.RegisterScene(3, "TutorialBattle", BattleHost.Build);
+        SceneManager.RegisterScene(2, "Battle", () => { BattleHost.Build(); TutorialBattle.Build(); });
+        SceneManager.RegisterScene(3, "TutorialBattle", () => { BattleHost.Build(); TutorialBattle.Build(); });
     }
 
     /// <summary>A new object, under a parent if one is given.</summary>

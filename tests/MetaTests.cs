@@ -98,6 +98,7 @@ public class MetaTests
             Shell.Run("type nameField Meta2");
             Assert.True(Shell.Until("OK (disabled)", 10, false));
             Shell.Run("click regConfButton");
+            Assert.True(Shell.Until("Continue the tutorial?", 60)); Shell.Run("click rejectButton");
             Assert.True(Shell.Until("[button] door1", 60));
             Click("closeWarning", "dailyClose", "profileButton");
             Assert.True(Shell.Until("placeText", 10));

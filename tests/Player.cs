@@ -34,6 +34,8 @@ public static class Player
             // the game's statics as a new process has them (tests share one process)
             StationManager.isEntered = false;
             StationManager.mmClient = null;
+            StationManager._tutorial = false;
+            Globals.currentPhase = Globals.TutorialPhase.Complete;
             StationManager.objects.Clear();
             ResponseRequestClass.ClearAll();
             Tokenizer.ClearToken();
@@ -62,6 +64,9 @@ public static class Player
         Shell.Run("type nameField " + name);
         Assert.True(Shell.Until("OK (disabled)", 60, false));
         Shell.Run("click regConfButton");
+        // a new player is offered the tutorial, and skips it
+        Assert.True(Shell.Until("Continue the tutorial?", 60));
+        Shell.Run("click rejectButton");
         if (shown != null) Assert.True(Shell.Until(shown, 60));
     }
 

@@ -53,6 +53,7 @@ public class StartTests
             Shell.Run("type nameField Rookie");
             Assert.True(Shell.Until("OK (disabled)", 10, false));
             Assert.Equal("ok", Shell.Run("click regConfButton"));
+            Assert.True(Shell.Until("Continue the tutorial?", 60)); Shell.Run("click rejectButton");
             Assert.True(Shell.Until("Bind account to your e-mail", 60));
             string shown = Shell.Show();
             Assert.Contains("[text] credits: 1500", shown);

@@ -19,7 +19,7 @@ using Newtonsoft.Json.Linq;
 
 namespace StandIn
 {
-    public class Battle
+    public partial class Battle
     {
         public const int SizeX = 16, SizeZ = 12, Iterations = 5;
         /// <summary>Seconds of real time a turn lasts.</summary>
@@ -345,6 +345,7 @@ namespace StandIn
             foreach (Plan a in plans.Where(a => a.type == 2))
                 Ship(a.ship)?.crews.Find(c => c.id == a.weapon)?.chips.Where(c => c[0] == a.module).ToList().ForEach(c => c[1] = 0);
             plans.Clear();
+            Reinforce();
             Over = Players.Any(p => Bodies.All(b => b.side != p.side || gone.Contains(b)));
             foreach (Player p in humans)
             {

@@ -81,6 +81,7 @@ namespace StandIn
                 return;
             }
             JObject player = server.State.Find("token", p.token);
+            if (mode == "tutorial") ApiTutorial.Begin(server, player);
             var owned = ((JArray)player?["ships"] ?? new JArray()).Select(s => (int)s["id"]).ToList();
             string ids = mode == "join" ? a[2] : mode == "tutorial" ? (a[2] == "-1" ? owned.FirstOrDefault().ToString() : a[2]) : a[1];
             int[] ships = ids.Split(',').Select(int.Parse).ToArray();

@@ -51,6 +51,7 @@ namespace StandIn
             p["user"]["id"] = id;
             p["user"]["name"] = name;
             p["user"]["email"] = null;
+            p["user"]["tutorial"] = false;
             p["station"]["id"] = id;
             p["station"]["immortalityBegin"] = Time(0);
             p["station"]["immortalityEnd"] = Time(24);

@@ -11,6 +11,7 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
     public bool isEmpty;
     public bool isPlate;
     public GameObject draggedObj;
+    private bool dropped;
 
     private GameObject Moved
     {
@@ -24,6 +25,13 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
 
     public void OnBeginDrag(PointerEventData eventData)
     {
+        if (draggedObj != null)
+        {
+            // the tutorial's overlay stands for the card to drag: the drag is the card's
+            Tutorial.instance.SetActiveOnDrag(false);
+            draggedObj.GetComponent<DragAndDropModule>().OnBeginDrag(eventData);
+            return;
+        }
         Moved.SetActive(true);
         Moved.transform.position = transform.position;
         if (IsHangarShip)
@@ -32,11 +40,28 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
 
     public void OnDrag(PointerEventData eventData)
     {
+        if (draggedObj != null)
+        {
+            draggedObj.GetComponent<DragAndDropModule>().OnDrag(eventData);
+            return;
+        }
         Moved.GetComponent<RectTransform>().anchoredPosition += eventData.delta;
     }
 
     public void OnEndDrag(PointerEventData eventData)
     {
+        if (draggedObj != null)
+        {
+            var card = draggedObj.GetComponent<DragAndDropModule>();
+            card.dropped = false;
+            card.OnEndDrag(eventData);
+            Tutorial.instance.SetActiveOnDrag(true);
+            if (card.dropped)
+                Tutorial.instance.ActionClick();
+            else
+                Tutorial.instance.ResetDragObj();
+            return;
+        }
         Moved.SetActive(false);
         GameObject target = eventData.pointerEnter;
         ModuleContainerHolder holder = GetComponent<ModuleContainerHolder>();
@@ -49,7 +74,8 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
         if (IsHangarShip)
         {
             hangar.DeactivateDropZone();
-            if (target.GetComponentInParent<ShipGridCreator>() == hangar)
+            dropped = target.GetComponentInParent<ShipGridCreator>() == hangar;
+            if (dropped)
                 hangar.OpenShip(id, isEmpty);
             return;
         }
@@ -75,6 +101,7 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
         }
         holder.DecAmountContainers();
         hangar.GetComponent<HangareShip>().SomethingHasChanged();
+        dropped = true;
     }
 
     // A crew member takes a free seat of the ship if the ship has the module the class serves.
@@ -90,5 +117,6 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
         }
         seat.AcademyInit(rec.recrootName, rec.lvl, rec.id, rec.recClass, rec.gender, rec.index);
         gameObject.SetActive(false);
+        dropped = true;
     }
 }

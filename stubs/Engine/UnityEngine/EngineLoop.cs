@@ -263,6 +263,9 @@ namespace UnityEngine
             // as in Unity, a coroutine waiting on this one goes on as soon as it ends
             if (!more || c.done) { StopCoroutine(c); foreach (Coroutine p in coroutines.ToArray()) if (p.wait == (object)c) Step(p); return; }
             object y = c.routine.Current;
+            // as in Unity, coroutines resume in the order they yielded: one started by another yields first, runs first
+            coroutines.Remove(c);
+            coroutines.Add(c);
             c.resumeFrame = frame + 1;
             if (y is IEnumerator nested && !(y is CustomYieldInstruction)) y = StartCoroutine(c.owner, nested);
             if (y is WaitForSeconds w) c.until = Time.time + w.seconds;

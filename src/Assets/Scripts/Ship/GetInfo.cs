@@ -54,6 +54,7 @@ public class GetInfo : MonoBehaviour
         GetActive = true;
         GetShipColor = Color.white;
         GetComponent<DragAndDropModule>().enabled = true;
+        ShipGridCreator.Current.buildCount--;
         ShipGridCreator.Current.ShipIsReady(GetComponent<DragAndDropModule>().id);
     }
 

@@ -2605,7 +2605,11 @@ public class Tutorial : MonoBehaviour
 		hole.SetActive(false);
 		clickField.SetActive(false);
 		
-		while (!AutoSingletonBehaviour<ShipGridCreator>.Current.ships.TrueForAll(o => o.status == "ready"))
+		while (AutoSingletonBehaviour<ShipGridCreator>.Current.buildCount < 1)
+		{
+			yield return null;
+		}
+		while (AutoSingletonBehaviour<ShipGridCreator>.Current.buildCount > 0)
 		{
 			yield return null;
 		}
