@@ -22,19 +22,12 @@ namespace StandIn
         public static void Start(Server s)
         {
             server = s;
-            listener = new TcpListener(IPAddress.Loopback, 3001);
-            try { listener.Start(); }
-            catch (SocketException e) { s.Log.WriteLine("chat: " + e.Message); return; }
-            new Thread(() =>
-            {
-                try { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => Serve(c)) { IsBackground = true }.Start(); } }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            listener = Server.Listen(s, 3001, "chat", Serve);
         }
 
         public static void Stop(Server s)
         {
-            listener.Stop();
+            listener?.Stop();
             lock (Peers)
             {
                 Peers.ForEach(p => p.tcp.Close());

@@ -26,19 +26,12 @@ namespace StandIn
         public static void Start(Server s)
         {
             server = s;
-            listener = new TcpListener(IPAddress.Loopback, 4001);
-            try { listener.Start(); }
-            catch (SocketException e) { s.Log.WriteLine("matchmaking: " + e.Message); return; }
-            new Thread(() =>
-            {
-                try { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => Serve(c)) { IsBackground = true }.Start(); } }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            listener = Server.Listen(s, 4001, "matchmaking", Serve);
         }
 
         public static void Stop(Server s)
         {
-            listener.Stop();
+            listener?.Stop();
             lock (queue)
             {
                 peers.ForEach(p => p.tcp.Close());

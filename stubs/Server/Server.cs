@@ -32,6 +32,20 @@ namespace StandIn
                 t.GetMethod(method, new[] { typeof(Server) })?.Invoke(null, new object[] { this });
         }
 
+        // a TCP listener on 127.0.0.1 serving each client on its own thread (the chat and matchmaking servers); null when the port is taken
+        public static System.Net.Sockets.TcpListener Listen(Server s, int port, string name, Action<System.Net.Sockets.TcpClient> serve)
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port);
+            try { listener.Start(); }
+            catch (System.Net.Sockets.SocketException e) { s.Log.WriteLine(name + ": " + e.Message); return null; }
+            new Thread(() =>
+            {
+                try { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => serve(c)) { IsBackground = true }.Start(); } }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
         public void Start(int port)
         {
             State = new State(Path.Combine(Dir, "seed.json"));
