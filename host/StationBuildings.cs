@@ -29,7 +29,7 @@ public static partial class Scenes
         Under(view.transform, newHex, moved);
         Set(grid, "hexBuild", newHex);
         Set(grid, "movedHex", moved);
-        Set(grid, "engineerPrefab", EngineLoop.MakePrefab(Make<EngineerWeekdays>("engineer")));
+        Set(grid, "engineerPrefab", EngineLoop.MakePrefab(Set(Make<EngineerWeekdays>("engineer"), "radiusFactor", 0.2f)));
         Set(grid, "stationPanel", view);
         var informer = Fill(Make<HexInfo>("hexInfo", view.transform));
         informer.gameObject.AddComponent<LineGraphic>();

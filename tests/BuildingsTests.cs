@@ -42,6 +42,8 @@ public class BuildingsTests
     {
         Player.Play(null, () =>
         {
+            // the game's clock 55 seconds ahead of the server's: a minute's build ends 5 seconds after it is bought
+            Game.Server.Handlers["/api/time/get"] = r => new Newtonsoft.Json.Linq.JObject { ["time"] = StandIn.State.Time(55 / 3600.0) };
             Enter();
             Shell.Run("hex 4");
             string shop = Click("build", "shopResources", "Solar battery");
@@ -58,6 +60,14 @@ public class BuildingsTests
             Assert.Contains("[text] artifacts: 49", Click("boost"));
             Assert.Empty(Station["on_build"]);
             Assert.Contains(Station["buildings_id"], b => (int)b["hex"] == 4 && (int)b["id"] == 3);
+            // its timer stopped: once the build time is over, a tap on the hex asks no confirmation
+            System.Threading.Thread.Sleep(7000);
+            Game.Frames(2);
+            Shell.Run("click openStation");
+            Shell.Run("hex 4");
+            Game.Frames(2);
+            Assert.DoesNotContain("The building is not finished", Shell.Show());
+            Assert.Contains("sliderText: CALCULATE TIME", Shell.Show());
         });
     }
 

@@ -51,17 +51,29 @@ public class MetaTests
             var user = Game.Server.State.Find("user.name", "Pilot")["user"];
             user["days_count"] = 2;
             user["bonuses"] = JArray.Parse("[{type:'credits',amount:300},{type:'energy',amount:200}]");
-            Shell.Run("click settingsButton");
-            Shell.Run("type enterLogin pilot@example.com");
-            Shell.Run("type enterPassword secret");
-            Shell.Run("click login");
-            Assert.True(Shell.Until("credits: 1500", 60) && Shell.Until("tipField", 60, false));
+            void LogIn()
+            {
+                Shell.Run("click settingsButton");
+                Shell.Run("type enterLogin pilot@example.com");
+                Shell.Run("type enterPassword secret");
+                Shell.Run("click login");
+                Assert.True(Shell.Until("credits: 1500", 60) && Shell.Until("tipField", 60, false));
+            }
+            LogIn();
             string shown = Click("rewardsButton");
             Assert.DoesNotContain("door1", shown);
             Assert.Contains("[button] door3: Open", shown);
             Assert.DoesNotContain("door4", shown);
             Shell.Run("click door3");
             Assert.True(Shell.Until("[text] technology: 400", 10));
+            // a day after that collection, the next sign-in opens the next day's door
+            Game.Server.State.Find("user.name", "Pilot")["bonus_day"] = StandIn.State.Time(-24).Substring(0, 10);
+            LogIn();
+            Assert.True(Shell.Until("[button] rewardsButton", 60) && Shell.Until("tipField", 60, false));
+            Assert.Contains("[button] door4: Open", Click("rewardsButton"));
+            Shell.Run("click door4");
+            Assert.True(Shell.Until("[text] artifacts: 55", 10));
+            Assert.Equal(4, (int)user["days_count"]);
         });
     }
 

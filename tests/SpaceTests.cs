@@ -76,14 +76,30 @@ public class SpaceTests
     {
         Player.Play(null, () =>
         {
-            var hawk = Fly(Enter("Traveller"), "Hawk", 6);
-            Fleets();
+            var p = Enter("Traveller");
+            var hawk = Fly(p, "Hawk", 6);
+            // a third ship on its way home from Alpha, the station's sector, where Falcon stays
+            var home = (JObject)hawk.DeepClone();
+            home["id"] = 3;
+            home["name"] = "Kestrel";
+            home["current_sector"] = "Alpha";
+            home["target_sector"] = null;
+            home["time"] = StandIn.State.Time(30 / 3600.0);
+            ((JArray)p["ships"]).Add(home);
+            Player.Click("spaceMapButton", "Alpha belt");
+            Assert.True(Shell.Until("[text] name: Falcon", 60));
+            Player.Click("closeSector", "shipsPanel");
             Assert.True(Shell.Until("[text] timer: 00:00:0", 60));
             Assert.Contains("[text] destination: BETA FIELD", Shell.Show());
             hawk["time"] = StandIn.State.Time(0);
             Assert.True(Shell.Until("[text] destination: BETA FIELD", 60, false));
             Assert.Equal(("ready", "Beta"), ((string)hawk["status"], (string)hawk["current_sector"]));
             Assert.Contains("[text] ships: Ships\n[text] title: BETA FIELD", Shell.Show().Replace("\r", ""));
+            // Kestrel lands at the station: Alpha keeps its ships icon for Falcon
+            home["time"] = StandIn.State.Time(0);
+            Shell.Run("click shipsPanel");
+            Assert.True(Shell.Until("[text] shipName: Kestrel", 60, false));
+            Assert.Contains("[text] ships: Ships\n[text] title: ALPHA BELT", Player.Click("sectorsPanel").Replace("\r", ""));
         });
     }
 

@@ -39,6 +39,7 @@ namespace StandIn
                 string field = (string)bonus["type"] == "hard" ? "hard_credits" : (string)bonus["type"];
                 p["station"][field] = (int)p["station"][field] + (int)bonus["amount"];
                 u["collect_bonus"] = true;
+                p["bonus_day"] = State.Time(0).Substring(0, 10);
                 u["days_count"] = (int)u["days_count"] + 1;
                 ((JArray)u["bonuses"]).Add(bonus);
                 return Api.Ok(new JObject { ["bonus"] = bonus, ["user"] = u, ["station"] = p["station"], ["new_achievment"] = Achieve(p, 2) });

@@ -38,7 +38,11 @@ namespace StandIn
 
         public JObject Player(JObject request)
         {
-            return Find("token", (string)request["token"]);
+            var p = Find("token", (string)request["token"]);
+            // as the daily server does: a day later than the last collection, the bonus can be collected again
+            if (p?["bonus_day"] != null && (string)p["bonus_day"] != Time(0).Substring(0, 10))
+                p["user"]["collect_bonus"] = false;
+            return p;
         }
 
         // A new player gets the seed's first station, under protection for a day.

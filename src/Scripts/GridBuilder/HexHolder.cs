@@ -741,7 +741,7 @@ namespace stationGrid
             update = true;
             if (coroutine != null)
             {
-                StopCoroutine(coroutine);
+                StationManager.Current.StopCoroutine(coroutine);
             }
             s.color = new Color32(255, 255, 255, 180);
             transform.GetComponent<Image>().color = Color.yellow;
@@ -766,7 +766,7 @@ namespace stationGrid
             update = false;
             if (coroutine != null)
             {
-                StopCoroutine(coroutine);
+                StationManager.Current.StopCoroutine(coroutine);
             }
             s.color = new Color32(255, 255, 255, 255);
             transform.GetComponent<Image>().color = Color.green;
@@ -809,7 +809,7 @@ namespace stationGrid
                     update = false;
                     if (coroutine != null)
                     {
-                        StopCoroutine(coroutine);
+                        StationManager.Current.StopCoroutine(coroutine);
                     }
                     if (!upgrade) DeleteBuilding(); // Если отмениил начало строения (стройка/выкл двери)
                     else // Если отмениил обновление строения

@@ -202,7 +202,7 @@ public class ShipWay : MonoBehaviour
                 if (finish != null)
                     SectorList.Current.ShipIsDone(finish);
                 else
-                    SectorList.Current.NullShips(ShipsOnSector.Current.getStationSector);
+                    SectorList.Current.CheckShipsInSector(ShipsOnSector.Current.getStationSector);
 
                 if (ShipsOnSector.Current.gameObject.activeInHierarchy)
                     ShipsOnSector.Current.Ships();
@@ -272,7 +272,7 @@ public class ShipWay : MonoBehaviour
             if (finish != null)
                 SectorList.Current.ShipIsDone(finish);
             else
-                SectorList.Current.NullShips(ShipsOnSector.Current.getStationSector);
+                SectorList.Current.CheckShipsInSector(ShipsOnSector.Current.getStationSector);
 
             if (ShipsOnSector.Current.gameObject.activeInHierarchy)
                 ShipsOnSector.Current.Ships();
