@@ -166,7 +166,7 @@ public static partial class Scenes
         help.text = Make<Text>("diseaseText", help.transform);
         NewButton("closeHelp", help.transform, "Close", () => help.gameObject.SetActive(false));
         var disease = Make<Text>("disease").gameObject.AddComponent<Disease>();
-        Wire(disease.gameObject.AddComponent<Button>(), disease.SetText);
+        EngineLoop.AddPersistentListener(disease.gameObject.AddComponent<Button>().onClick, disease.SetText);
         med.diseasePrefab = EngineLoop.MakePrefab(disease.gameObject);
 
         GameObject chips = med.biochipWindow = Make("biochipWindow", t);

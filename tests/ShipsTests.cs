@@ -191,6 +191,8 @@ public class ShipsTests
             var p = Enter("Medic", 8);
             Run("click Max");
             Assert.Contains("[button] disease(Clone): Fear of space", Shell.Show());
+            Run("click Short sight");
+            Assert.Contains("[text] diseaseText: Lower accuracy.", Shell.Show());
             Run("click heal");
             Assert.True(Shell.Until("Treatment takes 00:01:00", 60));
             Run("click confirmButton");
