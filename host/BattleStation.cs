@@ -53,6 +53,11 @@ public static partial class Scenes
         var search = Make("search", c);
         Set(battle, "search", search);
         Set(battle, "searchText", Make<Text>("searchText", search.transform));
+        // the ship icon of the wait: its animator's clip loops, each loop a ship of the list (ChangeShipIcon)
+        var icon = Make<Image>("searchIcon", search.transform);
+        Set(battle, "searchIcon", icon);
+        Set(battle, "shipSearchIcons", new System.Collections.Generic.List<Sprite> { new Sprite(), new Sprite(), new Sprite() });
+        EngineLoop.AddStateMachineBehaviour(icon.gameObject.AddComponent<Animator>(), new ChangeShipIcon(), 1f);
         battle.leaveButton = NewButton("leaveSearch", search.transform, "Cancel", battle.SendLeave);
         battle.leaveButton.interactable = false;
         battle.countDownText = Make<Text>("countDown", search.transform);

@@ -30,6 +30,8 @@ public class BattleTests
         {
             AskForFight("Duel");
             Assert.True(Shell.Until("Search for an opponent", 10));
+            Game.Frames(2); // the search icon's clip loops, each loop a ship of the list
+            Assert.Contains(Shell.Find<UnityEngine.UI.Image>("searchIcon").sprite, BattleSceneChange.instance.GetShipIcon());
             var other = new MMClient((string)Game.Server.State.Players[0]["token"], AddressFamily.InterNetwork);
             MMClient.MatchInfo match = null;
             other.OnMatchFound = m => match = m;

@@ -116,12 +116,19 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    // Parameters are stored; a trigger counts as one state left on the next frame, which its StateMachineBehaviours hear as OnStateExit.
+    // Parameters are stored; a trigger counts as one state left on the next frame, which its StateMachineBehaviours hear as OnStateExit;
+    // a looping clip (of clipLength seconds, when set) leaves its state at each loop's end.
     public sealed class Animator : Behaviour
     {
         internal static readonly List<Animator> pending = new List<Animator>();
         internal List<StateMachineBehaviour> stateBehaviours = new List<StateMachineBehaviour>();
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        internal float clipLength, played;
+
+        void Update()
+        {
+            if (clipLength > 0 && (played += Time.deltaTime) >= clipLength) { played -= clipLength; SetTrigger(null); }
+        }
 
         public bool GetBool(string name) => bools.TryGetValue(name, out bool b) && b;
         public void SetBool(string name, bool value) => bools[name] = value;

@@ -39,8 +39,13 @@ namespace UnityEngine
             return obj;
         }
 
-        /// <summary>Gives an Animator the state machine behaviours its controller would hold (they get OnStateExit when a trigger fires).</summary>
-        public static void AddStateMachineBehaviour(Animator animator, StateMachineBehaviour behaviour) => animator.stateBehaviours.Add(behaviour);
+        /// <summary>Gives an Animator the state machine behaviours its controller would hold (they get OnStateExit when a trigger fires,
+        /// and at each loop's end of a clip of clipLength seconds).</summary>
+        public static void AddStateMachineBehaviour(Animator animator, StateMachineBehaviour behaviour, float clipLength = 0)
+        {
+            animator.stateBehaviours.Add(behaviour);
+            animator.clipLength = clipLength;
+        }
 
         /// <summary>Adds a listener as the scene's persistent one: called first, kept by RemoveAllListeners.</summary>
         public static void AddPersistentListener(UnityEvent e, UnityAction call) => e.listeners.Insert(e.persistent++, call);
