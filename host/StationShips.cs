@@ -236,19 +236,6 @@ public static partial class Scenes
         clicker.button.SetActive(false);
     }
 
-    /// <summary>A tap on a station ship's card in the sector window picks it, as the scene's click does (its handler is not among
-    /// the fragments): the Clicker holds the ship and shows its Send button.</summary>
-    public class ShipPick : MonoBehaviour
-    {
-        public void Pick()
-        {
-            var card = GetComponent<ModuleContainerHolder>();
-            Clicker.clicker.OpenShip = ShipsOnSector.Current.GetShipList.Find(s => s.id == card.GetID());
-            Clicker.clicker.Ship = card;
-            Clicker.clicker.button.SetActive(true);
-        }
-    }
-
     /// <summary>Gives the sector window's ship card its tap, once the scene is built.</summary>
     public class PickWiring : MonoBehaviour
     {

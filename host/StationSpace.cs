@@ -3,7 +3,6 @@
 // ShipWay rows); in the sector window (built with the battle's parts) the teams of ships (ShipsTeam, Team).
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using stationGrid;
@@ -115,31 +114,4 @@ public static partial class Scenes
 
     /// <summary>The scene's first object holding a T (inactive ones too).</summary>
     static T Scene<T>() where T : Component => EngineLoop.AllObjects.Select(g => g.GetComponent<T>()).FirstOrDefault(x => x != null);
-}
-
-// A ship in a sector dropped onto another ship or onto a team, as the scene's drag and drop does (its handler is not among
-// the fragments): a ship's Team button picks it, the Team button of another ship forms a team of the two, a team's Join adds it.
-public class TeamDrop : MonoBehaviour
-{
-    static TeamDrop picked;
-
-    public void Drop()
-    {
-        Team team = GetComponent<Team>();
-        if (picked == this || picked == null && team == null)
-        {
-            picked = picked == this ? null : this;
-            GetComponent<ShipInSectorButtons>().check.SetActive(picked == this);
-            return;
-        }
-        if (picked == null)
-            return;
-        var ship = picked.GetComponent<ModuleContainerHolder>();
-        ShipsTeam.Current.CreateTeam(team != null ? team.id : -1, team != null
-            ? new List<ModuleContainerHolder> { ship } : new List<ModuleContainerHolder> { GetComponent<ModuleContainerHolder>(), ship });
-        Destroy(picked.gameObject);
-        if (team == null)
-            Destroy(gameObject);
-        picked = null;
-    }
 }
