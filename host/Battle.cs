@@ -56,9 +56,9 @@ public static class BattleHost
         Set(energy, "enginesImage", move.GetComponent<Image>());
         Fill(energy);
         foreach (Slider s in new[] { energy.engineSlider, energy.shieldSlider, energy.weaponSlider }) s.maxValue = 100;
-        Shell.OnChange[energy.engineSlider] = energy.SetEngines;
-        Shell.OnChange[energy.shieldSlider] = energy.SetShields;
-        Shell.OnChange[energy.weaponSlider] = energy.SetWeapons;
+        EngineLoop.AddPersistentListener(energy.engineSlider.onValueChanged, v => energy.SetEngines());
+        EngineLoop.AddPersistentListener(energy.shieldSlider.onValueChanged, v => energy.SetShields());
+        EngineLoop.AddPersistentListener(energy.weaponSlider.onValueChanged, v => energy.SetWeapons());
         GameObject darker = energy.transform.parent.gameObject;
         NewButton("CloseEnergy", energy.transform, "OK", () => { energy.Close(); darker.SetActive(false); });
         Button endTurn = NewButton("EndTurnButton", canvas, "End turn", bm.EndTurn);

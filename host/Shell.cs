@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 public static class Shell
 {
-    /// <summary>The scene's persistent value-changed listeners (fields, sliders, scrollbars), as the editor would wire them.</summary>
+    /// <summary>The scene's persistent value-changed listeners (fields, scrollbars; sliders call theirs), as the editor would wire them.</summary>
     public static readonly Dictionary<Component, Action> OnChange = new Dictionary<Component, Action>();
 
     public static string Run(string line)

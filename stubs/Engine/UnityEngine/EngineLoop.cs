@@ -44,6 +44,7 @@ namespace UnityEngine
 
         /// <summary>Adds a listener as the scene's persistent one: called first, kept by RemoveAllListeners.</summary>
         public static void AddPersistentListener(UnityEvent e, UnityAction call) => e.listeners.Insert(e.persistent++, call);
+        public static void AddPersistentListener<T0>(UnityEvent<T0> e, UnityAction<T0> call) => e.listeners.Insert(e.persistent++, call);
 
         /// <summary>Runs one frame: scene activation, Start, Update, coroutines, end-of-frame coroutines, deferred destroys.</summary>
         public static void Frame(float deltaTime)

@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
@@ -32,6 +33,16 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (Delegate d in listeners.ToArray()) ((UnityAction)d)();
+        }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate d in listeners.ToArray()) ((UnityAction<T0>)d)(arg0);
         }
     }
 }
@@ -113,13 +124,26 @@ namespace UnityEngine.UI
         public float value { get => _value; set => _value = Mathf.Clamp01(value); }
     }
 
+    // As Unity's: the value clamped to its range; onValueChanged called when it changes, set from code or by the player.
     public class Slider : Selectable
     {
+        public class SliderEvent : UnityEvent<float> { }
         float _value;
         public RectTransform fillRect;
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public float value { get => _value; set => _value = Mathf.Clamp(value, minValue, maxValue); }
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float value
+        {
+            get => _value;
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (v == _value) return;
+                _value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
     }
 
     public class ScrollRect : UIBehaviour
