@@ -1,7 +1,8 @@
 // Stand-in for the game's battle server (plain; not a rebuilt game server): a room per match, on its own port of 127.0.0.1.
 // It speaks the client's protocol (Client.cs, TcpConnection.cs, Message.cs): to the client frames of int32 length + messages
 // [short type, string token, int32 length, body], from it bare messages; bodies in DataStorage's BinaryWriter format.
-// Ships are built from the players' ships in the state and db.db. On Connected it sends the game parameters with the bodies,
+// Ships are built from the players' ships in the state and db.db; the field's other bodies (seed.json "field": mines, collapsars,
+// asteroids, drones, rockets, capsules, wrecks) stay on their hexes. On Connected it sends the game parameters with the bodies,
 // the ships and the start of the turn; when every player has ended the turn (or its time is out: ForceEndTurn) it plays it
 // plainly (moves land on their hex or collide with its holder, shots take hp off the aimed module, a body with none left is
 // destroyed, server-played bodies fire at the nearest enemy ship in range, a station's slow guns a turn later) and sends
@@ -31,6 +32,7 @@ namespace StandIn
             "scanner", "shield", "combat_computer", "interferer", "reactor", "dronStation", "roketLauncher", "building" };
         static readonly string[] CrewTypes = { "captain", "pilot", "gunner", "mechanic", "tactician", "signalman" };
         static readonly string[] Effects = { "blackmark", "discharge", "injury", "mf_enemy_captain" };
+        static readonly string[] BodyTypes = { "mine", "collaps", "asteroid", "drone", "rocket", "capsule", "physicalBody", "ship", "station", "phantom", "destroyedShip" };
 
         public static readonly List<Battle> Rooms = new List<Battle>();
 
@@ -103,6 +105,14 @@ namespace StandIn
                         b.AddShip(pirates, new JObject { ["name"] = "Pirate", ["ship_corp_id"] = b.Db("corps", ship.desc, "description_id")["id"],
                             ["modules_id"] = new JArray(ship.modules.Select(m => new JObject { ["id"] = b.Db("modules", m.desc, "description_id")["id"], ["hex"] = m.index })) }, null);
             }
+            var field = new Player { hash = "field", side = -1 };
+            foreach (JToken f in s.State.Field)
+            {
+                var body = new Body { type = Array.IndexOf(BodyTypes, (string)f["type"]), id = b.nextId++, owner = field, side = -1,
+                    x = (int)f["hex"][0], z = (int)f["hex"][1], mure = (int?)f["mure"] ?? 0 };
+                body.modules.AddRange(f["modules_id"]?.Select(b.NewModule) ?? Enumerable.Empty<Module>());
+                b.Bodies.Add(body);
+            }
             lock (Rooms) Rooms.Add(b);
             return b;
         }
@@ -137,23 +147,26 @@ namespace StandIn
         {
             JToken corp = Db("corps", (int)ship["ship_corp_id"]);
             var b = new Body { name = (string)ship["name"], owner = p, side = p.side, desc = (int)corp["description_id"], mure = (int)corp["mure"], mass = (int)corp["mass"], json = ship };
-            foreach (JToken m in ship["modules_id"])
-            {
-                JToken d = Db("modules", (int)m["id"]);
-                string type = (string)d["type"];
-                int hp = (int)d["hp"];
-                b.modules.Add(new Module { desc = (int)d["description_id"], index = (int)m["hex"], type = Array.IndexOf(ModuleTypes, type), hp = hp,
-                    cur = (int?)m["current_hp"] ?? hp, energy = (int?)d["produced_energy"] ?? -((int?)d["consume_energy"] ?? 0),
-                    accuracy = (int?)d["accuracy"] ?? 0, damage = (int?)d["damage"] ?? 0, overheat = (int?)d["overheat"] ?? 0, range = (int?)d["fire_range"] ?? 0,
-                    flight = (int?)d["flight_range"] ?? 0, radar = type == "radar" ? (int)d["detecting_range"] : 0, scanner = type == "scanner" ? (int)d["detecting_range"] : 0,
-                    actionTime = (int?)d["action_time"] ?? 0 });
-            }
+            b.modules.AddRange(ship["modules_id"].Select(NewModule));
             int seat = b.modules.Find(m => m.type == Array.IndexOf(ModuleTypes, "bridge"))?.index ?? 0;
             foreach (JToken c in crew?.Where(c => ship["crew_id"].Any(id => (int)id == (int)c["id"])) ?? Enumerable.Empty<JToken>())
                 b.crews.Add(new Crew { id = (int)c["id"], type = Array.IndexOf(CrewTypes, (string)c["class"]), module = seat, json = (JObject)c,
                     chips = c["biochips_id"].Select(id => Db("biochips", (int)id)).Select(d => new[] { (int)d["description_id"], (bool)d["is_passive"] ? 0 : 1,
                         Array.IndexOf(Effects, (string)d["modificator"]["effect"]) }).ToList() });
             Place(b);
+        }
+
+        // A module of db.db at its hex ({id, hex, current_hp}).
+        Module NewModule(JToken m)
+        {
+            JToken d = Db("modules", (int)m["id"]);
+            string type = (string)d["type"];
+            int hp = (int)d["hp"];
+            return new Module { desc = (int)d["description_id"], index = (int)m["hex"], type = Array.IndexOf(ModuleTypes, type), hp = hp,
+                cur = (int?)m["current_hp"] ?? hp, energy = (int?)d["produced_energy"] ?? -((int?)d["consume_energy"] ?? 0),
+                accuracy = (int?)d["accuracy"] ?? 0, damage = (int?)d["damage"] ?? 0, overheat = (int?)d["overheat"] ?? 0, range = (int?)d["fire_range"] ?? 0,
+                flight = (int?)d["flight_range"] ?? 0, radar = type == "radar" ? (int)d["detecting_range"] : 0, scanner = type == "scanner" ? (int)d["detecting_range"] : 0,
+                actionTime = (int?)d["action_time"] ?? 0 };
         }
 
         void AddStation(Player p, JObject station)
@@ -442,6 +455,15 @@ namespace StandIn
             {
                 w.Write(b.type); w.Write(b.id);
                 if (b.type == 8) { w.Write(b.x); w.Write(b.z); WriteModules(w, b); continue; }
+                // the field's bodies, as their Init reads them: an asteroid's size, the hex (and the hex it moves to), a drone's laser turret
+                if (b.type != 7)
+                {
+                    if (b.type == 2) w.Write(b.mure);
+                    w.Write(b.x); w.Write(b.z);
+                    if (b.type >= 2 && b.type <= 5) { w.Write(b.x); w.Write(b.z); }
+                    if (b.type == 3) WriteModule(w, b.modules[0]);
+                    continue;
+                }
                 w.Write(b.owner == to ? to.clientToken : b.owner.hash);
                 w.Write(b.px); w.Write(b.pz); w.Write(b.x); w.Write(b.z);
                 WriteGeneral(w, b.modules.Sum(m => m.hp), b.Sum(m => m.cur), b.Max(m => m.accuracy), b.Sum(m => Math.Max(0, m.energy)), b.Max(m => m.scanner), b.Max(m => m.radar), b.Sum(m => m.flight));
@@ -466,12 +488,14 @@ namespace StandIn
         static void WriteModules(BinaryWriter w, Body b)
         {
             w.Write(b.modules.Count);
-            foreach (Module m in b.modules)
-            {
-                w.Write(m.desc);
-                WriteGeneral(w, m.hp, m.cur, m.accuracy, m.energy, m.scanner, m.radar, m.flight);
-                w.Write(m.index); w.Write(!m.Working); w.Write(m.type); w.Write(m.damage); w.Write(m.overheat); w.Write(m.range); w.Write(m.Working ? 0 : 2);
-            }
+            b.modules.ForEach(m => WriteModule(w, m));
+        }
+
+        static void WriteModule(BinaryWriter w, Module m)
+        {
+            w.Write(m.desc);
+            WriteGeneral(w, m.hp, m.cur, m.accuracy, m.energy, m.scanner, m.radar, m.flight);
+            w.Write(m.index); w.Write(!m.Working); w.Write(m.type); w.Write(m.damage); w.Write(m.overheat); w.Write(m.range); w.Write(m.Working ? 0 : 2);
         }
 
         // GeneralParametersStruct: hp, currentHP, accuracy, energy, currentEnergy, shield, noise, scanner, radar, flight range, extraction, action time

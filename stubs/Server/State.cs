@@ -12,6 +12,8 @@ namespace StandIn
     {
         public readonly JArray Players;
         public readonly JArray Sectors;
+        /// <summary>The battle field's other bodies, each with its type and hex.</summary>
+        public readonly JArray Field;
         private readonly string _seed;
 
         public State(string seedPath)
@@ -19,6 +21,7 @@ namespace StandIn
             _seed = File.ReadAllText(seedPath);
             Players = (JArray)Parse(_seed)["players"];
             Sectors = (JArray)Parse(_seed)["sectors"];
+            Field = (JArray)Parse(_seed)["field"];
         }
 
         public static JToken Parse(string json)
