@@ -1,6 +1,7 @@
 // Stand-in for the game's matchmaking server (plain; not a rebuilt game server): TCP on 127.0.0.1:4001, one text line per
 // message (the stand-in MMClient's protocol). A duel, scramble or group fight waits for a second player; PvE, pirates, station
-// and tutorial fights start at once against server-played enemies; a corporation lobby starts when its creator forces it.
+// and tutorial fights start at once against server-played enemies; a corporation lobby starts when its creator forces it, a
+// lobby vs pirates also LobbyTime seconds after its second member joins (unless one leaves meanwhile).
 // A player back after a drop (reconnect) is sent its running battle again.
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,9 @@ namespace StandIn
 
         static readonly List<Entry> queue = new List<Entry>();
         static readonly List<Peer> peers = new List<Peer>();
+        static readonly Dictionary<string, Timer> countdowns = new Dictionary<string, Timer>();
+        /// <summary>Seconds a lobby vs pirates counts down once a second member joins (as the client counts for one vs station).</summary>
+        public static int LobbyTime = 30;
         static TcpListener listener;
         static Server server;
 
@@ -37,6 +41,8 @@ namespace StandIn
                 peers.ForEach(p => p.tcp.Close());
                 peers.Clear();
                 queue.Clear();
+                foreach (Timer t in countdowns.Values) t.Dispose();
+                countdowns.Clear();
             }
         }
 
@@ -103,6 +109,12 @@ namespace StandIn
                     var lobby = queue.FindAll(e => e.lobby == entry.lobby);
                     entry.vsStation = lobby[0].vsStation;
                     lobby.ForEach(e => Send(e.peer, "joined " + lobby.Count));
+                    string key = entry.lobby;
+                    if (!entry.vsStation && lobby.Count == 2)
+                        countdowns[key] = new Timer(_ =>
+                        {
+                            lock (queue) if (countdowns.Remove(key) && queue.Count(e => e.lobby == key) > 1) Match(queue.FindAll(e => e.lobby == key), "pirate");
+                        }, null, LobbyTime * 1000, Timeout.Infinite);
                     break;
                 case "duel": case "scramble": case "groupfight":
                     Entry other = queue.Find(e => e.mode == mode && e.peer.token != p.token);
@@ -131,6 +143,7 @@ namespace StandIn
             queue.Remove(left);
             var lobby = queue.FindAll(e => left.lobby != null && e.lobby == left.lobby);
             lobby.ForEach(e => Send(e.peer, "joined " + lobby.Count));
+            if (lobby.Count < 2 && left.lobby != null && countdowns.Remove(left.lobby, out Timer countdown)) countdown.Dispose();
         }
 
         static void Send(Peer p, string line)
