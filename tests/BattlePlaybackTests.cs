@@ -57,7 +57,7 @@ public class BattlePlaybackTests
             Shell.Run("tap 4 4");
             Shoot();
             Turn();
-            var ships = BattleManager.Current.allObjectsList.Cast<Ship>().ToList();
+            var ships = BattleManager.Current.allObjectsList.OfType<Ship>().ToList();
             Assert.Equal((4, 4), (ships[0].cell.coordinates.X, ships[0].cell.coordinates.Z));
             Assert.Equal(10 - 6, ships[1].GetModule(4).generalParameters.currentHP);
             Shoot();

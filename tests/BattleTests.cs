@@ -23,6 +23,18 @@ public class BattleTests
 
     static StandIn.Battle Room => StandIn.Battle.Rooms.Single();
 
+    // Asks for a lobby of that kind; the seed's player (Pilot) connects to the matchmaking server, the lobby's token in hand
+    // (the invitation in the corporation's chat carries it).
+    static (MMClient mate, string room) Lobby(string mode)
+    {
+        AskForFight(mode);
+        var chat = EngineLoop.AllObjects.Select(g => g.GetComponent<ChatManager>()).First(x => x != null).chatText;
+        for (int i = 0; i < 50 && !chat.text.Contains("lobby: "); i++) Game.Frames(0.1f);
+        var mate = new MMClient((string)Game.Server.State.Players[0]["token"], AddressFamily.InterNetwork);
+        mate.Connect(IPAddress.Loopback, 4001);
+        return (mate, chat.text.Substring(chat.text.IndexOf("lobby: ") + 7, 32));
+    }
+
     [Fact]
     public void DuelIsMatchedWithASecondPlayerAndLoadsTheBattle()
     {
@@ -48,15 +60,9 @@ public class BattleTests
     {
         Player.Play(null, () =>
         {
-            AskForFight("Lobby vs station");
-            // the invitation in the corporation's chat carries the lobby's token
-            var chat = EngineLoop.AllObjects.Select(g => g.GetComponent<ChatManager>()).First(x => x != null).chatText;
-            for (int i = 0; i < 50 && !chat.text.Contains("lobby: "); i++) Game.Frames(0.1f);
-            string room = chat.text.Substring(chat.text.IndexOf("lobby: ") + 7, 32);
-            var mate = new MMClient((string)Game.Server.State.Players[0]["token"], AddressFamily.InterNetwork);
+            var (mate, room) = Lobby("Lobby vs station");
             string queued = null;
             mate.OnMatchQueued = t => queued = t;
-            mate.Connect(IPAddress.Loopback, 4001);
             mate.JoinCorporationVsStation(new[] { 1 }, room);
             Assert.True(Shell.Until("Launch in: ", 10));
             for (int i = 0; i < 50 && queued == null; i++) { mate.Tick(); Game.Frames(0.1f); }
@@ -68,6 +74,24 @@ public class BattleTests
             Assert.Equal(new[] { AllyState.our, AllyState.friend }, BattleManager.Current.allObjectsList.OfType<Ship>().Select(s => s.allyState));
             Assert.Single(BattleManager.Current.allObjectsList.OfType<Assets.Battlefield.Scripts.Bodies.SentObjects.Station>());
         });
+    }
+
+    [Fact]
+    public void LobbyVsPiratesStartsOnTheServerOnceTheSecondMemberJoined()
+    {
+        StandIn.Matchmaking.LobbyTime = 1;
+        try
+        {
+            Player.Play(null, () =>
+            {
+                var (mate, room) = Lobby("Lobby vs pirates");
+                mate.JoinCorporationVsStation(new[] { 1 }, room);
+                Assert.True(Shell.Until("Turn: planning", 30));
+                Assert.Equal("pirate", Room.Mode);
+                Assert.Equal(new[] { AllyState.our, AllyState.friend, AllyState.enemy, AllyState.enemy }, BattleManager.Current.allObjectsList.OfType<Ship>().Select(s => s.allyState));
+            });
+        }
+        finally { StandIn.Matchmaking.LobbyTime = 30; }
     }
 
     [Fact]
@@ -90,14 +114,16 @@ public class BattleTests
             AskForFight("PvE");
             Assert.True(Shell.Until("Turn: planning", 10));
             Assert.Equal(StandIn.Battle.SizeX * StandIn.Battle.SizeZ, HexGrid.cells.Count);
-            var bodies = BattleManager.Current.allObjectsList.Cast<Ship>().ToList();
-            Assert.Equal(new[] { AllyState.our, AllyState.enemy }, bodies.Select(s => s.allyState));
-            foreach (Ship ship in bodies)
+            var bodies = BattleManager.Current.allObjectsList;
+            Assert.Equal(new[] { AllyState.our, AllyState.enemy }, bodies.OfType<Ship>().Select(s => s.allyState));
+            // the field's other bodies, one of each kind
+            Assert.Equal("mine collaps asteroid drone rocket capsule destroyedShip", string.Join(" ", bodies.Where(b => !(b is Ship)).Select(b => b.type)));
+            foreach (PhysicalBody body in bodies)
             {
-                StandIn.Battle.Body sent = Room.Bodies.Single(b => b.id == ship.id);
-                Assert.Equal((sent.x, sent.z), (ship.cell.coordinates.X, ship.cell.coordinates.Z));
-                Assert.Equal((ship.cell.position.x, ship.cell.position.z), (ship.transform.position.x, ship.transform.position.z));
-                Assert.Equal(sent.modules.Count, ship.modules.Count);
+                StandIn.Battle.Body sent = Room.Bodies.Single(b => b.id == body.id);
+                Assert.Equal((sent.x, sent.z), (body.cell.coordinates.X, body.cell.coordinates.Z));
+                Assert.Equal((body.cell.position.x, body.cell.position.z), (body.transform.position.x, body.transform.position.z));
+                if (body is Ship ship) Assert.Equal(sent.modules.Count, ship.modules.Count);
             }
             Assert.Same(bodies[0], BattleManager.Current.activeShip);
             Game.Frames(1);
@@ -130,16 +156,17 @@ public class BattleTests
             Assert.Contains("[module] 3 simpleShotWeapon hp 70/70", BattleHost.Grid());
             Shell.Run("click ModuleHex(Clone)#4");
             Shell.Run("click Energy");
-            Shell.Run("set engineSlider 60");
+            // the other two shares follow, none below zero
+            Shell.Run("set engineSlider 100");
             Shell.Run("click OK");
-            Assert.Contains("[text] Percent1: 19%", Shell.Show());
+            Assert.Contains("[text] Percent1: 0%", Shell.Show());
             Shell.Run("click End turn");
             // the turn's timer stops with the end of the turn
             string timer = Shell.Find<UnityEngine.UI.Text>("timerText").text;
             Assert.True(Shell.Until("Turn: actions", 10));
             Assert.Equal(timer, Shell.Find<UnityEngine.UI.Text>("timerText").text);
             lock (Room)
-                Assert.Equal(new[] { "move ship 1 to (4, 5)", "shot ship 1 to (7, 4) weapon 3 module 3", "end turn ship 1 energy 60/19.5/19.5" }, Room.Received.Skip(2).Take(3));
+                Assert.Equal(new[] { "move ship 1 to (4, 5)", "shot ship 1 to (7, 4) weapon 3 module 3", "end turn ship 1 energy 100/0/0" }, Room.Received.Skip(2).Take(3));
         });
     }
 

@@ -76,7 +76,7 @@ public class TutorialTests
             Steps("regConfButton>click regConfButton", "Continue the tutorial?>click confirmButton", "dialog: Captain, an enemy on the radar!>click Plasma gun Mk2");
             // the pirate is a wreck but for its radar
             StandIn.Battle room = StandIn.Battle.Rooms.Single();
-            lock (room) room.Bodies.Last().modules.ForEach(m => m.cur = m.radar > 0 ? 1 : 0);
+            lock (room) room.Bodies.Last(b => b.type == 7).modules.ForEach(m => m.cur = m.radar > 0 ? 1 : 0);
             Steps("choose a target>tap 7 4");
             Shell.Run("click End turn");
             Assert.True(Shell.Until("resultText: Victory", 60));
