@@ -1,6 +1,9 @@
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using stationGrid;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static Player;
 
@@ -180,6 +183,44 @@ public class BuildingsTests
             Assert.DoesNotContain("item: Laser turret", shown);
             Assert.Equal(1800, (int)Station["credits"]);
             Assert.Equal(1, (int)Game.Server.State.Find("user.name", "Builder")["inventory"]["modules"].Single(m => (int)m["id"] == 46)["amount"]);
+        });
+    }
+
+    [Fact]
+    public void APlateReleasedOverNothingStaysInItsSlotAndTheGridZoomsAgain()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 3");
+            Click("enter");
+            Shell.Run("drag Scout MkI shipGrid");
+            Click("plateBtn");
+            Shell.Run("drag Steel plate PlateInfo");
+            PlateInfo plate = EngineLoop.AllObjects.Select(g => g.GetComponent<PlateInfo>()).Single(x => x != null && !x.IsEmpty());
+            plate.OnBeginDrag(new PointerEventData());
+            plate.OnEndDrag(new PointerEventData());
+            Assert.True(ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled);
+            Assert.Contains("[text] cell: plate: Steel plate", Shell.Show());
+        });
+    }
+
+    [Fact]
+    public void TheInfoOfADamagedModuleShowsItsShareOfHealth()
+    {
+        Player.Play(save => File.WriteAllText(Path.Combine(save, "PlayerPrefs.json"), "{\"agreement\":1,\"player_name\":\"Builder\",\"token\":\"builder\"}"), () =>
+        {
+            ContainerGenerator.Current?.GetAllModules().Clear();
+            Game.Server.State.AddPlayer("builder", "Builder");
+            Game.Server.State.Find("token", "builder")["inventory"]["modules"][1]["current_hp"] = 35;
+            Assert.True(Shell.Until("Continue the tutorial?", 60));
+            Shell.Run("click rejectButton");
+            Assert.True(Shell.Until("tipField", 60, false));
+            Shell.Run("click closeWarning");
+            Shell.Run("click openStation");
+            Shell.Run("hex 3");
+            Click("enter", "moduleBtn");
+            Assert.Contains("[text] hpPercents: 50%", Click("cardInfo#2"));
         });
     }
 

@@ -62,6 +62,7 @@ namespace stationGrid {
 
 	public class ModuleContainerHolder : MonoBehaviour {
 		private ModuleContainer _container;
+		private ModuleContainerHolder _containerHolder;
 		StationManager bigManager;
 		public Image darker;
 		public Image border;
@@ -94,10 +95,10 @@ namespace stationGrid {
 
 		public ModuleContainerHolder containerHolder {
 			get {
-				return containerHolder;
+				return _containerHolder;
 			}
 			set {
-				containerHolder = value;
+				_containerHolder = value;
 			}
 		}
 

@@ -786,7 +786,7 @@ public class ResponseRequestClass
         for (int i = 0; i < queue.Count; i++)
         {
             building = _buildings.Find(bld => bld.hex == queue[i]["hex"].AsInt);
-            building.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
+            building?.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
         }
 
         queue = node["modules"].AsArray;
@@ -794,7 +794,7 @@ public class ResponseRequestClass
         for (int i = 0; i < queue.Count; i++)
         {
             building = _buildings.Find(bld => bld.hex == queue[i]["hex"].AsInt);
-            building.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
+            building?.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
         }
 
         queue = node["biochips"].AsArray;
@@ -802,7 +802,7 @@ public class ResponseRequestClass
         for (int i = 0; i < queue.Count; i++)
         {
             building = _buildings.Find(bld => bld.hex == queue[i]["hex"].AsInt);
-            building.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
+            building?.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
         }
 
         queue = node["steelplates"].AsArray;
@@ -810,7 +810,7 @@ public class ResponseRequestClass
         for (int i = 0; i < queue.Count; i++)
         {
             building = _buildings.Find(bld => bld.hex == queue[i]["hex"].AsInt);
-            building.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
+            building?.queue.Add(new QueueItem(queue[i]["item_id"].AsInt, queue[i]["hex"].AsInt, DateTime.Parse(queue[i]["time"]), building));
         }
 
         float buildtime = 0;

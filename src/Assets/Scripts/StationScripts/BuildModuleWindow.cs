@@ -333,7 +333,7 @@ public class BuildModuleWindow : MonoBehaviour
     {
         CalculateBoostPrice();
 
-        if (_price < Globals.resources[3])
+        if (_price <= Globals.resources[3])
             WindowController.ConfirmCall(BoostProd, DBParser.lang == "ru" ? "Ускорить производство за " + _price + " артефактов?" : "Speed up the production for " + _price + " artifacts?");
     }
 
@@ -558,8 +558,8 @@ public class BuildModuleWindow : MonoBehaviour
     private void RefreshBoostButton(Button button, Text text)
     {
         text.text = CalculateBoostPrice().ToString();
-        text.color = _price < Globals.resources[3] ? Color.white : Color.red;
-        button.interactable = _price > 0 && _price < Globals.resources[3];
+        text.color = _price <= Globals.resources[3] ? Color.white : Color.red;
+        button.interactable = _price > 0 && _price <= Globals.resources[3];
     }
 
     private string GetLockedText()

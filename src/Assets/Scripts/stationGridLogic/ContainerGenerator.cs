@@ -795,11 +795,13 @@ namespace stationGrid
             buildings.Add(obj);
 			
             BigModuleType moduleType = BigModuleType.shield;
-            for (var i = 0; i < Enum.GetNames(typeof(BigModuleType)).Length - 1; i++)
+            for (var i = 0; i < Enum.GetNames(typeof(BigModuleType)).Length; i++)
             {
-                moduleType = (BigModuleType) i;
-                if (moduleType.ToString().Equals(obj.module_type))
+                if (((BigModuleType) i).ToString().Equals(obj.module_type))
+                {
+                    moduleType = (BigModuleType) i;
                     break;
+                }
             }
 
             try
@@ -1261,8 +1263,7 @@ namespace stationGrid
                 {
                     foreach (var cont in hangareContainers)
                     {
-                        if (cont.container.info.desc_id == c.info.desc_id &&
-                            cont.container.info.type == c.info.type)
+                        if (cont == con)
                         {
                             cont.IncAmountContainers();
                             return;
@@ -1294,8 +1295,7 @@ namespace stationGrid
                 {
                     foreach (var cont in hangareContainers)
                     {
-                        if (cont.container.info.desc_id == c.info.desc_id &&
-                            cont.container.info.type == c.info.type)
+                        if (cont == con)
                         {
                             var contt = hangareContainers.Find(
                                 cont1 => cont1.container.info.desc_id == cont.container.info.desc_id &&

@@ -36,7 +36,7 @@ public class ModuleInfo : MonoBehaviour
         icon.sprite = _container.info.icon;
         if (current_hp != -1)
         {
-            _selfDamage = 1 / (_container.hp / current_hp);
+            _selfDamage = (float)current_hp / _container.hp;
         }
         else
         {
@@ -189,14 +189,14 @@ public class ModuleInfo : MonoBehaviour
                 {
                     var go = Instantiate(infoPanel, infoList.transform, false);
                     go.GetComponent<InfoPanel>()
-                        .Init(DBParser.lang == "ru" ? "Пассивный эффект" : "Passive effect", DBParser.lang == "ru" ? "Нет" : "No");
+                        .Init(DBParser.lang == "ru" ? "Пассивный эффект" : "Passive effect", DBParser.lang == "ru" ? "Да" : "Yes");
                     infoPanels.Add(go);
                 }
                 else if (!_db.is_passive)
                 {
                     var go = Instantiate(infoPanel, infoList.transform, false);
                     go.GetComponent<InfoPanel>()
-                        .Init(DBParser.lang == "ru" ? "Пассивный эффект" : "Passive effect", DBParser.lang == "ru" ? "Да" : "Yes");
+                        .Init(DBParser.lang == "ru" ? "Пассивный эффект" : "Passive effect", DBParser.lang == "ru" ? "Нет" : "No");
                     infoPanels.Add(go);
                 }
 
@@ -230,7 +230,8 @@ public class ModuleInfo : MonoBehaviour
                 }
                 break;
         }
-        infoPanels[infoPanels.Count - 1].GetComponent<InfoPanel>().InActiveBorder();
+        if (infoPanels.Count != 0)
+            infoPanels[infoPanels.Count - 1].GetComponent<InfoPanel>().InActiveBorder();
     }
 
     private int GetHexCount(int mure)

@@ -2,17 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using stationGrid;
 
-public class HelpWindow : MonoBehaviour
-{
-    public Text text;
-
-    public void SetNewText(string text, Text obj)
-    {
-        this.text.text = text;
-    }
-
-}
-
 public class HexInfo : MonoBehaviour
 {
     [SerializeField]
