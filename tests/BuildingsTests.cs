@@ -206,13 +206,13 @@ public class BuildingsTests
     }
 
     [Fact]
-    public void TheInfoOfADamagedModuleShowsItsShareOfHealth()
+    public void ADamagedModuleOfAnotherStackHasItsOwnCardAndItsInfoShowsItsShareOfHealth()
     {
         Player.Play(save => File.WriteAllText(Path.Combine(save, "PlayerPrefs.json"), "{\"agreement\":1,\"player_name\":\"Builder\",\"token\":\"builder\"}"), () =>
         {
             ContainerGenerator.Current?.GetAllModules().Clear();
             Game.Server.State.AddPlayer("builder", "Builder");
-            Game.Server.State.Find("token", "builder")["inventory"]["modules"][1]["current_hp"] = 35;
+            ((JArray)Game.Server.State.Find("token", "builder")["inventory"]["modules"]).Insert(2, new JObject { ["id"] = 46, ["amount"] = 1, ["current_hp"] = 35 });
             Assert.True(Shell.Until("Continue the tutorial?", 60));
             Shell.Run("click rejectButton");
             Assert.True(Shell.Until("tipField", 60, false));
@@ -220,7 +220,7 @@ public class BuildingsTests
             Shell.Run("click openStation");
             Shell.Run("hex 3");
             Click("enter", "moduleBtn");
-            Assert.Contains("[text] hpPercents: 50%", Click("cardInfo#2"));
+            Assert.Contains("[text] hpPercents: 50%", Click("cardInfo#3"));
         });
     }
 

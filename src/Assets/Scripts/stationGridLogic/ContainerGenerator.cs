@@ -586,7 +586,8 @@ namespace stationGrid
                             moduleId.id == json[type.ToString()][i]["id"].AsInt && moduleId.info.type == type)))
                         {
                             if (!hangareContainers.Contains(hangareContainers.Find(
-                                    invModule => invModule.container.id == json[type.ToString()][i]["id"].AsInt)))
+                                    invModule => invModule.container.id == json[type.ToString()][i]["id"].AsInt &&
+                                                 invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)))
                             {
                                 module = allModules.Find(moduleId =>
                                     moduleId.id == json[type.ToString()][i]["id"].AsInt &&
@@ -604,12 +605,14 @@ namespace stationGrid
                                 hangareContainers.Add(num.GetComponent<ModuleContainerHolder>());
                             }
                             else if (hangareContainers.Find(invModule => invModule.container.id ==
-                                                                         json[type.ToString()][i]["id"].AsInt)
+                                                                         json[type.ToString()][i]["id"].AsInt &&
+                                                                         invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)
                                          .GetAmountHangareContainers < json[type.ToString()][i]["amount"].AsInt)
                             {
                                 Debug.Log("new amount");
                                 amount = hangareContainers.Find(invModule => invModule.container.id ==
-                                                                             json[type.ToString()][i]["id"].AsInt);
+                                                                             json[type.ToString()][i]["id"].AsInt &&
+                                                                             invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt);
                                 while (amount.GetAmountHangareContainers !=
                                        json[type.ToString()][i]["amount"].AsInt)
                                 {
@@ -619,7 +622,8 @@ namespace stationGrid
                                 hangareContainers[
                                         hangareContainers.FindIndex(invModule => invModule.container.id ==
                                                                                  json[type.ToString()][i]["id"]
-                                                                                     .AsInt)] =
+                                                                                     .AsInt &&
+                                                                                 invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)] =
                                     amount;
                             }
                         }
