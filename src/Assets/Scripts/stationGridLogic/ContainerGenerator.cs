@@ -586,7 +586,8 @@ namespace stationGrid
                             moduleId.id == json[type.ToString()][i]["id"].AsInt && moduleId.info.type == type)))
                         {
                             if (!hangareContainers.Contains(hangareContainers.Find(
-                                    invModule => invModule.container.id == json[type.ToString()][i]["id"].AsInt)))
+                                    invModule => invModule.container.id == json[type.ToString()][i]["id"].AsInt &&
+                                                 invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)))
                             {
                                 module = allModules.Find(moduleId =>
                                     moduleId.id == json[type.ToString()][i]["id"].AsInt &&
@@ -604,12 +605,14 @@ namespace stationGrid
                                 hangareContainers.Add(num.GetComponent<ModuleContainerHolder>());
                             }
                             else if (hangareContainers.Find(invModule => invModule.container.id ==
-                                                                         json[type.ToString()][i]["id"].AsInt)
+                                                                         json[type.ToString()][i]["id"].AsInt &&
+                                                                         invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)
                                          .GetAmountHangareContainers < json[type.ToString()][i]["amount"].AsInt)
                             {
                                 Debug.Log("new amount");
                                 amount = hangareContainers.Find(invModule => invModule.container.id ==
-                                                                             json[type.ToString()][i]["id"].AsInt);
+                                                                             json[type.ToString()][i]["id"].AsInt &&
+                                                                             invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt);
                                 while (amount.GetAmountHangareContainers !=
                                        json[type.ToString()][i]["amount"].AsInt)
                                 {
@@ -619,7 +622,8 @@ namespace stationGrid
                                 hangareContainers[
                                         hangareContainers.FindIndex(invModule => invModule.container.id ==
                                                                                  json[type.ToString()][i]["id"]
-                                                                                     .AsInt)] =
+                                                                                     .AsInt &&
+                                                                                 invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)] =
                                     amount;
                             }
                         }
@@ -795,11 +799,13 @@ namespace stationGrid
             buildings.Add(obj);
 			
             BigModuleType moduleType = BigModuleType.shield;
-            for (var i = 0; i < Enum.GetNames(typeof(BigModuleType)).Length - 1; i++)
+            for (var i = 0; i < Enum.GetNames(typeof(BigModuleType)).Length; i++)
             {
-                moduleType = (BigModuleType) i;
-                if (moduleType.ToString().Equals(obj.module_type))
+                if (((BigModuleType) i).ToString().Equals(obj.module_type))
+                {
+                    moduleType = (BigModuleType) i;
                     break;
+                }
             }
 
             try
@@ -1261,8 +1267,7 @@ namespace stationGrid
                 {
                     foreach (var cont in hangareContainers)
                     {
-                        if (cont.container.info.desc_id == c.info.desc_id &&
-                            cont.container.info.type == c.info.type)
+                        if (cont == con)
                         {
                             cont.IncAmountContainers();
                             return;
@@ -1294,8 +1299,7 @@ namespace stationGrid
                 {
                     foreach (var cont in hangareContainers)
                     {
-                        if (cont.container.info.desc_id == c.info.desc_id &&
-                            cont.container.info.type == c.info.type)
+                        if (cont == con)
                         {
                             var contt = hangareContainers.Find(
                                 cont1 => cont1.container.info.desc_id == cont.container.info.desc_id &&
