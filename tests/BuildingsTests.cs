@@ -1,6 +1,7 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using stationGrid;
+using UnityEngine;
 using Xunit;
 using static Player;
 
@@ -34,6 +35,31 @@ public class BuildingsTests
             Shell.Run("hex 2");
             Assert.Contains("[text] hexName: Arsenal (Lvl. 1)", Click("info"));
             Assert.Contains("[text] buildDescription: Produces weapons.", Shell.Show());
+            // the protection counts down to its end, whatever the frames
+            Game.Frames(70);
+            var left = System.DateTime.Parse((string)Station["immortalityEnd"]) - System.DateTime.UtcNow;
+            Assert.Contains("[text] time: " + left.ToString(@"hh\:mm"), Shell.Show());
+        });
+    }
+
+    [Fact]
+    public void TheInfoOfABuildingListsEachResourceItStoresAndProduces()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            // a Solar battery that also stores and makes credits
+            var battery = GridBuilder.Current.GetGex(3);
+            battery.stor_credits = battery.prod_credits = 5;
+            Shell.Run("hex 1");
+            string shown = Click("info");
+            Assert.Contains("[text] value: 5 credits, 500 energy", shown);
+            Assert.Contains("[text] value: 5 credits/hour, 10 energy/hour", shown);
+            Shell.Run("click closeInfo");
+            Shell.Run("hex 4");
+            shown = Click("build", "shopResources", "cardInfo");
+            Assert.Contains("[text] value: 5 credits, 500 energy", shown);
+            Assert.Contains("[text] value: 5 credits/hour, 10 energy/hour", shown);
         });
     }
 
@@ -108,6 +134,35 @@ public class BuildingsTests
             Assert.Contains("[text] credits: 800", Click("cancelBuild"));
             Assert.Contains("5: Workroom lvl 1", Shell.Run("hex"));
             Assert.Empty(Station["on_build"]);
+        });
+    }
+
+    [Fact]
+    public void ANewBuildingDroppedOffTheGridCanBeTakenAgain()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 4");
+            Click("build", "shopResources", "Solar battery", "buy");
+            Assert.Equal("ok", Shell.Run("drag newBuilding buildPanel"));
+            var placed = EngineLoop.AllObjects.Single(o => o.name == "newBuilding");
+            Assert.All(placed.GetComponentsInChildren<UnityEngine.UI.Image>(), i => Assert.True(i.raycastTarget));
+        });
+    }
+
+    [Fact]
+    public void AModuleWindowOpenedOverTheShopClosesTheOneOpenBefore()
+    {
+        Player.Play(null, () =>
+        {
+            Enter();
+            Shell.Run("hex 4");
+            Click("build");
+            ModulePanelOpener.instance.OpenArsenal();
+            ModulePanelOpener.instance.OpenMedicine();
+            Assert.False(EngineLoop.AllObjects.Single(o => o.name == "window0").activeSelf);
+            Assert.True(EngineLoop.AllObjects.Single(o => o.name == "window4").activeSelf);
         });
     }
 

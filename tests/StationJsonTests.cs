@@ -1,3 +1,5 @@
+using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class StationJsonTests
@@ -10,6 +12,19 @@ public class StationJsonTests
         Assert.Equal(new[] { 150, 20, 7, 5, 2 }, Globals.resources);
         Assert.Equal(1000, Globals.maxResources[0]);
         Assert.Equal(4, Globals.maxResources[4]);
+        JsonParser.SetResources(new[] { 150, 20, 7, 5, 2 }, new[] { 2000, 300, 90, 0, 4 });
+        Assert.Equal(2000, Globals.maxResources[0]);
+    }
+
+    [Fact]
+    public void BuildingListsOfTheDatabaseFileAreReadAsTheirEntries()
+    {
+        string folder = Path.Combine(Application.streamingAssetsPath, "DataBase");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "db.db"), "{\"buildings\":[{\"id\":3,\"store\":\"energy,credits\",\"prod\":[\"energy\"]}]}");
+        JsonParser.GetAllBuildings();
+        Assert.Equal(new[] { "energy", "credits" }, JsonParser.buildings[0].store);
+        Assert.Equal(new[] { "energy" }, JsonParser.buildings[0].prod);
     }
 
     [Fact]

@@ -1,11 +1,12 @@
 using SimpleJSON;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 public class JsonParser  {
 
 #region Parser
-	private static string filePath = Application.streamingAssetsPath + "\\DataBase\\db.db";
+	private static string filePath = Path.Combine(Application.streamingAssetsPath, "DataBase", "db.db");
 
     public static DBBuilding[] buildings;
 
@@ -46,7 +47,7 @@ public class JsonParser  {
         Globals.resources[1] = resources[1];
         Globals.maxResources[1] = maxResources[1];
         Globals.resources[0] = resources[0];
-        Globals.maxResources[0] = maxResources[1];
+        Globals.maxResources[0] = maxResources[0];
         Globals.resources[3] = resources[3];
         Globals.resources[2] = resources[2];
         Globals.resources[4] = resources[4];
@@ -76,8 +77,8 @@ public class JsonParser  {
                     buildings[i].build_time = dict["buildings"][i]["build_time"].AsInt;
                     buildings[i].max_count = dict["buildings"][i]["max_count"].AsInt;
                     buildings[i].lvl = dict["buildings"][i]["lvl"].AsInt;
-                    buildings[i].store = dict["buildings"][i]["store"].ToString().Split(',');
-                    buildings[i].prod = dict["buildings"][i]["prod"].ToString().Split(',');
+                    buildings[i].store = Entries(dict["buildings"][i]["store"]);
+                    buildings[i].prod = Entries(dict["buildings"][i]["prod"]);
                     buildings[i].radius = dict["buildings"][i]["radius"].AsInt;
                     buildings[i].damage = dict["buildings"][i]["damage"].AsInt;
                 }
@@ -87,6 +88,14 @@ public class JsonParser  {
                 }
             }
         }
+    }
+
+    // a list given as a string "a,b" or as an array: its entries, without the JSON quotes and brackets
+    static string[] Entries(JSONNode node)
+    {
+        if (node is JSONArray)
+            return node.AsArray.Cast<JSONNode>().Select(n => n.Value).ToArray();
+        return node is JSONData ? node.Value.Split(',') : node.ToString().Split(',');
     }
 #endregion
 

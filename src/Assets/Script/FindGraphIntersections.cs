@@ -71,7 +71,7 @@ public class FindGraphIntersections
 
             for (int i = 0; i < u.neighbors.Count; i++)
             {
-                if (u.neighbors != null && !u.neighbors[i].IsEmpty && !visited.ContainsKey(ShipGridCreator.XYToIndex(u.neighbors[i].GetX(), u.neighbors[i].GetY())))
+                if (u.neighbors[i] != null && !u.neighbors[i].IsEmpty && !visited.ContainsKey(ShipGridCreator.XYToIndex(u.neighbors[i].GetX(), u.neighbors[i].GetY())))
                     Dfs(u.neighbors[i], visited, graph);
             }
         }
@@ -92,7 +92,7 @@ public class FindGraphIntersections
         {
             foreach (var n in f.neighbors)
             {
-                if (n.IsEmpty && !surroundingPoints[i].Contains(n))
+                if (n != null && n.IsEmpty && !surroundingPoints[i].Contains(n))
                 {
                     surroundingPoints[i].Add(n);
                 }
@@ -104,6 +104,9 @@ public class FindGraphIntersections
     static void FindIntersections(int graphsCount)
     {
         List<HexHolder> tmpIntersections = new List<HexHolder>();
+        // fewer than two groups around the cell: nothing to intersect
+        if (graphsCount < 2)
+            return;
 
         foreach (var f in surroundingPoints[0])
         {

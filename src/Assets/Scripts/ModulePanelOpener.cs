@@ -109,7 +109,7 @@ namespace stationGrid
             {
                 for (int i = 0; i < openWindowType.Length; i++)
                 {
-                    if (openWindowType[1].activeInHierarchy || openWindowType[5].activeInHierarchy)
+                    if ((i == 1 || i == 5) && openWindowType[i].activeInHierarchy)
                         continue;
                     openWindowType[i].gameObject.SetActive(false);
                 }

@@ -11,13 +11,15 @@ public class ShieldTimer : MonoBehaviour
     Text time;
     private float nowTime;
     private float protectTime;
+    private System.DateTime endTime;
 
     public void PrepareTime()
     {
         gameObject.SetActive(true);
         StopAllCoroutines();
         JSONNode parced = JSON.Parse(ResponseRequestClass.station);
-        this.nowTime = StationManager.NowDateToFloat(System.DateTime.Parse(parced["immortalityEnd"]));
+        this.endTime = System.DateTime.Parse(parced["immortalityEnd"]);
+        this.nowTime = StationManager.NowDateToFloat(endTime);
         this.protectTime = StationManager.DateToFloat(System.DateTime.Parse(parced["immortalityBegin"]), System.DateTime.Parse(parced["immortalityEnd"]));
         StartCoroutine(BuildingTimer());
     }
@@ -26,7 +28,7 @@ public class ShieldTimer : MonoBehaviour
     {
         while (nowTime > 0 && this != null)
         {
-            nowTime -= 0.1f;
+            nowTime = StationManager.NowDateToFloat(endTime);
             SetTime(nowTime);
             yield return new WaitForSeconds(0.1f);
         }

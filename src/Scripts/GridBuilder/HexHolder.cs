@@ -575,6 +575,7 @@ namespace stationGrid
                             GridBuilder.Current.CurrentSelectedHex.CloseAllInfo();
                             GridBuilder.Current.CurrentSelectedHex = null;
                         }
+                        GridBuilder.Current.DeIlluminationGrid();
                         return;
                     }
                 }
@@ -628,6 +629,11 @@ namespace stationGrid
                     movedHex = null;
                     GridBuilder.Current.GetComponent<GridZoomSwipe>().enabled = true;
                     GridBuilder.Current.DeIlluminationGrid();
+                    if (!isConst)
+                    {
+                        transform.GetComponent<GridBuilderHelper>().darker.GetComponent<Image>().raycastTarget = true;
+                        s.raycastTarget = true;
+                    }
                     return;
                 }
                 newHex = eventData.pointerEnter.transform.parent.gameObject.GetComponent<HexHolder>().GetIndex();
@@ -940,7 +946,7 @@ namespace stationGrid
             int cellesInGridAmount = GridBuilder.Current.GetNonEmptyCellsAmount();
             foreach(HexHolder u in neighbors)
             {
-                if (u.IsEmpty == false)
+                if (u != null && u.IsEmpty == false)
                 {
                     int dfsRes = Dfs(u, visited);
                     if (dfsRes == cellesInGridAmount)
@@ -964,7 +970,7 @@ namespace stationGrid
                 if (u == this) { return 0; }
                 for (int i = 0; i < u.neighbors.Count; i++)
                 {
-                    if (u.neighbors != null)
+                    if (u.neighbors[i] != null)
                     {
                         if (u.neighbors[i].IsEmpty == false && visited.ContainsKey(ShipGridCreator.XYToIndex(u.neighbors[i].GetX(), u.neighbors[i].GetY())) == false)
                         {

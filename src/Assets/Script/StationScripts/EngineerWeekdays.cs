@@ -51,11 +51,11 @@ namespace stationGrid
                 moveTarget = GetTarget();
                 if(moveTarget.x < GetComponent<RectTransform>().localPosition.x)
                 {
-                    GetComponent<RectTransform>().Rotate(0, 180, 0);
+                    GetComponent<RectTransform>().localEulerAngles = new Vector3(0, 180, 0);
                 }
                 else
                 {
-                    GetComponent<RectTransform>().Rotate(0, 0, 0);
+                    GetComponent<RectTransform>().localEulerAngles = new Vector3(0, 0, 0);
                 }
                 coroutine = AutoSingletonBehaviour<StationManager>.Current.StartCoroutine(Go());
                 yield return coroutine;
@@ -66,7 +66,8 @@ namespace stationGrid
         public IEnumerator Working(Vector3 target)
         {
             isBusy = true;
-            StopCoroutine(coroutine);
+            if (coroutine != null)
+                AutoSingletonBehaviour<StationManager>.Current.StopCoroutine(coroutine);
             moveTarget = target;
             coroutine = AutoSingletonBehaviour<StationManager>.Current.StartCoroutine(Go());
             yield return coroutine;

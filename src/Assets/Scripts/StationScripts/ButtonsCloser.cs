@@ -44,7 +44,7 @@ namespace stationGrid
 
             for(int i = 0; i < this.buttons.Length; i++)
             {
-                this.gameObject.SetActive(false);
+                this.buttons[i].SetActive(false);
             }
 
             this.open = false;
@@ -54,13 +54,13 @@ namespace stationGrid
             {
                 SoundManager.instance.GetSoundController("StationBackSounds").SetLowpassAndVolume(false);
                 SoundManager.instance.GetSoundController("StationSounds").PlayTrack("StationOut", 0);
-
-                GridBuilder.Current.ships.sizeDelta = new Vector2(Screen.width, Screen.height);
             }
             catch
             {
 
             }
+
+            GridBuilder.Current.ships.sizeDelta = new Vector2(Screen.width, Screen.height);
         }
     }
 }

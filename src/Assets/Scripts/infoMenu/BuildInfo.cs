@@ -136,6 +136,7 @@ public class BuildInfo: MonoBehaviour
 		{
 			plate = Instantiate(infoPrefab, infoList.transform, false);
 			plate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Хранимые ресурсы" : "Stored resources";
+			plate.GetComponentsInChildren<Text>()[1].text = "";
 			if (hex.stor_credits != 0)
 			{
 				k = 1;
@@ -160,7 +161,7 @@ public class BuildInfo: MonoBehaviour
 						k++;
 					}
 			    }
-				plate.GetComponentsInChildren<Text>()[1].text = hex.stor_energy +
+				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.stor_energy +
 				                                                (DBParser.lang == "ru" ? " энергии" : " energy");
 			}
 
@@ -174,15 +175,17 @@ public class BuildInfo: MonoBehaviour
 						k++;
 					}
 			    }
-				plate.GetComponentsInChildren<Text>()[1].text = hex.stor_technology +
+				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.stor_technology +
 				                                                (DBParser.lang == "ru" ? " технологий" : " technologies");
 			}
+			plate.GetComponentsInChildren<Text>()[1].text = plate.GetComponentsInChildren<Text>()[1].text.TrimStart(',', ' ');
 		}
 
 		if (hex.prod_credits != 0 || hex.prod_energy != 0 || hex.prod_technology != 0)
 		{
 			plate = Instantiate(infoPrefab, infoList.transform, false);
 			plate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Производимые ресурсы" : "Produced resources";
+			plate.GetComponentsInChildren<Text>()[1].text = "";
 			if (hex.prod_credits != 0)
 			{
 				k = 1;
@@ -207,7 +210,7 @@ public class BuildInfo: MonoBehaviour
 						k++;
 					}
 			    }
-				plate.GetComponentsInChildren<Text>()[1].text = hex.prod_energy + 
+				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.prod_energy + 
 				                                                (DBParser.lang == "ru" ? " энергия/час" : " energy/hour");
 			}
 
@@ -221,9 +224,10 @@ public class BuildInfo: MonoBehaviour
 						k++;
 					}
 			    }
-				plate.GetComponentsInChildren<Text>()[1].text = hex.prod_technology +
+				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.prod_technology +
 				                                                (DBParser.lang == "ru" ? " технологии/час" : " technologies/hour");
 			}
+			plate.GetComponentsInChildren<Text>()[1].text = plate.GetComponentsInChildren<Text>()[1].text.TrimStart(',', ' ');
 		}
 
 		if (stationGrid.GridBuilder.Current.GetBuildingsList().Find(b => b.id == hex.id).build_damage != 0)
@@ -322,6 +326,7 @@ public class BuildInfo: MonoBehaviour
     		{
     			plate = Instantiate(infoPrefab, infoList.transform, false);
     			plate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Хранимые ресурсы" : "Stored resources";
+    			plate.GetComponentsInChildren<Text>()[1].text = "";
     			if (hex.stor_credits != 0)
     			{
     				k = 1;
@@ -346,7 +351,7 @@ public class BuildInfo: MonoBehaviour
     						k++;
     					}
     			    }
-    				plate.GetComponentsInChildren<Text>()[1].text = hex.stor_energy +
+    				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.stor_energy +
     				                                                (DBParser.lang == "ru" ? " энергии" : " energy");
     			}
     
@@ -360,15 +365,17 @@ public class BuildInfo: MonoBehaviour
     						k++;
     					}
     			    }
-    				plate.GetComponentsInChildren<Text>()[1].text = hex.stor_technology +
+    				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.stor_technology +
     				                                                (DBParser.lang == "ru" ? " технологий" : " technologies");
     			}
+    			plate.GetComponentsInChildren<Text>()[1].text = plate.GetComponentsInChildren<Text>()[1].text.TrimStart(',', ' ');
     		}
     
     		if (hex.prod_credits != 0 || hex.prod_energy != 0 || hex.prod_technology != 0)
     		{
     			plate = Instantiate(infoPrefab, infoList.transform, false);
     			plate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Производимые ресурсы" : "Produced resources";
+    			plate.GetComponentsInChildren<Text>()[1].text = "";
     			if (hex.prod_credits != 0)
     			{
     				k = 1;
@@ -393,7 +400,7 @@ public class BuildInfo: MonoBehaviour
     						k++;
     					}
     			    }
-    				plate.GetComponentsInChildren<Text>()[1].text = hex.prod_energy + 
+    				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.prod_energy + 
     				                                                (DBParser.lang == "ru" ? " энергия/час" : " energy/hour");
     			}
     
@@ -407,9 +414,10 @@ public class BuildInfo: MonoBehaviour
     						k++;
     					}
     			    }
-    				plate.GetComponentsInChildren<Text>()[1].text = hex.prod_technology +
+    				plate.GetComponentsInChildren<Text>()[1].text += ", " + hex.prod_technology +
     				                                                (DBParser.lang == "ru" ? " технологии/час" : " technologies/hour");
     			}
+    			plate.GetComponentsInChildren<Text>()[1].text = plate.GetComponentsInChildren<Text>()[1].text.TrimStart(',', ' ');
     		}
     
     		if (stationGrid.GridBuilder.Current.GetBuildingsList().Find(b => b.id == hex.id).build_damage != 0)

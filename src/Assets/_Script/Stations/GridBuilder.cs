@@ -294,7 +294,7 @@ namespace stationGrid
         {
             for(int i = 0; i < gexInfo.Count; i++)
             {
-                if(allBuildings.Find(build => build.id == gexInfo[i].id)!= null)
+                if(gexInfo[i].hex == hexId && allBuildings.Find(build => build.id == gexInfo[i].id)!= null)
                 {
                     return gexInfo[i];
                 }
@@ -410,8 +410,11 @@ namespace stationGrid
                 }
             }
 
-            while (onBuild.Count > 0)
+            // retried while a pass places one (a placed building makes its neighbours' cells)
+            int left = -1;
+            while (onBuild.Count > 0 && onBuild.Count != left)
             {
+                left = onBuild.Count;
                 for (int i = 0; i < onBuild.Count; i++)
                 {
                     int id = node["on_build"][onBuild[i]]["id"].AsInt;
@@ -419,7 +422,8 @@ namespace stationGrid
                     DateTime time = DateTime.Parse(node["on_build"][onBuild[i]]["date"]);
                     Debug.Log(id + " " + hexIndex);
                     startGex.SetGexInfo(hexIndex, id);
-                    gexInfo.Add(startGex);
+                    if (!gexInfo.Contains(startGex))
+                        gexInfo.Add(startGex);
                     GetFreeEngineer();
                     try
                     {
@@ -801,7 +805,7 @@ namespace stationGrid
             IlluminationGrid();
             foreach (var hex in cell.neighbors)
             {
-                if (hex.IsEmpty)
+                if (hex != null && hex.IsEmpty)
                 {
                     if (hex.neighbors.Count == 0)
                     {
