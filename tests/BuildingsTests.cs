@@ -73,6 +73,7 @@ public class BuildingsTests
             // the game's clock 55 seconds ahead of the server's: a minute's build ends 5 seconds after it is bought
             Game.Server.Handlers["/api/time/get"] = r => new Newtonsoft.Json.Linq.JObject { ["time"] = StandIn.State.Time(55 / 3600.0) };
             Enter();
+            Station["hard_credits"] = 1; // the boost's price, exactly
             Shell.Run("hex 4");
             string shop = Click("build", "shopResources", "Solar battery");
             Assert.Contains("[button] buy: 300", shop);
@@ -85,7 +86,7 @@ public class BuildingsTests
             Game.Frames(2);
             Assert.Matches(@"sliderText: 00:0[01]:\d\d", Shell.Show());
             Assert.Contains("4: Solar battery lvl 1 (building)", Shell.Run("hex"));
-            Assert.Contains("[text] artifacts: 49", Click("boost"));
+            Assert.Contains("[text] artifacts: 0", Click("boost"));
             Assert.Empty(Station["on_build"]);
             Assert.Contains(Station["buildings_id"], b => (int)b["hex"] == 4 && (int)b["id"] == 3);
             // its timer stopped: once the build time is over, a tap on the hex asks no confirmation

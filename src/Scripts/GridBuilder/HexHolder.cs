@@ -442,9 +442,9 @@ namespace stationGrid
 
                         buttons[0].GexInit(this, 0);
 
-                        buttons[4].text.color = Globals.resources[3] > Mathf.CeilToInt(time / 900f) ? Color.white : Color.red;
+                        buttons[4].text.color = Globals.resources[3] >= Mathf.CeilToInt(time / 900f) ? Color.white : Color.red;
                         buttons[4].text.text = Mathf.CeilToInt(time / 900f).ToString();
-                        buttons[4].button.interactable = Globals.resources[3] > Mathf.CeilToInt(time / 900f);
+                        buttons[4].button.interactable = Globals.resources[3] >= Mathf.CeilToInt(time / 900f);
                         buttons[4].button.onClick.RemoveAllListeners();
                         buttons[4].button.onClick.AddListener(() =>
                         {

@@ -615,7 +615,7 @@ namespace stationGrid
         public IEnumerator QuickBuild()
         {
             currentSelectedHex._isBoosted = true;
-            if (Globals.resources[3] > Mathf.CeilToInt(currentSelectedHex.GetGex.updateBuildTime / 900f))
+            if (Globals.resources[3] >= Mathf.CeilToInt(currentSelectedHex.GetGex.updateBuildTime / 900f))
             {
                 Dictionary<string, string> request = new Dictionary<string, string>
         {
