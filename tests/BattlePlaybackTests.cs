@@ -40,6 +40,17 @@ public class BattlePlaybackTests
         Shell.Run("click ModuleHex(Clone)#5");
     }
 
+    // A duel with the seed's player (Pilot), who asks for one too.
+    static MMClient Duel()
+    {
+        Fight("Duel", wait: false);
+        var other = new MMClient((string)Game.Server.State.Players[0]["token"], AddressFamily.InterNetwork);
+        other.Connect(IPAddress.Loopback, 4001);
+        other.CreateDuel(2);
+        Assert.True(Shell.Until("Turn: planning", 10));
+        return other;
+    }
+
     static void Turn(string until = "Turn: planning")
     {
         Shell.Run("click End turn");
@@ -147,11 +158,7 @@ public class BattlePlaybackTests
     {
         Player.Play(null, () =>
         {
-            Fight("Duel", wait: false);
-            var other = new MMClient((string)Game.Server.State.Players[0]["token"], AddressFamily.InterNetwork);
-            other.Connect(IPAddress.Loopback, 4001);
-            other.CreateDuel(2);
-            Assert.True(Shell.Until("Turn: planning", 10));
+            var other = Duel();
             Assert.Equal(Room.Token, PlayerPrefs.GetString("room_token"));
             // the game stops in the battle; the next start (a new process: the search's statics anew) has the token
             StationManager.mmClient = null;
@@ -163,6 +170,20 @@ public class BattlePlaybackTests
             Shell.Run("click Yes");
             Assert.True(Shell.Until("Turn: planning", 10));
             Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
+            lock (Room) Assert.Equal(2, Room.Received.Count(l => l == "Connected"));
+            other.Disconnect();
+        });
+    }
+
+    [Fact]
+    public void AFailedReadReconnectsOnce()
+    {
+        Player.Play(null, () =>
+        {
+            var other = Duel();
+            // a frame the client cannot read (a negative length)
+            lock (Room) Room.Players.Single(p => p.stream != null).stream.Write(System.BitConverter.GetBytes(-1));
+            Game.Frames(5);
             lock (Room) Assert.Equal(2, Room.Received.Count(l => l == "Connected"));
             other.Disconnect();
         });

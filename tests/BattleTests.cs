@@ -25,9 +25,10 @@ public class BattleTests
 
     // Asks for a lobby of that kind; the seed's player (Pilot) connects to the matchmaking server, the lobby's token in hand
     // (the invitation in the corporation's chat carries it).
-    static (MMClient mate, string room) Lobby(string mode)
+    static (MMClient mate, string room) Lobby(string mode, System.Action beforeMode = null, System.Action afterMode = null)
     {
-        AskForFight(mode);
+        AskForFight(mode, beforeMode);
+        afterMode?.Invoke();
         var chat = EngineLoop.AllObjects.Select(g => g.GetComponent<ChatManager>()).First(x => x != null).chatText;
         for (int i = 0; i < 50 && !chat.text.Contains("lobby: "); i++) Game.Frames(0.1f);
         var mate = new MMClient((string)Game.Server.State.Players[0]["token"], AddressFamily.InterNetwork);
@@ -109,6 +110,25 @@ public class BattleTests
     }
 
     [Fact]
+    public void RetryAfterAFailedLobbyCreatesTheLobby()
+    {
+        Player.Play(null, () =>
+        {
+            JArray ships = null;
+            JToken[] kept = null;
+            // the ship is gone meanwhile, and back for the retry
+            var (mate, room) = Lobby("Lobby vs station", () => { ships = (JArray)Game.Server.State.Find("user.name", "Tester")["ships"]; kept = ships.ToArray(); ships.Clear(); }, () =>
+            {
+                Assert.True(Shell.Until("Couldn't find the game. Do you want to try again?", 10));
+                foreach (JToken ship in kept) ships.Add(ship);
+                Shell.Run("click confirmButton");
+            });
+            mate.JoinCorporationVsStation(new[] { 1 }, room);
+            Assert.True(Shell.Until("Launch in: ", 10));
+        });
+    }
+
+    [Fact]
     public void BattleStartBuildsTheGridAndTheBodiesOnTheirHexes()
     {
         Player.Play(null, () =>
@@ -158,7 +178,8 @@ public class BattleTests
             Assert.Contains("[module] 3 simpleShotWeapon hp 70/70", BattleHost.Grid());
             Shell.Run("click ModuleHex(Clone)#4");
             Shell.Run("click Energy");
-            // the other two shares follow, none below zero
+            // the other two shares follow, none below zero (the shields' share at zero first)
+            Shell.Run("set shieldSlider 0");
             Shell.Run("set engineSlider 100");
             Shell.Run("click OK");
             Assert.Contains("[text] Percent1: 0%", Shell.Show());
@@ -169,6 +190,24 @@ public class BattleTests
             Assert.Equal(timer, Shell.Find<UnityEngine.UI.Text>("timerText").text);
             lock (Room)
                 Assert.Equal(new[] { "move ship 1 to (4, 5)", "shot ship 1 to (7, 4) weapon 3 module 3", "end turn ship 1 energy 100/0/0" }, Room.Received.Skip(2).Take(3));
+        });
+    }
+
+    [Fact]
+    public void AChosenBiochipFlashesAgainWhenItsShipIsShownAgain()
+    {
+        Player.Play(null, () =>
+        {
+            Player.Register("Tester");
+            Player.Click("closeWarning", "Alpha belt");
+            Player.Click("team", "team#2", "teamBattle", "PvE");
+            Assert.True(Shell.Until("Turn: planning", 10));
+            Player.Click("ShipButton(Clone)#2");
+            Player.Click("CrewMember(Clone)", "Biochip(Clone)", "ShipButton(Clone)");
+            Player.Click("ShipButton(Clone)#2");
+            var image = Shell.Find<UnityEngine.UI.Image>("changedBiochipImage");
+            var alphas = Enumerable.Range(0, 15).Select(i => { Game.Frames(0.2f); return image.color.a; }).ToList();
+            Assert.True(alphas.Distinct().Count() > 1, string.Join(" ", alphas));
         });
     }
 

@@ -707,7 +707,7 @@ namespace BattleTutorial
             var minDistanceCell = cells.First();
             foreach (var cell in cells)
             {
-                if (AutoSingletonBehaviour<HexMapEditor>.Current.GetDistance(cell, enemy.cell) < AutoSingletonBehaviour<HexMapEditor>.Current.GetDistance(minDistanceCell, enemy.cell) && AutoSingletonBehaviour<HexMapEditor>.Current.GetDistance(cell, enemy.cell) == 3)
+                if (Mathf.Abs(AutoSingletonBehaviour<HexMapEditor>.Current.GetDistance(cell, enemy.cell) - 3) < Mathf.Abs(AutoSingletonBehaviour<HexMapEditor>.Current.GetDistance(minDistanceCell, enemy.cell) - 3))
                     minDistanceCell = cell;
 
             }

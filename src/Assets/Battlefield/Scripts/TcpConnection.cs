@@ -106,6 +106,7 @@ namespace Assets.Battlefield.Scripts
 
                         Debug.Log("Подключение прервано! " + ex);
                         Disconnect();
+                        yield break;
 
                     }
                     yield return null;

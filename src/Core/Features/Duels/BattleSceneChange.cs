@@ -266,6 +266,7 @@ public class BattleSceneChange : MonoBehaviour
     public void CreateLobby(bool isVsStation)
     {
         mode = "corp";
+        _lastConnectAction = () => CreateLobby(isVsStation);
         
         if (ResponseRequestClass.user["corp_id"].Value == "null")
         {
@@ -331,7 +332,7 @@ public class BattleSceneChange : MonoBehaviour
             IPAddress ipv4;
             
             if (StationManager.CHAT_URL.Contains("http"))
-                ipv4 = IPAddress.Parse(StationManager.CHAT_URL);
+                ipv4 = IPAddress.Parse(new Uri(StationManager.CHAT_URL).Host);
             else
                 ipv4 = Dns.GetHostAddresses(StationManager.CHAT_URL).ToList().Find(s => s.AddressFamily == 
                     System.Net.Sockets.AddressFamily.InterNetwork || s.AddressFamily ==

@@ -534,10 +534,10 @@ namespace Assets.Battlefield.Scripts.Manager {
                 switch (type) {
                     case EffectType.discharge:
                         List<Module> weapList = activeShip.GetWeapons();
-                        int max_fire_range = weapList[0].fire_range;
+                        int max_fire_range = 0;
 
                         foreach (var currentWeapon in weapList) {
-                            max_fire_range = currentWeapon.fire_range < max_fire_range ? currentWeapon.fire_range : max_fire_range;
+                            max_fire_range = currentWeapon.fire_range > max_fire_range ? currentWeapon.fire_range : max_fire_range;
                         }
                         if (max_fire_range < 100) {
                             HexMapEditor.Current.EditCells(activeShip.cell, max_fire_range, EColors.biochipRange);

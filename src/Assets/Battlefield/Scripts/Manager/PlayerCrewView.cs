@@ -165,12 +165,12 @@ namespace Assets.Battlefield.Scripts.Manager
         {
             if (shipID == BattleManager.Current.activeShip.id)
             {
+                gameObject.SetActive(true);
                 if (changedBiochip != null)
                 {
                     changedBiochipFlashing = StartCoroutine(FlashingBioship());
                 }
                 SetClose();
-                gameObject.SetActive(true);
             }
             else
             {

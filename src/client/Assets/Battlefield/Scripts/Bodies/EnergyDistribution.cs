@@ -40,23 +40,17 @@ namespace Assets.Battlefield.Scripts.Bodies
 			set
 			{
 				float correct_value = value;
+				_shields += (_engines - correct_value) / 2;
+				_weapons += (_engines - correct_value) / 2;
 				if (_shields < 0)
 				{
 					_weapons = 100 - correct_value;
 					_shields = 0;
 				}
-				else
-				{
-					_shields += (_engines - correct_value) / 2;
-				}
 				if (_weapons < 0)
 				{
 					_shields = 100 - correct_value;
 					_weapons = 0;
-				}
-				else
-				{
-					_weapons += (_engines - correct_value) / 2;
 				}
 				_engines = correct_value;
 				SetFlyingRange(_engines);
@@ -69,23 +63,17 @@ namespace Assets.Battlefield.Scripts.Bodies
 			set
 			{
 				float correct_value = value;
+				_engines += (_shields - correct_value) / 2;
+				_weapons += (_shields - correct_value) / 2;
 				if (_engines < 0)
 				{
 					_weapons = 100 - correct_value;
 					_engines = 0;
 				}
-				else
-				{
-					_engines += (_shields - correct_value) / 2;
-				}
 				if (_weapons < 0)
 				{
 					_engines = 100 - correct_value;
 					_weapons = 0;
-				}
-				else
-				{
-					_weapons += (_shields - correct_value) / 2;
 				}
 				_shields = correct_value;
 				SetFlyingRange(_engines);
@@ -98,23 +86,17 @@ namespace Assets.Battlefield.Scripts.Bodies
 			set
 			{
 				float correct_value = value;
+				_shields += (_weapons - correct_value)/2;
+				_engines += (_weapons - correct_value) / 2;
 				if (_shields < 0)
 				{
 					_engines = 100 - correct_value;
 					_shields = 0;
 				}
-				else
-				{
-					_shields += (_weapons - correct_value)/2;
-				}
 				if (_engines < 0)
 				{
 					_shields = 100 - correct_value;
 					_engines = 0;
-				}
-				else
-				{
-					_engines += (_weapons - correct_value) / 2;
 				}
 				_weapons = correct_value;
 				SetFlyingRange(_engines);

@@ -152,6 +152,7 @@ namespace Assets.Battlefield.Scripts.Fx
 
             if (saver.type == ResultSaver.ResultType.TargetShot && ((TargetShotSaver) saver).damage == 0)
             {
+                yield return shotStatusCoroutine;
             }
             else
             {
@@ -234,6 +235,7 @@ namespace Assets.Battlefield.Scripts.Fx
             var shotStatusCoroutine = StartCoroutine(MoveShotStatusText(sys.shotStatusText, saver));
             if (saver.type == ResultSaver.ResultType.TargetShot && ((TargetShotSaver)saver).damage == 0)
             {
+                yield return shotStatusCoroutine;
             }
             else
             {
