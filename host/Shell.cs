@@ -74,7 +74,7 @@ public static class Shell
     public static T Find<T>(string key) where T : Component
     {
         int n = 1, hash = key.LastIndexOf('#');
-        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n)) key = key.Substring(0, hash);
+        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n) && n > 0) key = key.Substring(0, hash); else n = 1;
         var all = Shown.Select(go => go.GetComponent<T>()).Where(c => c != null).ToList();
         var found = all.Where(c => c.gameObject.name == key).ToList();
         if (found.Count == 0) found = all.Where(c => string.Equals(Label(c.gameObject), key, StringComparison.OrdinalIgnoreCase)).ToList();

@@ -323,7 +323,7 @@ public static partial class Scenes
     static GameObject ShownObject(string key, bool draggable)
     {
         int n = 1, hash = key.LastIndexOf('#');
-        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n)) key = key.Substring(0, hash);
+        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n) && n > 0) key = key.Substring(0, hash); else n = 1;
         var all = EngineLoop.AllObjects.Where(go => go.activeInHierarchy && (!draggable || go.GetComponent<IDragHandler>() != null)).ToList();
         var found = all.Where(go => go.name == key).ToList();
         if (found.Count == 0) found = all.Where(go => Shell.Label(go) == key).ToList();

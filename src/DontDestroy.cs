@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SimpleJSON;
 using stationGrid;
 using UnityEngine;
@@ -287,9 +288,9 @@ public class DontDestroy : MonoBehaviour
 		try
 		{
 			if (isRank)
-				return userRanks.Find((r) => r.id == id);
+				return userRanks.First((r) => r.id == id);
 			else
-				return userLevels.Find((l) => l.id == id);
+				return userLevels.First((l) => l.id == id);
 
 		}
 		catch
@@ -306,9 +307,9 @@ public class DontDestroy : MonoBehaviour
 		try
 		{
 			if (isRank)
-				return userRanks.Find((r) => r.req == req);
+				return userRanks.First((r) => r.req == req);
 			else
-				return userLevels.Find((l) => l.req == req);
+				return userLevels.First((l) => l.req == req);
 
 		}
 		catch
@@ -325,9 +326,9 @@ public class DontDestroy : MonoBehaviour
 		try
 		{
 			if (isShip)
-				return shipLevels.Find((s) => s.id == id);
+				return shipLevels.First((s) => s.id == id);
 			else
-				return crewLevels.Find((c) => c.id == id);
+				return crewLevels.First((c) => c.id == id);
 
 		}
 		catch
@@ -344,9 +345,9 @@ public class DontDestroy : MonoBehaviour
 		try
 		{
 			if (isShip)
-				return shipLevels.Find((s) => s.fights == fights);
+				return shipLevels.First((s) => s.fights == fights);
 			else
-				return crewLevels.Find((c) => c.fights == fights);
+				return crewLevels.First((c) => c.fights == fights);
 
 		}
 		catch
@@ -364,9 +365,9 @@ public class DontDestroy : MonoBehaviour
 		try
 		{
 			if (isShip)
-				return shipLevels.Find((s) => s.lvl == nowLvl);
+				return shipLevels.First((s) => s.lvl == nowLvl);
 			else
-				return crewLevels.Find((c) => c.lvl == nowLvl);
+				return crewLevels.First((c) => c.lvl == nowLvl);
 
 		}
 		catch

@@ -113,11 +113,13 @@ public class BattlePlaybackTests
         Player.Play(null, () =>
         {
             Fight("PvE");
+            // Rex at the last level: his bar ends at its fights
+            Me["station"]["crew_id"][0]["lvl"] = 3;
             Weaken(2, 4, 1);
             Shoot();
             Turn("Victory");
             string shown = Shell.Show();
-            foreach (string line in new[] { "nameText: Falcon:", "pointsValue: 1 / 10", "nameText: Rex:", "pointsValue: 1 / 5", "statusText: Fit",
+            foreach (string line in new[] { "nameText: Falcon:", "pointsValue: 1 / 10", "nameText: Rex:", "pointsValue: 1 / 15", "statusText: Fit",
                 "rankSliderText: 75 / 100", "creditsValueText: 100", "totalCreditsValueText: 1600", "energyValueText: 20", "totalEnergyValueText: 820" })
                 Assert.Contains(line, shown);
             lock (Room) Assert.Contains("GameEnded", Room.Received);

@@ -42,6 +42,8 @@ public class ExtrasTests
             Pilot["station"]["asteroid"]["start_time"] = StandIn.State.Time(0);
             Pilot["station"]["asteroid"]["time"] = StandIn.State.Time(15 / 3600.0);
             EnterStation();
+            // the station's canvas stands before the camera
+            AsteroidsManager.instance.transform.position = new Vector3(0, 0, 100);
             Assert.Contains("[text] asteroidTimer: 00:00:", Shell.Show());
             var asteroid = AsteroidsManager.instance.asteroidParent.GetChild(0);
             Assert.Equal(Vector3.one * 2, asteroid.localScale);
@@ -157,7 +159,9 @@ public class ExtrasTests
                 return answer;
             };
             EnterStation();
+            Shell.Find<Logger>("logger").errorsOnly = Shell.Find<ScreenLog>("screenLog").errorsOnly = true;
             Debug.LogError("The reactor overheats");
+            Debug.Log("All calm");
             Assert.Contains("Error: The reactor overheats", string.Concat(Directory.GetFiles(StationManager.DataPath, "log*.txt").Select(File.ReadAllText)));
             Shell.Run("click logButton");
             Assert.Contains("[text] screenLog: Error: The reactor overheats", Shell.Show());
@@ -166,6 +170,18 @@ public class ExtrasTests
             Shell.Run("click Cheat");
             Assert.True(Shell.Until("[text] credits: 5000", 300));
             Assert.Equal(2000, (int)Pilot["station"]["technology"]);
+        });
+    }
+
+    [Fact]
+    public void AServerClockAnsweringAnErrorIsLeftAside()
+    {
+        Player.Play(AsPilot, () =>
+        {
+            Game.Server.Handlers["/api/time/get"] = r => StandIn.Api.Error("Busy");
+            EnterStation();
+            string logs = string.Concat(Directory.GetFiles(StationManager.DataPath, "log*.txt").Select(File.ReadAllText));
+            Assert.DoesNotContain(logs.Split("[SCENE:"), entry => entry.Contains("Exception: ") && entry.Contains("at TimeChecker"));
         });
     }
 

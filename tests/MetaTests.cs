@@ -96,6 +96,10 @@ public class MetaTests
             Assert.Contains("[bar] rankSlider: 0.5/1", shown);
             Assert.Contains("[text] title: First win", shown);
             Assert.Contains("[text] placeText: 2\n[text] rankText: 50\n[text] nameText: Meta", shown);
+            // a level past the table's last: the bar ends at the last level's
+            Me["user"]["level_id"] = 4;
+            Click("profileClose", "profileButton");
+            Assert.True(Shell.Until("[text] value: 40/500", 10));
         });
     }
 
@@ -139,6 +143,10 @@ public class MetaTests
             Shell.Run("click deleteMail");
             Assert.True(Shell.Until("[button] mail:", 10, false));
             Assert.Empty(Me["mail"]);
+            // more messages than the window's rows: each unread one is counted
+            Me["mail"] = new JArray(Enumerable.Range(4, 6).Select(i => new JObject { ["id"] = i, ["date"] = "2024-05-04 10:00:00", ["is_read"] = false, ["content"] = new JObject { ["en"] = "News" } }));
+            Shell.Run("click mailButton");
+            Assert.True(Shell.Until("[text] unReadCount: 6", 10));
         });
     }
 

@@ -10,6 +10,7 @@ public class Logger : MonoBehaviour
     private Text _logText;
     private int _maxLogLength = 30000;
     public bool errorsOnly = false;
+    private Application.LogCallback _handler;
     
 
     void Awake()
@@ -33,11 +34,11 @@ public class Logger : MonoBehaviour
         File.Create(filePath).Dispose();
         FileInfo log = new FileInfo(filePath);
         
-        Application.logMessageReceived += (string message, string stackTrace, LogType messageType) =>
+        Application.logMessageReceived += _handler = (string message, string stackTrace, LogType messageType) =>
         {
             if (messageType == LogType.Warning) return;
             string messageToFile = string.Empty;
-            if (!errorsOnly)
+            if (!errorsOnly || messageType != LogType.Log)
             {
                 log = new FileInfo(filePath);
 
@@ -65,5 +66,10 @@ public class Logger : MonoBehaviour
                 File.AppendAllText(filePath, "[SCENE: " + SceneManager.GetActiveScene().name + "]" + "[" + DateTime.Now.ToString() + "]\r\n" + messageToFile + "\r\n", Encoding.UTF8);
             }
         }; 
+    }
+
+    void OnDestroy()
+    {
+        Application.logMessageReceived -= _handler;
     }
 }

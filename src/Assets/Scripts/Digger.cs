@@ -67,9 +67,9 @@ public class Digger : MonoBehaviour {
 			transform.Rotate(new Vector3(Time.fixedDeltaTime * -20f, 0, 0));
 			yield return new WaitForSeconds(Time.fixedDeltaTime);
 		}
-		while(Vector3.Angle(transform.forward, _firstPoint - transform.position) > 1)
+		while(Vector3.Angle(transform.forward, transform.parent.TransformPoint(_firstPoint) - transform.position) > 1)
 		{
-			Debug.Log(Vector3.Angle(transform.forward, _firstPoint - transform.position));
+			Debug.Log(Vector3.Angle(transform.forward, transform.parent.TransformPoint(_firstPoint) - transform.position));
 			transform.Rotate(new Vector3(Time.fixedDeltaTime * -20f, 0, 0));
 			yield return new WaitForSeconds(Time.fixedDeltaTime);
 		}

@@ -8,14 +8,15 @@ public class ScreenLog : MonoBehaviour
 
 	private int _maxLogLength = 10000;
     public bool errorsOnly;
+	private Application.LogCallback _handler;
 
     private void Awake()
 	{
 		this._logText = GetComponent<Text>();
-		Application.logMessageReceived += (string message, string stackTrace, LogType messageType) => {
+		Application.logMessageReceived += _handler = (string message, string stackTrace, LogType messageType) => {
 			var currentLogText = this._logText.text;
 
-			string newLogText = String.Empty;
+			string newLogText = currentLogText ?? String.Empty;
 
             if (!errorsOnly)
             {
@@ -50,5 +51,10 @@ public class ScreenLog : MonoBehaviour
 
 			this._logText.text = newLogText;
 		};
+	}
+
+	private void OnDestroy()
+	{
+		Application.logMessageReceived -= _handler;
 	}
 }

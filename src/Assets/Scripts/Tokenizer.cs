@@ -9,7 +9,7 @@ public class Tokenizer {
     {
         if (hash.Equals(string.Empty))
         {
-            if (!PlayerPrefs.HasKey("token"))
+            if (!PlayerPrefs.HasKey("token") && GetToken() != null)
             {
                 using (MD5 md5Hash = MD5.Create())
                 {

@@ -36,7 +36,12 @@ public class TimeChecker : MonoBehaviour {
         Debug.Log(www.text);
         float ping_delta = (float)(_answerTime - _requestTime).TotalSeconds - 1f;
         node = JSON.Parse(www.text);
-        var actual_time = DateTime.Parse(node["time"].Value).AddSeconds(ping_delta);
+        DateTime server_time;
+        if (node == null || node["time"] == null || !DateTime.TryParse(node["time"].Value, out server_time))
+        {
+            yield break;
+        }
+        var actual_time = server_time.AddSeconds(ping_delta);
         _time_delta = Mathf.Ceil((float)(actual_time - _answerTime).TotalSeconds);
 
         Debug.Log("Application time: " + DateTime.UtcNow);

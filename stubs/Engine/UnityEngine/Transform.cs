@@ -55,7 +55,7 @@ namespace UnityEngine
             set => _lr = _parent == null ? value : Inverse(_parent.rotation) * value;
         }
 
-        internal Vector3 TransformPoint(Vector3 p) => position + rotation * Mul(lossyScale, p);
+        public Vector3 TransformPoint(Vector3 p) => position + rotation * Mul(lossyScale, p);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
 

@@ -644,6 +644,7 @@ public class DBParser
         biochipT.type = type;
         biochipT.name = string.Empty;
         biochipT.desc = string.Empty;
+        biochipT.effect = string.Empty;
         biochipT.icon = Resources.Load<Sprite>(biochipIcon[biochipT.desc_id]);
         res.Add(biochipT);
 

@@ -990,7 +990,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
             StopCoroutine(requestCor);
         }
 
-        StartCoroutine(CheckProgress(null, true));
+        StartCoroutine(CheckProgress(_reg_name, true));
         yield return null;
     }
 
@@ -1254,6 +1254,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
         {
             IPAddress address = Dns.GetHostAddresses(CHAT_URL)[0];
             TcpClient tc = new TcpClient(CHAT_URL, CHAT_PORT);
+            tc.Close();
             return true;
         }
         catch

@@ -202,7 +202,7 @@ public class Tutorial : MonoBehaviour
 	public float GetScrollValueForItem<T>(List<T> list, int row_count, Predicate<T> predicate)
 	{
 		var ind = list.FindIndex(predicate);
-		return 1f - 1f / Mathf.CeilToInt(list.Count / row_count) * Mathf.FloorToInt(ind / row_count);
+		return 1f - 1f / Mathf.CeilToInt((float) list.Count / row_count) * Mathf.FloorToInt(ind / row_count);
 	}
 
 	public static void Complete()
@@ -1490,7 +1490,7 @@ public class Tutorial : MonoBehaviour
 	public void ClickConfirm()
 	{
 		MoveTip(confButton);
-		ActivateButton(clickField, confButton, confButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke);
+		ActivateButton(clickField, confButton, NextStep);
 	}
 
 	private void DeactivateMoveObj()
@@ -2551,11 +2551,11 @@ public class Tutorial : MonoBehaviour
 		while (i < _modulesForInstall.Length)
 		{
 			obj = AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModulesHangare()
-				.Find(o => o.container.id == _modulesForInstall[i]).gameObject;
+				.Find(o => o.container.id == _modulesForInstall[i])?.gameObject;
 			while (obj == null)
 			{
 				obj = AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModulesHangare()
-					.Find(o => o.container.id == _modulesForInstall[i]).gameObject;
+					.Find(o => o.container.id == _modulesForInstall[i])?.gameObject;
 				yield return null;
 			}
 

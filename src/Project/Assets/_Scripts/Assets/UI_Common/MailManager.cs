@@ -42,8 +42,11 @@ public class MailManager : AutoSingletonBehaviour<MailManager> {
             {
                 for (int i = 0; i < list["messages"].Count; i++)
                 {
-                    mailList[i].mailObj.SetActive(true);
-                    mailList[i].Init(list["messages"][i]["id"].AsInt,list["messages"][i]["date"], list["messages"][i]["content"][DBParser.lang], list["messages"][i]["importance"].AsInt, list["messages"][i]["is_read"].AsBool);
+                    if (i < mailList.Count)
+                    {
+                        mailList[i].mailObj.SetActive(true);
+                        mailList[i].Init(list["messages"][i]["id"].AsInt,list["messages"][i]["date"], list["messages"][i]["content"][DBParser.lang], list["messages"][i]["importance"].AsInt, list["messages"][i]["is_read"].AsBool);
+                    }
                     if (!list["messages"][i]["is_read"].AsBool)
                     {
                         unReadMessages++;
