@@ -1490,7 +1490,7 @@ public class Tutorial : MonoBehaviour
 	public void ClickConfirm()
 	{
 		MoveTip(confButton);
-		ActivateButton(clickField, confButton, NextStep);
+		ActivateButton(clickField, confButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke);
 	}
 
 	private void DeactivateMoveObj()
