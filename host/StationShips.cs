@@ -320,7 +320,7 @@ public static partial class Scenes
         return "ok";
     }
 
-    static GameObject ShownObject(string key, bool draggable)
+    public static GameObject ShownObject(string key, bool draggable)
     {
         int n = 1, hash = key.LastIndexOf('#');
         if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n)) key = key.Substring(0, hash);

@@ -1,6 +1,8 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using stationGrid;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // J8–J11: the hangar, the academy, the crews on ships and the med centre, as a player runs them through the host.
@@ -33,6 +35,20 @@ public class ShipsTests
         return done();
     }
 
+    // Drags the shown object (as the typed line drag names it) and lets it go where no UI object lies under the pointer.
+    static void DropOnNothing(string key)
+    {
+        GameObject from = Scenes.ShownObject(key, true);
+        var e = new PointerEventData();
+        foreach (var h in from.GetComponentsInChildren<MonoBehaviour>().Where(m => m.gameObject == from && m.isActiveAndEnabled).ToList())
+        {
+            (h as IBeginDragHandler)?.OnBeginDrag(e);
+            (h as IDragHandler)?.OnDrag(e);
+            (h as IEndDragHandler)?.OnEndDrag(e);
+        }
+        Game.Frames(0.2f);
+    }
+
     static JToken Crew(JObject p, string name) => p["station"]["crew_id"].FirstOrDefault(c => (string)c["name"] == name);
 
     [Fact]
@@ -41,7 +57,11 @@ public class ShipsTests
         Player.Play(null, () =>
         {
             var p = Enter("Builder", 3);
-            Run("drag Scout MkI shipGrid", "drag Nuclear reactor Mk1 ShipHex#1", "drag Hyperdrive Mk1 ShipHex#2", "drag Conning tower Mk1 ShipHex#3", "click assemble");
+            Run("drag Scout MkI shipGrid", "drag Nuclear reactor Mk1 ShipHex#1", "drag Hyperdrive Mk1 ShipHex#2", "drag Conning tower Mk1 ShipHex#3");
+            // a module let go off the grid stays on its cell, and the grid pans again
+            DropOnNothing("ShipHex#1");
+            Assert.True(ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled);
+            Run("click assemble");
             Assert.True(Shell.Until("[button] getHard: Boost", 60));
             Assert.Contains("[button] select: Scout MkI", Shell.Show());
             var ship = p["ships"].Last;
@@ -156,7 +176,11 @@ public class ShipsTests
             var p = Enter("Captain", -1);
             var hawk = AtStation(p);
             CrewWindow();
-            Run("drag Ada Recroot#1", "drag Kim Recroot#2", "click sendCrew");
+            // a crew card or a seat let go off the window stays where it was
+            DropOnNothing("Ada");
+            Run("drag Ada Recroot#1", "drag Kim Recroot#2");
+            DropOnNothing("Ada");
+            Run("click sendCrew");
             Assert.True(Within(() => (string)hawk["status"] == "move"));
             Assert.Equal("Beta", (string)hawk["target_sector"]);
             Assert.Equal(new[] { 2, 4 }, hawk["crew_id"].Select(id => (int)id));
@@ -172,8 +196,12 @@ public class ShipsTests
             var p = Enter("Captain", -1);
             var hawk = AtStation(p);
             hawk["modules_id"].Where(m => (int)m["id"] == 46).ToList().ForEach(m => m.Remove());
-            Crew(p, "Rex")["status"] = "ready";
+            // Rex, on board, is dismissed and dragged back
+            hawk["crew_id"] = new JArray(1);
             CrewWindow();
+            Run("click dismissShipCrew");
+            Game.Frames(1);
+            Assert.Equal("ready", (string)Crew(p, "Rex")["status"]);
             Run("drag Rex Recroot#1");
             Assert.True(Shell.Until("The ship has no module for this crew member", 60));
             Run("click closeWarning", "drag Kim Recroot#1", "click sendCrew");
@@ -218,6 +246,10 @@ public class ShipsTests
             Run("click remove", "click confirmButton");
             Assert.True(Shell.Until("for biochip removal", 60));
             Assert.Empty(Crew(p, "Ada")["biochips_id"]);
+            // Kim, the last, is fired: the info shows another
+            Run("click Kim", "click dismissCrew", "click confirmButton");
+            Assert.True(Shell.Until("[text] crewName: Kim", 60, false));
+            Assert.Null(Crew(p, "Kim"));
         });
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -36,25 +37,41 @@ public class SpaceTests
     [Fact]
     public void MapPlacesEachSectorsPlanetAtTheAngleServedAndOpensASector()
     {
-        Player.Play(null, () =>
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+        try
         {
-            Game.Server.State.Sectors[1]["angle"] = 135;
-            Game.Server.State.Sectors[1]["speed"] = 0;
-            Enter("Navigator");
-            Shell.Run("click spaceMapButton");
-            var rotator = SystemRotator.instance;
-            foreach (var (planet, angle) in rotator.planets.Zip(new[] { 90.0, 135.0 }))
+            Player.Play(null, () =>
             {
-                Vector3 p = planet.target.localPosition - rotator.theStar.position;
-                Assert.Equal(angle, Math.Atan2(p.x, p.y) * 180 / Math.PI, 1);
-            }
-            string shown = Shell.Show();
-            Assert.Contains("[text] title: ALPHA BELT\n[text] stationIcon: Station\n[text] title: BETA FIELD", shown.Replace("\r", ""));
-            Shell.Run("click Beta field");
-            Assert.True(Shell.Until("[text] time: 10 minutes", 60));
-            Assert.Contains("[text] sectorInfo: Sector Beta", Shell.Show());
-            Assert.Contains("[text] distance: 60 m. km", Shell.Show());
-        });
+                // a player whose numbers take a decimal comma; Beta served first, at a distance with a fraction
+                var sectors = Game.Server.State.Sectors;
+                var beta = sectors[1];
+                beta.Remove();
+                sectors.AddFirst(beta);
+                beta["angle"] = 135;
+                beta["speed"] = 0;
+                beta["radius"] = 110.4;
+                Enter("Navigator");
+                Shell.Run("click spaceMapButton");
+                var rotator = SystemRotator.instance;
+                foreach (var (planet, angle) in rotator.planets.Zip(new[] { 90.0, 135.0 }))
+                {
+                    Vector3 p = planet.target.localPosition - rotator.theStar.position;
+                    Assert.Equal(angle, Math.Atan2(p.x, p.y) * 180 / Math.PI, 1);
+                }
+                string shown = Shell.Show();
+                Assert.Contains("[text] title: ALPHA BELT\n[text] stationIcon: Station\n[text] title: BETA FIELD", shown.Replace("\r", ""));
+                Shell.Run("click Beta field");
+                Assert.True(Shell.Until("[text] time: 10 minutes", 60));
+                Assert.Contains("[text] sectorInfo: Sector Beta", Shell.Show());
+                Assert.Contains("[text] distance: 60 m. km", Shell.Show());
+                Assert.Equal(1, rotator.planets.Single(planet => planet.satellite.Contains(rotator.station)).id);
+            });
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -100,6 +117,26 @@ public class SpaceTests
             Shell.Run("click shipsPanel");
             Assert.True(Shell.Until("[text] shipName: Kestrel", 60, false));
             Assert.Contains("[text] ships: Ships\n[text] title: ALPHA BELT", Player.Click("sectorsPanel").Replace("\r", ""));
+        });
+    }
+
+    [Fact]
+    public void PiratesAttackingAShipOnItsWayShowTheirWarning()
+    {
+        Player.Play(null, () =>
+        {
+            var hawk = Fly(Enter("Prey"), "Hawk", 600);
+            var status = Game.Server.Handlers["/api/ship/travel/status"];
+            Game.Server.Handlers["/api/ship/travel/status"] = r =>
+            {
+                var answer = status(r);
+                answer["data"]["attack_time"] = hawk["time"];
+                return answer;
+            };
+            Fleets();
+            Assert.True(Shell.Until("[text] shipName: Hawk", 60));
+            Game.Frames(1);
+            Assert.Contains(EngineLoop.AllObjects, g => g.name == "warning" && g.activeInHierarchy && g.GetComponentInParent<ShipWay>() != null);
         });
     }
 

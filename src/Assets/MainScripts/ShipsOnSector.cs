@@ -174,11 +174,11 @@ public class ShipsOnSector : MonoBehaviour
                 this.position.text = BattleSceneChange.instance.infos[Array.FindIndex(BattleSceneChange.instance.infos, i => i.codeName == this.stationSector)].title.text;
 
                 this.time.text = Mathf.RoundToInt(StationManager.NowDateToFloat(DateTime.Parse(l["arrival_time"]))) / 60 + (DBParser.lang == "ru" ? " минут" : " minutes");
-                this.distance.text = Mathf.RoundToInt(float.Parse(l["distance"])) + (DBParser.lang == "ru" ? " млн. км." : " m. km");
+                this.distance.text = Mathf.RoundToInt(float.Parse(l["distance"], System.Globalization.CultureInfo.InvariantCulture)) + (DBParser.lang == "ru" ? " млн. км." : " m. km");
 
                 panelPosition = this.position.text;
                 panelTime = Mathf.RoundToInt(StationManager.NowDateToFloat(DateTime.Parse(l["arrival_time"]))) / 60;
-                panelDist = Mathf.RoundToInt(float.Parse(l["distance"]));
+                panelDist = Mathf.RoundToInt(float.Parse(l["distance"], System.Globalization.CultureInfo.InvariantCulture));
             }
             catch (Exception e)
             {

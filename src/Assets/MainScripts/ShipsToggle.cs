@@ -52,6 +52,7 @@ public class ShipsToggle : MonoBehaviour
         _id = id;
         shipObject.SetActive(true);
         shipButton.interactable = true;
+        _isEmpty = false;
     }
 
     public void ClearShip()

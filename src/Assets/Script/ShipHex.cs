@@ -62,16 +62,16 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
         hexColor.color = new Color32(255, 255, 255, 150);
         _descID = _container.info.desc_id;
         _currentHP = hp;
-        if (_currentHP != 0 && hpSlider != null)
+        if (hpSlider != null)
         {
-            hpSlider.value = 1f / ((float)_container.hp / _currentHP);
+            hpSlider.value = _currentHP != 0 ? 1f / ((float)_container.hp / _currentHP) : 1f;
         }
-        if (hpSlider.value > 0 && hpSlider.value < 1)
+        if (hpSlider != null && hpSlider.value > 0 && hpSlider.value < 1)
         {
             SetColor(hpSlider);
             hpSlider.gameObject.SetActive(true);
         }
-        else
+        else if (hpSlider != null)
         {
             hpSlider.gameObject.SetActive(false);
         }
@@ -139,7 +139,7 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
             return;
         }
         
-        newHex = eventData.pointerEnter.GetComponent<ShipHex>();
+        newHex = eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<ShipHex>() : null;
         if (newHex != null)
         {
             if (currentHex != newHex)
@@ -178,11 +178,11 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
         movedHex.SetActive(false);
         if (!_isEmpty)
         {
-            lastHex = eventData.pointerEnter.GetComponent<ShipHex>();
+            lastHex = eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<ShipHex>() : null;
             ShipGridCreator.Current.DeIlluminationGrid();
             ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled = true;
-            GameObject go = eventData.pointerEnter.transform.parent.gameObject;
-            Dropable hex = go.GetComponent<Dropable>();
+            GameObject go = eventData.pointerEnter != null ? eventData.pointerEnter.transform.parent.gameObject : null;
+            Dropable hex = go != null ? go.GetComponent<Dropable>() : null;
             if (lastHex != null)
             {
                 if(lastHex.isEmpty)

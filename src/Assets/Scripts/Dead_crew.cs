@@ -26,7 +26,7 @@ public class Dead_crew : MonoBehaviour
 			deadRectoots[j].GetComponent<Recroot>().Init(id, name, type, lvl,false, new int[] { }, new int[] { }, gender, new int[0], "null", "null");
 		}
 		reviveButton.interactable = true;
-		this.cost.color = Globals.resources[(int)Globals.General.crystals] > int.Parse(cost) ? Color.white : Color.red;
+		this.cost.color = Globals.resources[(int)Globals.General.crystals] >= int.Parse(cost) ? Color.white : Color.red;
 		this.cost.text = cost;
 	}
 
@@ -42,7 +42,7 @@ public class Dead_crew : MonoBehaviour
 
 	public void CallConfirm()
 	{
-		if(Globals.resources[(int)Globals.General.crystals] > int.Parse(cost.text))
+		if(Globals.resources[(int)Globals.General.crystals] >= int.Parse(cost.text))
 		{
 			WindowController.ConfirmCall(ReviveCrew, "Вы хотите клонировать данный погибший экипаж за " + cost.text + " артефактов?");
 		}

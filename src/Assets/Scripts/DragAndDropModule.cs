@@ -65,6 +65,13 @@ public class DragAndDropModule : MonoBehaviour, IBeginDragHandler, IDragHandler,
         Moved.SetActive(false);
         GameObject target = eventData.pointerEnter;
         ModuleContainerHolder holder = GetComponent<ModuleContainerHolder>();
+        if (target == null)
+        {
+            // released where no UI object lies under the pointer: nothing is dropped
+            if (IsHangarShip)
+                ShipGridCreator.Current.DeactivateDropZone();
+            return;
+        }
         if (isCrew)
         {
             Seat(target.GetComponent<Recroot>());

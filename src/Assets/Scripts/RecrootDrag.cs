@@ -67,7 +67,7 @@ public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         if (!this.tutorialObj)
         {
             movedHex.SetActive(false);
-            if (!this.currentRec.isEmpty)
+            if (!this.currentRec.isEmpty && eventData.pointerEnter != null)
             {
                 this.lastRec = eventData.pointerEnter.GetComponent<Recroot>();
                 var dropable = eventData.pointerEnter.transform.parent.gameObject.GetComponent<Dropable>();

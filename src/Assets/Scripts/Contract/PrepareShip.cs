@@ -242,6 +242,7 @@ public class PrepareShip : MonoBehaviour
 						recroot.perks.Add(info["crew"][i]["perks_id"][j].AsInt);
 					}
 					recroot.inShip = false;
+					allCrew.Add(recroot);
 
 					GameObject newRecroot =	Instantiate(recrootPrefab, recrootsList.transform, false);
 					newRecroot.GetComponent<Recroot>().AcademyInit(recroot.name, recroot.level, recroot.id, recroot.recClass, recroot.gender, i);

@@ -509,9 +509,8 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
             {
                 if (i == templ.id)
                     i++;
-                break;
             }
-            newID = i;
+            newID = templates.Exists(templ => templ.id == i) ? 0 : i;
         }
 
         newTemplate.id = newID;
@@ -1018,9 +1017,9 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                 {
                     foreach (Transform obj in shipContent.transform)
                     {
-                        if (ships.FindAll(sh => sh.id == obj.GetComponent<DragAndDropModule>().id).Count > 0)
+                        if (ships.FindAll(sh => sh.id == obj.GetComponent<DragAndDropModule>().id && sh.isEmpty == false).Count > 0)
                         {
-                            s = ships.Find(sh => sh.id == obj.GetComponent<DragAndDropModule>().id);
+                            s = ships.Find(sh => sh.id == obj.GetComponent<DragAndDropModule>().id && sh.isEmpty == false);
                             if ((s.status.Contains("ready") || s.status.Contains("assembly")) && s.current_sector == "null")
                             {
                                 obj.gameObject.SetActive(true);
@@ -1041,7 +1040,7 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                         newObj = true;
                         foreach (Transform obj in shipContent.transform)
                         {
-                            if (obj.GetComponent<DragAndDropModule>().id == st.id)
+                            if (obj.GetComponent<DragAndDropModule>().id == st.id && !st.isEmpty)
                             {
                                 s = st;
                                 if ((s.status.Contains("ready") || s.status.Contains("assembly")) && s.current_sector == "null")
@@ -1380,11 +1379,10 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
             {
                 if (i == s.id)
                     i++;
-                break;
             }
 
 
-            newId = i;
+            newId = ships.Exists(s => s.id == i) ? 0 : i;
         }
         newShip.id = newId;
 

@@ -162,7 +162,7 @@ public class SystemRotator : MonoBehaviour
                 yield return null;
             }
 
-            var index = Array.FindIndex(entities, planet => planet == Globals.sectorId);
+            var index = Array.FindIndex(planets, planet => planet.id == Globals.sectorId);
             if (index >= 0 && index < planets.Length)
             {
                 planets[index].satellite = new Satellite[1];

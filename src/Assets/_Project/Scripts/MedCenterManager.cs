@@ -320,6 +320,7 @@ namespace MedCenter
 
             yield return StartCoroutine(ResponseRequestClass.SendResponce(StationManager.POST_DELETE_RECROOT, json));
 
+            _selectedRecroot = null;
             RefreshCrew();
         }
 

@@ -174,7 +174,7 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
         if (armor.index != 0)
         {
             platePanelPrefab.Init(ContainerGenerator.Current.GetModuleByType(armor.desc_id, armor.type));
-            if (!openShipHangare.isEmpty)
+            if (!openShipSector.isEmpty)
             {
                 platePanelPrefab.enabled = false;
             }

@@ -40,7 +40,7 @@ public class ShipWay : MonoBehaviour
     private string start, finish;
     private DateTime finishTime;
 
-    private string attackTime;
+    private string attackTime, attackDate;
 
     public bool init;
     private bool startTimer;
@@ -99,7 +99,7 @@ public class ShipWay : MonoBehaviour
     {
         nowTime = StationManager.NowDateToFloat(finishTime);
         if (attackTime != null)
-            attackTime = StationManager.NowDateToFloat(DateTime.Parse(attackTime)).ToString();
+            attackTime = StationManager.NowDateToFloat(DateTime.Parse(attackDate)).ToString();
         StartCoroutine(BuildingTimer());
     }
 
@@ -171,7 +171,10 @@ public class ShipWay : MonoBehaviour
                 { 
                     finishTime = System.DateTime.Parse((string)ship["data"]["time"]);
                     if (!((string)ship["data"]["attack_time"]).ToString().Contains("null"))
-                        attackTime = (string)ship["data"]["attack_time"];
+                    {
+                        attackDate = (string)ship["data"]["attack_time"];
+                        attackTime = StationManager.NowDateToFloat(DateTime.Parse(attackDate)).ToString();
+                    }
                     else
                         attackTime = null;
 
