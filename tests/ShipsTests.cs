@@ -82,6 +82,10 @@ public class ShipsTests
             string shown = Shell.Show();
             Assert.Contains("[text] cell: plate: empty", shown);
             Assert.Contains("[text] cell: hex 0: empty", shown);
+            // a plate let go off the grid stays on its slot
+            Run("drag Steel plate PlateInfo");
+            DropOnNothing("PlateInfo");
+            Assert.Contains("[text] cell: plate: Steel plate", Shell.Show());
             Run("click moduleBtn", "drag Nuclear reactor Mk1 ShipHex#1", "drag Hyperdrive Mk1 ShipHex#2", "click assemble");
             Assert.True(Shell.Until("At least 1 captain's bridge must be installed!", 60));
             Assert.Equal(2, p["ships"].Count());

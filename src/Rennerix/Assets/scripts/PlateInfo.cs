@@ -84,9 +84,9 @@ public class PlateInfo : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
         if (!isEmpty)
         {
-            lastPlate = eventData.pointerEnter.GetComponent<PlateInfo>();
+            lastPlate = eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<PlateInfo>() : null;
             ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled = true;
-            Dropable dr = eventData.pointerEnter.transform.parent.gameObject.GetComponent<Dropable>();
+            Dropable dr = eventData.pointerEnter != null ? eventData.pointerEnter.transform.parent.gameObject.GetComponent<Dropable>() : null;
             if (lastPlate != null)
             {
                 if (lastPlate.IsEmpty())
