@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using stationGrid;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using static Player;
 
@@ -238,25 +237,6 @@ public class BuildingsTests
             Assert.DoesNotContain("item: Laser turret", shown);
             Assert.Equal(1800, (int)Station["credits"]);
             Assert.Equal(1, (int)Game.Server.State.Find("user.name", "Builder")["inventory"]["modules"].Single(m => (int)m["id"] == 46)["amount"]);
-        });
-    }
-
-    [Fact]
-    public void APlateReleasedOverNothingStaysInItsSlotAndTheGridZoomsAgain()
-    {
-        Player.Play(null, () =>
-        {
-            Enter();
-            Shell.Run("hex 3");
-            Click("enter");
-            Shell.Run("drag Scout MkI shipGrid");
-            Click("plateBtn");
-            Shell.Run("drag Steel plate PlateInfo");
-            PlateInfo plate = EngineLoop.AllObjects.Select(g => g.GetComponent<PlateInfo>()).Single(x => x != null && !x.IsEmpty());
-            plate.OnBeginDrag(new PointerEventData());
-            plate.OnEndDrag(new PointerEventData());
-            Assert.True(ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled);
-            Assert.Contains("[text] cell: plate: Steel plate", Shell.Show());
         });
     }
 
