@@ -73,12 +73,23 @@ public static class Shell
     /// <summary>Finds a shown object with the component by its name, else by its label; "name#2" takes the second.</summary>
     public static T Find<T>(string key) where T : Component
     {
-        int n = 1, hash = key.LastIndexOf('#');
-        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n) && n > 0) key = key.Substring(0, hash); else n = 1;
+        int n = Nth(ref key);
         var all = Shown.Select(go => go.GetComponent<T>()).Where(c => c != null).ToList();
         var found = all.Where(c => c.gameObject.name == key).ToList();
         if (found.Count == 0) found = all.Where(c => string.Equals(Label(c.gameObject), key, StringComparison.OrdinalIgnoreCase)).ToList();
         return found.Count >= n ? found[n - 1] : null;
+    }
+
+    /// <summary>"name#N" (N from 1): cuts the number off the key and gives it; 1 for any other key.</summary>
+    public static int Nth(ref string key)
+    {
+        int n, hash = key.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n) && n > 0)
+        {
+            key = key.Substring(0, hash);
+            return n;
+        }
+        return 1;
     }
 
     static string Click(string key)

@@ -311,19 +311,24 @@ public static partial class Scenes
         GameObject from = cut > 0 ? ShownObject(arg.Substring(0, cut), true) : null, to = cut > 0 ? ShownObject(arg.Substring(cut + 1), false) : null;
         if (from == null || to == null)
             return "nothing to drag: " + arg;
+        Drag(from, to);
+        return "ok";
+    }
+
+    /// <summary>Drags the object through its own drag handlers and lets it go over <paramref name="to"/> (null: over nothing).</summary>
+    public static void Drag(GameObject from, GameObject to)
+    {
         var e = new PointerEventData { pointerEnter = to };
         List<MonoBehaviour> handlers = from.GetComponentsInChildren<MonoBehaviour>().Where(m => m.gameObject == from && m.isActiveAndEnabled).ToList();
         handlers.OfType<IBeginDragHandler>().ToList().ForEach(h => h.OnBeginDrag(e));
         handlers.OfType<IDragHandler>().ToList().ForEach(h => h.OnDrag(e));
         handlers.OfType<IEndDragHandler>().ToList().ForEach(h => h.OnEndDrag(e));
         Game.Frames(0.2f);
-        return "ok";
     }
 
     public static GameObject ShownObject(string key, bool draggable)
     {
-        int n = 1, hash = key.LastIndexOf('#');
-        if (hash > 0 && int.TryParse(key.Substring(hash + 1), out n) && n > 0) key = key.Substring(0, hash); else n = 1;
+        int n = Shell.Nth(ref key);
         var all = EngineLoop.AllObjects.Where(go => go.activeInHierarchy && (!draggable || go.GetComponent<IDragHandler>() != null)).ToList();
         var found = all.Where(go => go.name == key).ToList();
         if (found.Count == 0) found = all.Where(go => Shell.Label(go) == key).ToList();

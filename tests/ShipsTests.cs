@@ -1,8 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using stationGrid;
-using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 // J8–J11: the hangar, the academy, the crews on ships and the med centre, as a player runs them through the host.
@@ -36,18 +34,7 @@ public class ShipsTests
     }
 
     // Drags the shown object (as the typed line drag names it) and lets it go where no UI object lies under the pointer.
-    static void DropOnNothing(string key)
-    {
-        GameObject from = Scenes.ShownObject(key, true);
-        var e = new PointerEventData();
-        foreach (var h in from.GetComponentsInChildren<MonoBehaviour>().Where(m => m.gameObject == from && m.isActiveAndEnabled).ToList())
-        {
-            (h as IBeginDragHandler)?.OnBeginDrag(e);
-            (h as IDragHandler)?.OnDrag(e);
-            (h as IEndDragHandler)?.OnEndDrag(e);
-        }
-        Game.Frames(0.2f);
-    }
+    static void DropOnNothing(string key) => Scenes.Drag(Scenes.ShownObject(key, true), null);
 
     static JToken Crew(JObject p, string name) => p["station"]["crew_id"].FirstOrDefault(c => (string)c["name"] == name);
 
