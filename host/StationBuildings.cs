@@ -57,7 +57,7 @@ public static partial class Scenes
         var shop = Make<Window>("shopWindow", opener.transform);
         grid.shopWindow = shop;
         // the cybernetic centre's window: the inventory's blueprints (CyberneticManager)
-        var cyber = grid.cyrebneticWindow = Fill(Make<Window>("cyberneticWindow", c));
+        var cyber = grid.cyberneticWindow = Fill(Make<Window>("cyberneticWindow", c));
         var cm = StationCanvas.GetComponentInChildren<CyberneticManager>();
         Under(cyber, cm.blueprintList);
         cm.blueprintPrefab = EngineLoop.MakePrefab(Fill(Make<Blueprint>("blueprint")));
@@ -159,7 +159,7 @@ public static partial class Scenes
         hex.gameObject.AddComponent<Image>();
         hex.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
         Set(hex, "isConst", isConst);
-        Set(hex, "s", Make<Image>("building", hex.transform));
+        Set(hex, "buildingImage", Make<Image>("building", hex.transform));
         hex.collectIcon = Make("collectIcon", hex.transform);
         EngineLoop.AddStateMachineBehaviour(hex.collectIcon.AddComponent<Animator>(), new CloseIcon());
         hex.icon = Make<Image>("icon", hex.collectIcon.transform);

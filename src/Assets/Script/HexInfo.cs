@@ -48,7 +48,7 @@ public class HexInfo : MonoBehaviour
         gameObject.GetComponent<LineGraphic>().enabled = false;
     }
 
-    public void DelegateMethod(float nowTime, float totalTime)
+    public void SetTime(float nowTime, float totalTime)
     {
         string time = StationManager.FormatFloatToTime(nowTime);
         slider.GetComponent<Slider>().value = nowTime / totalTime;

@@ -18,7 +18,7 @@ namespace stationGrid
     {
         public Window targetWindow;
         public Window prodWindow;
-        public Window cyrebneticWindow;
+        public Window cyberneticWindow;
 
         public delegate void DelegateMethod(float nowTime, float totalTime);
         public event DelegateMethod OnTimeChanged;
@@ -47,7 +47,7 @@ namespace stationGrid
 
         [SerializeField]
         private bool isConst;
-        [SerializeField] private Image s;
+        [SerializeField] private Image buildingImage;
         protected int x;
         protected int y;
 
@@ -195,15 +195,15 @@ namespace stationGrid
                 _hex.updateBuildTime = nextLevelData.build_time;
                 nextLevelData = null;
             }
-            s.sprite = _hex.sprite;
+            buildingImage.sprite = _hex.sprite;
             if (isConst)
             {
-                s.color = new Color32(255, 255, 255, 255);
+                buildingImage.color = new Color32(255, 255, 255, 255);
                 SetFriends();
             }
             else
             {
-                s.color = new Color32(255, 255, 255, 180);
+                buildingImage.color = new Color32(255, 255, 255, 180);
                 transform.GetComponent<Image>().color = Color.yellow;
             }
         }
@@ -240,8 +240,8 @@ namespace stationGrid
             _hex = null;
             IsEmpty = true;
             buildingLevel = 0;
-            s.sprite = null;
-            s.color = new Color32(0, 0, 0, 0);
+            buildingImage.sprite = null;
+            buildingImage.color = new Color32(0, 0, 0, 0);
             transform.GetComponent<Image>().color = new Color(0, 255, 255, 150);
             if (isConst)
             {
@@ -332,7 +332,7 @@ namespace stationGrid
                             buttons[2].gameObject.SetActive(true);
                             buttons[2].button.onClick.AddListener(() =>
                             {
-                                WindowController.instance.OpenWindowWithAnimation(cyrebneticWindow);
+                                WindowController.instance.OpenWindowWithAnimation(cyberneticWindow);
                             });
                         }
                         else if (_hex.wType == GridBuilder.WindowType.CorporationOffice)
@@ -399,7 +399,7 @@ namespace stationGrid
                                 if (!ResponseRequestClass.buildings.Find(bld => bld.hex == GetIndex()).prodStatus)
                                 {
                                     buttons[1].text.color = Globals.resources[0] > _hex.price_credits ? Color.white : Color.red;
-                                    buttons[1].text.text = (string)DontDestroy.localization["26"][DBParser.lang];
+                                    buttons[1].text.text = DontDestroy.localization["26"][DBParser.lang];
                                     ModuleContainer BuildToUpgrade = ContainerGenerator.Current.GetBuildingByIdAndType(_hex.id + 1, _hex.wType);
                                     string Label = DBParser.lang == "ru" ?
                                         $"Вы точно хотите улучшить {BuildToUpgrade.info.name} до уровня {BuildToUpgrade.level} за {BuildToUpgrade.price_credits} кредитов и {BuildToUpgrade.price_energy} энергии?" :
@@ -582,7 +582,7 @@ namespace stationGrid
                 //Для хекса-ссылки ограничения на строения убираем
                 else {
                     transform.GetComponent<GridBuilderHelper>().darker.GetComponent<Image>().raycastTarget = false;
-                    s.raycastTarget = false;
+                    buildingImage.raycastTarget = false;
                 }
                 movedHex = GridBuilder.Current.MoveHex(this);
                 if (isConst)
@@ -632,7 +632,7 @@ namespace stationGrid
                     if (!isConst)
                     {
                         transform.GetComponent<GridBuilderHelper>().darker.GetComponent<Image>().raycastTarget = true;
-                        s.raycastTarget = true;
+                        buildingImage.raycastTarget = true;
                     }
                     return;
                 }
@@ -688,14 +688,14 @@ namespace stationGrid
                     transform.localPosition += GridBuilder.Current.transform.localPosition;
 
                     transform.GetComponent<GridBuilderHelper>().darker.GetComponent<Image>().raycastTarget = true;
-                    s.raycastTarget = true;
+                    buildingImage.raycastTarget = true;
                 }
             }
             else if (!isConst) 
             {
                 lastHex = null;
                 transform.GetComponent<GridBuilderHelper>().darker.GetComponent<Image>().raycastTarget = true;
-                s.raycastTarget = true;
+                buildingImage.raycastTarget = true;
             }
             movedHex.DeleteBuilding();
             movedHex.gameObject.SetActive(false);
@@ -718,7 +718,7 @@ namespace stationGrid
 
             informer.SetTimerActive(true);
             upgrade = isUpgrade;
-            s.color = new Color32(255, 255, 255, 180);
+            buildingImage.color = new Color32(255, 255, 255, 180);
             transform.GetComponent<Image>().color = Color.yellow;
             update = true;
             StopProduction();
@@ -749,7 +749,7 @@ namespace stationGrid
             {
                 StationManager.Current.StopCoroutine(coroutine);
             }
-            s.color = new Color32(255, 255, 255, 180);
+            buildingImage.color = new Color32(255, 255, 255, 180);
             transform.GetComponent<Image>().color = Color.yellow;
             StopProduction();
             startTime = end.AddSeconds(-_hex.time);
@@ -774,11 +774,11 @@ namespace stationGrid
             {
                 StationManager.Current.StopCoroutine(coroutine);
             }
-            s.color = new Color32(255, 255, 255, 255);
+            buildingImage.color = new Color32(255, 255, 255, 255);
             transform.GetComponent<Image>().color = Color.green;
             try
             {
-                engineer.DeletePointOfinterest();
+                engineer.DeletePointOfInterest();
             }
             catch(NullReferenceException)
             {
@@ -820,14 +820,14 @@ namespace stationGrid
                     if (!upgrade) DeleteBuilding(); // Если отмениил начало строения (стройка/выкл двери)
                     else // Если отмениил обновление строения
                     {
-                        s.color = new Color32(255, 255, 255, 255);
+                        buildingImage.color = new Color32(255, 255, 255, 255);
                         transform.GetComponent<Image>().color = Color.green;
                        
                         ReInit(GridBuilder.Current.GetGex(_hex.id - 1));
                     }
                     if (engineer != null)
                     {
-                        engineer.DeletePointOfinterest();
+                        engineer.DeletePointOfInterest();
                         engineer = null;
                     }
                     CloseAllInfo();

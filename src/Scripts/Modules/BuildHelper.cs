@@ -57,7 +57,7 @@ namespace stationGrid
         {
             build = null;
             button.interactable = false;
-            text.text = (string) DontDestroy.localization["112"][DBParser.lang];
+            text.text = DontDestroy.localization["112"][DBParser.lang];
             icon.SetActive(false);
         }
 
@@ -91,7 +91,7 @@ namespace stationGrid
                     if (!GridBuilder.Current.CanWeBuild(build.GetComponent<ModuleContainerHolder>().buildingType))
                     {
                         modulePanel.GetComponent<ModulePanelOpener>().error.SetActive(true);
-                        modulePanel.GetComponent<ModulePanelOpener>().errorText.text = (string) DontDestroy.localization["306"][DBParser.lang];
+                        modulePanel.GetComponent<ModulePanelOpener>().errorText.text = DontDestroy.localization["306"][DBParser.lang];
                     }
                 }
             }

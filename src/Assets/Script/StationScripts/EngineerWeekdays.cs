@@ -39,7 +39,7 @@ namespace stationGrid
             coroutine = AutoSingletonBehaviour<StationManager>.Current.StartCoroutine(Go());
         }
 
-        public void DeletePointOfinterest()
+        public void DeletePointOfInterest()
         {
             isBusy = false;
         }
@@ -78,7 +78,7 @@ namespace stationGrid
         {
             while(!NeedTarget())
             {
-                GetComponent<RectTransform>().localPosition =  Vector2.Lerp(GetComponent<RectTransform>().localPosition, (Vector2)moveTarget, 0.50f * Time.deltaTime);
+                GetComponent<RectTransform>().localPosition =  Vector2.Lerp(GetComponent<RectTransform>().localPosition, moveTarget, 0.50f * Time.deltaTime);
             
                 if(NeedTarget())
                     break;

@@ -639,7 +639,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
         yield return new WaitForSeconds(0.5f);
         BattleSceneChange.Connecting();
         WindowController.chooseCalled.Invoke(BattleSceneChange.Reconnecting, BattleSceneChange.LeaveMatch,
-            (string) DontDestroy.localization["299"][DBParser.lang]);
+            DontDestroy.localization["299"][DBParser.lang]);
     }
 
     private void Connecting()
@@ -1116,7 +1116,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
     public static string FormatFloatToTime(float timeInSeconds)
     {
         int timeInInt = (int) timeInSeconds;
-        int hours = (int) (timeInInt / 3600);
+        int hours = timeInInt / 3600;
         int min = ((timeInInt - hours * 3600) / 60);
         int sec = (timeInInt % 60);
         return (timeInSeconds > 0) ? IntToDoubleString(hours) + ":" + IntToDoubleString(min) + ":" + IntToDoubleString(sec) : "00:00:00";

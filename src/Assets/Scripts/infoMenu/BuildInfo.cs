@@ -466,80 +466,80 @@ public class BuildInfo: MonoBehaviour
 				break;
 				
 			case stationGrid.GridBuilder.WindowType.Hangare:
-				GameObject pla = Instantiate(infoPrefab, infoList.transform, false);
-				pla.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Количество хранимых кораблей" : "Stored ships quantity";
+				GameObject shipsPlate = Instantiate(infoPrefab, infoList.transform, false);
+				shipsPlate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Количество хранимых кораблей" : "Stored ships quantity";
 				switch (level)
 				{
 					case 1:
-						pla.GetComponentsInChildren<Text>()[1].text = "3";
+						shipsPlate.GetComponentsInChildren<Text>()[1].text = "3";
 						break;
 					case 2:
-						pla.GetComponentsInChildren<Text>()[1].text = "5";
+						shipsPlate.GetComponentsInChildren<Text>()[1].text = "5";
 						break;
 					case 3:
-						pla.GetComponentsInChildren<Text>()[1].text = "10";
-						GameObject pla1 = Instantiate(infoPrefab, infoList.transform, false);
-			 			pla1.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Доп. капитан" : "Additional captain";
-			 			pla1.GetComponentsInChildren<Text>()[1].text = "1";	
+						shipsPlate.GetComponentsInChildren<Text>()[1].text = "10";
+						GameObject captainPlate = Instantiate(infoPrefab, infoList.transform, false);
+			 			captainPlate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Доп. капитан" : "Additional captain";
+			 			captainPlate.GetComponentsInChildren<Text>()[1].text = "1";	
 						break;
 					case 4:
-						pla.GetComponentsInChildren<Text>()[1].text = "15";
+						shipsPlate.GetComponentsInChildren<Text>()[1].text = "15";
 						break;
 					case 5:
-						pla.GetComponentsInChildren<Text>()[1].text = "20";
+						shipsPlate.GetComponentsInChildren<Text>()[1].text = "20";
 						break;
 				}
 				break;
 				
 			case stationGrid.GridBuilder.WindowType.Medicine:
-				GameObject plat = Instantiate(infoPrefab, infoList.transform, false);
-				plat.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Время лечения члена экипажа(минуты)" : "Healing time (minutes)";
+				GameObject healingPlate = Instantiate(infoPrefab, infoList.transform, false);
+				healingPlate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Время лечения члена экипажа(минуты)" : "Healing time (minutes)";
 				switch (level)
 				{
 					case 1:
-						plat.GetComponentsInChildren<Text>()[1].text = "5";
+						healingPlate.GetComponentsInChildren<Text>()[1].text = "5";
 						break;
 					case 2:
-						plat.GetComponentsInChildren<Text>()[1].text = "3";
+						healingPlate.GetComponentsInChildren<Text>()[1].text = "3";
 						break;
 					case 3:
-						plat.GetComponentsInChildren<Text>()[1].text = "1.5";
+						healingPlate.GetComponentsInChildren<Text>()[1].text = "1.5";
 						break;
 					case 4:
-						plat.GetComponentsInChildren<Text>()[1].text = "1";
+						healingPlate.GetComponentsInChildren<Text>()[1].text = "1";
 						break;
 					case 5:
-						plat.GetComponentsInChildren<Text>()[1].text = "0.5";
+						healingPlate.GetComponentsInChildren<Text>()[1].text = "0.5";
 						break;
 				}
 				break;
 				
 			case stationGrid.GridBuilder.WindowType.Academy:
-				GameObject pl = Instantiate(infoPrefab, infoList.transform, false);
-				pl.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Время обновления рекрутов(час)" : "Recruit update time (hour)";
-				GameObject pl1 = Instantiate(infoPrefab, infoList.transform, false);
- 				pl1.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Кол-во рекрутов" : "Number of recruits";
+				GameObject updatePlate = Instantiate(infoPrefab, infoList.transform, false);
+				updatePlate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Время обновления рекрутов(час)" : "Recruit update time (hour)";
+				GameObject recruitsPlate = Instantiate(infoPrefab, infoList.transform, false);
+ 				recruitsPlate.GetComponentsInChildren<Text>()[0].text = DBParser.lang == "ru" ? "Кол-во рекрутов" : "Number of recruits";
 				switch (level)
 				{
 					case 1:
-						pl.GetComponentsInChildren<Text>()[1].text = "24";
-						pl1.GetComponentsInChildren<Text>()[1].text = "3";
+						updatePlate.GetComponentsInChildren<Text>()[1].text = "24";
+						recruitsPlate.GetComponentsInChildren<Text>()[1].text = "3";
 						break;
 					case 2:
-						pl.GetComponentsInChildren<Text>()[1].text = "18";
-						pl1.GetComponentsInChildren<Text>()[1].text = "5";
+						updatePlate.GetComponentsInChildren<Text>()[1].text = "18";
+						recruitsPlate.GetComponentsInChildren<Text>()[1].text = "5";
 						break;
 					case 3:
-						pl.GetComponentsInChildren<Text>()[1].text = "10";
-						pl1.GetComponentsInChildren<Text>()[1].text = "7";
+						updatePlate.GetComponentsInChildren<Text>()[1].text = "10";
+						recruitsPlate.GetComponentsInChildren<Text>()[1].text = "7";
 						break;
 					case 4:
-						pl.GetComponentsInChildren<Text>()[1].text = "5";
-						pl1.GetComponentsInChildren<Text>()[1].text = "10";
+						updatePlate.GetComponentsInChildren<Text>()[1].text = "5";
+						recruitsPlate.GetComponentsInChildren<Text>()[1].text = "10";
 						break;
 					case 5:
-						pl.GetComponentsInChildren<Text>()[1].text = "3";
-						pl1.GetComponentsInChildren<Text>()[1].text = "12";
+						updatePlate.GetComponentsInChildren<Text>()[1].text = "3";
+						recruitsPlate.GetComponentsInChildren<Text>()[1].text = "12";
 						break;
 				}
 				break;
@@ -551,18 +551,18 @@ public class BuildInfo: MonoBehaviour
 		string textTime = null;
 		string hour = DBParser.lang == "ru" ? " час" : " hour";
 		string minutes = DBParser.lang == "ru" ? " минут" : " minutes";
-				double res1 = time / 3600d;
-				if ((int)(res1 / 1) != 0)
+				double hours = time / 3600d;
+				if ((int)hours != 0)
 				{
 					textTime += time / 3600 + 
-					            (res1/1 % 10 == 1 ? hour : ((res1/1 % 10 > 1) && (res1/1 % 10 < 5) ? hour + 
+					            (hours % 10 == 1 ? hour : ((hours % 10 > 1) && (hours % 10 < 5) ? hour + 
 						            (DBParser.lang == "ru" ? "а" : "s") : hour + (DBParser.lang == "ru" ? "ов" : "s")));
 				}
 
-				if (res1 % 1 != 0)
+				if (hours % 1 != 0)
 				{
-					textTime += " " + (res1 % 1)*60 + 
-					            ((res1 % 1)*60 % 10 == 1 ? (DBParser.lang == "ru" ? minutes + 'а' : "minute") : ((res1 % 1)*60 % 10 > 1) && ((res1 % 1)*60 % 10 < 5) ? 
+					textTime += " " + (hours % 1)*60 + 
+					            ((hours % 1)*60 % 10 == 1 ? (DBParser.lang == "ru" ? minutes + 'а' : "minute") : ((hours % 1)*60 % 10 > 1) && ((hours % 1)*60 % 10 < 5) ? 
 						            minutes + (DBParser.lang == "ru" ? "ы": "s") : minutes);
 				}
 				return textTime;		

@@ -33,7 +33,7 @@ namespace stationGrid
         private BuildHelper[] buttons;              //Кнопки построек
         public Window shopWindow;               //маг. отдел верфи
         public Window prodWindow;               //производство
-        public Window cyrebneticWindow;         //кибернетич. центр
+        public Window cyberneticWindow;         //кибернетич. центр
         public ModulePanelOpener panelOpener;   //открыватель "новых" кнопок при создании постройки
         [System.Serializable]
 
@@ -190,19 +190,19 @@ namespace stationGrid
                             break;
                         case 8:
                             hex.icon = Resources.Load<Sprite>("Graphics/interface/scr_stantion/icon_collect");
-                            hex.nameIcon = (string)DontDestroy.localization["20"][DBParser.lang];
+                            hex.nameIcon = DontDestroy.localization["20"][DBParser.lang];
                             break;
                         case 9:
                             break;
                         case 10:
                             hex.icon = Resources.Load<Sprite>("Graphics/interface/scr_stantion/icon_collect");
-                            hex.nameIcon = (string)DontDestroy.localization["20"][DBParser.lang];
+                            hex.nameIcon = DontDestroy.localization["20"][DBParser.lang];
                             break;
                         case 11:
                             break;
                         case 12:
                             hex.icon = Resources.Load<Sprite>("Graphics/interface/scr_stantion/icon_collect");
-                            hex.nameIcon = (string)DontDestroy.localization["20"][DBParser.lang];
+                            hex.nameIcon = DontDestroy.localization["20"][DBParser.lang];
                             break;
                         case 13:
                             break;
@@ -312,7 +312,7 @@ namespace stationGrid
                     return gex.nameBuilding;
             }
 
-            return (string)DontDestroy.localization["304"][DBParser.lang];
+            return DontDestroy.localization["304"][DBParser.lang];
         }
 
         private void Awake()
@@ -457,7 +457,7 @@ namespace stationGrid
             HexHolder current = Instantiate(gexPrefab, transform, false);
             current.targetWindow = shopWindow;
             current.prodWindow = prodWindow;
-            current.cyrebneticWindow = cyrebneticWindow;
+            current.cyberneticWindow = cyberneticWindow;
             grid.Add(current);
             int xCoordinate, yCoordinate;
             foreach (var g in gexInfo)
@@ -845,7 +845,7 @@ namespace stationGrid
 
         public void HexTimeChanged(float nowTime, float totalTime)
         {
-            informer.DelegateMethod(nowTime, totalTime);
+            informer.SetTime(nowTime, totalTime);
         }
 
         public int GetMaxBuildingTypeLevel(WindowType type)
@@ -914,11 +914,11 @@ namespace stationGrid
             return ResponseRequestClass.buildings.FindAll(o => o.type == type).Count < GetAmountOfBuildingsType(type);
         }
 
-        public bool IsThereSuchABuilding(WindowType there)
+        public bool IsThereSuchABuilding(WindowType type)
         {
             foreach (var a in grid)
             {
-                if(a.IsEmpty != true && a.GetHexType == there)
+                if(a.IsEmpty != true && a.GetHexType == type)
                 {
                     return true;
                 }
