@@ -81,7 +81,7 @@ public static class BattleHost
         grid.gameObject.AddComponent<SoundController>();
         grid.shipInfoController = Make<ShipInfoController>("ShipInfo", grid.transform);
         grid.infoPanelsVariables = new[] { AllyState.our, AllyState.friend, AllyState.enemy }
-            .Select(a => new BattleShipGrid.InfoPanelsValiables { allyState = a, topPanel = new Sprite(), downPanel = new Sprite() }).ToList();
+            .Select(a => new BattleShipGrid.InfoPanelsVariables { allyState = a, topPanel = new Sprite(), downPanel = new Sprite() }).ToList();
         NewButton("CloseShip", grid.transform, "Close", bm.CloseShip);
         var hex = Make<ModuleHex>("ModuleHex");
         hex.gameObject.AddComponent<Image>();
@@ -89,8 +89,8 @@ public static class BattleHost
         Fill(hex).hpSlider.fillRect = (RectTransform)Make<Image>("Fill", hex.hpSlider.transform).transform;
         grid.hexPrefab = EngineLoop.MakePrefab(hex);
 
-        Set(bm, "gridCameraZoonSwipe", gridCamera);
-        Set(bm, "uiCameraZoonSwipe", uiCamera);
+        Set(bm, "gridCameraZoomSwipe", gridCamera);
+        Set(bm, "uiCameraZoomSwipe", uiCamera);
         Set(bm, "_hexGrid", hexGrid);
         Set(bm, "uiEnergyDistribution", energy);
         Set(bm, "energyDistributionDarker", darker);
@@ -202,7 +202,7 @@ public static class BattleHost
         foreach (PhysicalBody b in BattleManager.Current.allObjectsList.Where(b => b.gameObject.activeSelf))
         {
             var s = b as Ship;
-            sb.AppendLine("[" + b.type + "] " + b.id + " " + b.name + " at " + At(b.cell) + (b.visiable ? "" : " hidden") + (s == null ? "" : " " + s.allyState + " hp " + s.generalParameters.currentHP + "/" +
+            sb.AppendLine("[" + b.type + "] " + b.id + " " + b.name + " at " + At(b.cell) + (b.visible ? "" : " hidden") + (s == null ? "" : " " + s.allyState + " hp " + s.generalParameters.currentHP + "/" +
                 s.generalParameters.hp + (s.changedMoveCell != s.cell ? " moving to " + At(s.changedMoveCell) : "") + (s == BattleManager.Current.activeShip ? " (active)" : "")));
         }
         foreach (EColors c in System.Enum.GetValues(typeof(EColors)))
@@ -213,7 +213,7 @@ public static class BattleHost
             {
                 var m = Field<BattleScene.Bodies.Module>(h, "module");
                 sb.AppendLine("[module] " + h.index + (m == null ? " empty" : " " + m.type + " hp " + m.generalParameters.currentHP + "/" + m.generalParameters.hp
-                    + (Field<Image>(h, "protectedImage").gameObject.activeSelf ? " protected" : "") + (h.text > 0 ? " target x" + h.text : "")));
+                    + (Field<Image>(h, "protectedImage").gameObject.activeSelf ? " protected" : "") + (h.targetedShots > 0 ? " target x" + h.targetedShots : "")));
             }
         return sb.ToString().TrimEnd();
     }

@@ -17,7 +17,7 @@ public static class BattleEndHost
         gridCamera.AddComponent<CameraShake>();
         fx.explosion8X8 = Materials("explosion8X8", 4);
         fx.explosion8X4 = Materials("explosion8X4", 4);
-        fx.shotMatrials = Materials("shot", 5);
+        fx.shotMaterials = Materials("shot", 5);
         var particles = Make<ParticleController>("ParticleController");
         Set(particles, "_localExplosionSystem", Particle("LocalExplosion", particles.transform));
         Set(particles, "_remoteExplosionSystem", Particle("RemoteExplosion", particles.transform));

@@ -45,7 +45,7 @@ public static class TutorialBattle
         guide.moveButton.interactable = false; // as the scene holds it until the first turn's energy is set
         guide.energyDistributionButton = Named("EnergyButton");
         guide.crewPanel = Named("Crew");
-        guide.capsuleBatton = Named("EvacuationButton");
+        guide.capsuleButton = Named("EvacuationButton");
         guide.exitButton = Named("leaveBattleButton");
         guide.chatPanel = bm.chat.gameObject;
         guide.endTurnButton = Named("EndTurnButton");

@@ -79,7 +79,7 @@ namespace Assets.Battlefield
             try
             {
                 Ship ship = (Ship)BattleManager.Current.GetObject(id);
-                if (ship.isDeactivated || !ship.visiable)
+                if (ship.isDeactivated || !ship.visible)
                 {
                     icon.color = Color.grey;
                     GetComponent<Button>().interactable = false;

@@ -61,7 +61,7 @@ namespace BattleTutorial
         public GameObject energyDistributionButton;
         public GameObject energyCountPanel;
         public GameObject crewPanel;
-        public GameObject capsuleBatton;
+        public GameObject capsuleButton;
         public GameObject exitButton;
         public GameObject timerPanel;
         public GameObject chatPanel;
@@ -101,14 +101,14 @@ namespace BattleTutorial
                     energyDistributionButton.SetActive(false);
                     energyCountPanel.SetActive(false);
                     crewPanel.SetActive(false);
-                    capsuleBatton.SetActive(false);
+                    capsuleButton.SetActive(false);
                     exitButton.SetActive(false);
                     timerPanel.SetActive(false);
                     chatPanel.SetActive(false);
                     break;
                 case Globals.TutorialPhase.SecondBattle:
                     crewPanel.SetActive(false);
-                    capsuleBatton.SetActive(false);
+                    capsuleButton.SetActive(false);
                     chatPanel.SetActive(false);
                     timerPanel.SetActive(false);
                     energyCountPanel.SetActive(false);
@@ -379,7 +379,7 @@ namespace BattleTutorial
 
         private void Evacuation()
         {
-            BattleManager.Current.CreateAndSaveEvacutaionAction(BattleManager.Current.activeShip.id);
+            BattleManager.Current.CreateAndSaveEvacuationAction(BattleManager.Current.activeShip.id);
             AfterButtonUse();
         }
 
@@ -770,8 +770,8 @@ namespace BattleTutorial
             yield return StartCoroutine(WaitTap());
             NextDialog();
             yield return StartCoroutine(WaitTap());
-            capsuleBatton.SetActive(true);
-            ActivateButton(capsuleBatton, Evacuation, ButtonForHint.capsule);
+            capsuleButton.SetActive(true);
+            ActivateButton(capsuleButton, Evacuation, ButtonForHint.capsule);
             yield return StartCoroutine(WaitTap());
             ActivateButton(endTurnButton, EndTurn, ButtonForHint.endTurn);
             yield return StartCoroutine(WaitTap());

@@ -104,7 +104,7 @@ namespace Assets.Battlefield.Scripts
              var owner = BattleManager.Current.GetObject(result.ownerID);
              ownerColor = GetBodyColor(owner);
 
-             SendMessage(ownerColor + owner.name + "</color> " + DontDestroy.GetLoc(owner.visiable ? 202 : 201));
+             SendMessage(ownerColor + owner.name + "</color> " + DontDestroy.GetLoc(owner.visible ? 202 : 201));
 
          }
          public static void WriteLog(DelayShotSaver result)

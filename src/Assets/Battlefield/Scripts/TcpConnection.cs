@@ -47,12 +47,12 @@ namespace Assets.Battlefield.Scripts
             client.ReceiveTimeout = 15000;
             client.SendTimeout = 500;
             isOver = false;
-            thread = Client.Current.StartCoroutine(CreateTspThread());
+            thread = Client.Current.StartCoroutine(CreateTcpThread());
             yield return thread;
 
         }
 
-        static IEnumerator CreateTspThread()
+        static IEnumerator CreateTcpThread()
         {
             while (!client.Connected)
             {

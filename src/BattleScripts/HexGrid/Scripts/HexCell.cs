@@ -7,7 +7,7 @@ namespace BattleGrid
         public HexCoordinates coordinates;
         public Vector3 position;
         public Color color;
-        public int text;
+        public int shotsCount;
 
         public HexCell GetNeighbor(HexDirection direction)
         {

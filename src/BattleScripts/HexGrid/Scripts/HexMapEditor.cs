@@ -427,7 +427,7 @@ namespace BattleGrid
 
                 if (color == EColors.shootTarget)
                 {
-                    notWhiteCells[color][i].text = 0;
+                    notWhiteCells[color][i].shotsCount = 0;
                 }
 
                 notWhiteCells[color].RemoveAt(i);

@@ -37,7 +37,7 @@ namespace Assets.Battlefield.Scripts.Actions
             set
             {
                 _thisIsTheEnd = value;
-                SetActionsQueqe();
+                SetActionsQueue();
             }
         }
 
@@ -71,7 +71,7 @@ namespace Assets.Battlefield.Scripts.Actions
             if (canChangeAction) _shots.Add(shot);
         }
 
-        public void SetActionsQueqe()
+        public void SetActionsQueue()
         {
             queue.Clear();
             if (_escapingAction != null)

@@ -19,7 +19,7 @@ namespace Assets.Battlefield.Scripts.Bodies {
             get { return _mure; }
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.asteroid;
             _mure = ds.ReadInt32();
 
@@ -54,7 +54,7 @@ namespace Assets.Battlefield.Scripts.Bodies {
             if (soundController == null)
                 InitSoundController();
 
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 {
 	public class EnergyDistribution : MonoBehaviour,IDeepSerializable, IDeepDeserializable
 	{
-		private static float lastFlyghtRange;
+		private static float lastFlightRange;
 		[SerializeField]
 		private Image enginesImage;
 		private Button _enginesButton;
@@ -207,14 +207,14 @@ namespace Assets.Battlefield.Scripts.Bodies
 			this._engines = distribution.engines;
 			this._shields = distribution.shields;
 			this._weapons = distribution.weapons;
-		    lastFlyghtRange = BattleManager.Current.activeShip.generalParameters.flightRange*_engines/100;
-            SetEnginesState( (int) lastFlyghtRange);
+		    lastFlightRange = BattleManager.Current.activeShip.generalParameters.flightRange*_engines/100;
+            SetEnginesState( (int) lastFlightRange);
 		}
 
 		public void SetFlyingRange(float enginesEnergyPercent)
 		{
 			var flyingRange = BattleManager.Current.activeShip.generalParameters.flightRange * _engines / 100;
-		    if ((int) flyingRange != (int) lastFlyghtRange)
+		    if ((int) flyingRange != (int) lastFlightRange)
 		    {
 		        SetEnginesState((int) flyingRange);
                 if (BattleManager.Current.state == Assets.Battlefield.Scripts.Manager.GameState.changeMove)
@@ -224,13 +224,13 @@ namespace Assets.Battlefield.Scripts.Bodies
                 }
 		        else
 		        {
-		            if (flyingRange < lastFlyghtRange)
+		            if (flyingRange < lastFlightRange)
 		            {
 		                BattleManager.Current.activeShip.changedMoveCell = null;
 		            }
 		        }
             }
-		    lastFlyghtRange = flyingRange;
+		    lastFlightRange = flyingRange;
 			
 		}
 
@@ -247,7 +247,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 			_weapons = 33;
 		}
 
-	    public void SetDisconectDistribution()
+	    public void SetDisconnectDistribution()
 	    {
 	        _engines = 50;
 	        _shields = 50;

@@ -19,7 +19,7 @@ namespace Assets.Battlefield.Scripts.Bodies {
         [SerializeField]
         protected Material material;
 
-        protected bool _visiable;
+        protected bool _visible;
         protected ECreatableObjects _type=ECreatableObjects.phantom;
         protected int _id;
         protected HexCell _cell;
@@ -33,8 +33,8 @@ namespace Assets.Battlefield.Scripts.Bodies {
             type = ECreatableObjects.physicalBody;
         }
 
-        public bool visiable {
-            get { return _visiable; }
+        public bool visible {
+            get { return _visible; }
         }
 
         public virtual HexCell changedMoveCell {
@@ -157,8 +157,7 @@ namespace Assets.Battlefield.Scripts.Bodies {
                 float nowTime = 0;
     
                 while(nowTime < allTime) { 
-                    Quaternion currentRotation= Quaternion.Lerp(Quaternion.LookRotation(startDir, upDir), Quaternion.LookRotation(endDir, upDir), nowTime / allTime);
-                    transform.rotation = currentRotation;
+                    transform.rotation = Quaternion.Lerp(Quaternion.LookRotation(startDir, upDir), Quaternion.LookRotation(endDir, upDir), nowTime / allTime);
 
                     yield return null;
                     nowTime += Time.deltaTime;
@@ -197,18 +196,18 @@ namespace Assets.Battlefield.Scripts.Bodies {
             _changedMoveCell = null;
         }
 
-        protected virtual void MakeVisibleAtTheBeginning(bool visiable) {
-            if (!visiable) {
+        protected virtual void MakeVisibleAtTheBeginning(bool visible) {
+            if (!visible) {
                 material.color = new Color(1f, 1f, 1f, 0f);
             } else {
                 material.color = Color.white;
             }
-            _visiable = visiable;
+            _visible = visible;
         }
 
         public virtual IEnumerator Attenuation() {
 
-            if (_visiable)
+            if (_visible)
             {
                 while (material.color.a > 0)
                 {
@@ -225,11 +224,11 @@ namespace Assets.Battlefield.Scripts.Bodies {
                 }
             }
             try {
-                GetComponent<UnityEngine.UI.Button>().interactable = !_visiable;
+                GetComponent<UnityEngine.UI.Button>().interactable = !_visible;
             }
             catch(NullReferenceException) {
             }
-            _visiable = !_visiable;
+            _visible = !_visible;
         }
         public virtual IEnumerator Destroy(Results.DestructionSaver saver) {
             yield return StartCoroutine(ParticleController.Current.PlayParticles(this, saver));
@@ -248,9 +247,9 @@ namespace Assets.Battlefield.Scripts.Bodies {
 
         #region Init
         public virtual void Init(DataStorage ds) {
-            Init(ds, _visiable);
+            Init(ds, _visible);
         }
-        public virtual void Init(DataStorage ds, bool isVisiable) {
+        public virtual void Init(DataStorage ds, bool isVisible) {
             _type = (ECreatableObjects)ds.ReadInt32();
             _id = ds.ReadInt32();
         }

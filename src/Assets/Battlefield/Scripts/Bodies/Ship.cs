@@ -217,7 +217,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 			set { illuminationMaterial.SetColor("_TintColor", value); }
 		}
 
-		public override void Init(DataStorage ds, bool visiable)
+		public override void Init(DataStorage ds, bool visible)
 		{
 			type = ECreatableObjects.ship;
 			modules.Clear();
@@ -259,12 +259,12 @@ namespace Assets.Battlefield.Scripts.Bodies
 				soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.shipMoving2));
 			}
 
-			MakeVisibleAtTheBeginning(visiable);
+			MakeVisibleAtTheBeginning(visible);
 		}
 
-		protected override void MakeVisibleAtTheBeginning(bool visiable)
+		protected override void MakeVisibleAtTheBeginning(bool visible)
 		{
-			if (!visiable)
+			if (!visible)
 			{
 				material.color = new Color(1, 1, 1, 0);
 				_illumination.Stop();
@@ -288,12 +288,12 @@ namespace Assets.Battlefield.Scripts.Bodies
 				}
 				_illumination.Play();
 			}
-			_visiable = visiable;
+			_visible = visible;
 		}
 
 		public override IEnumerator Attenuation()
 		{
-			if (_visiable)
+			if (_visible)
 			{
 				_illumination.Stop();
 				enginesSystem.Stop();
@@ -314,12 +314,12 @@ namespace Assets.Battlefield.Scripts.Bodies
 			}
 			try
 			{
-				GetComponent<UnityEngine.UI.Button>().interactable = !_visiable;
+				GetComponent<UnityEngine.UI.Button>().interactable = !_visible;
 			}
 			catch (System.NullReferenceException)
 			{
 			}
-			_visiable = !_visiable;
+			_visible = !_visible;
 		}
 
 		IEnumerator ScanAreaMarker()
@@ -514,7 +514,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 			_generalParameters.currentEnergy += activeWeaponContainer.energyForShot;
 			BattleManager.Current.ChangeActivePoints();
 			activeWeaponContainer.count--;
-			cellVictim.text++;
+			cellVictim.shotsCount++;
 			targets.shootTargets.Add(cellVictim);
 		}
 
@@ -525,7 +525,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 			BattleManager.Current.ChangeActivePoints();
 			activeWeaponContainer.count--;
 			targets.shootTargets.Add(cellVictim);
-			cellVictim.text++;
+			cellVictim.shotsCount++;
 
 			int shipID = BattleManager.Current.GetObjectInCell(cellVictim).id;
 			if (targets.openedShipsTargets.ContainsKey(shipID))
@@ -551,7 +551,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 
 			HexMapEditor.Current.SelectColor(EColors.invisible);
 			HexMapEditor.Current.EditCell(actionCell);
-			actionCell.text = 0;
+			actionCell.shotsCount = 0;
 		}
 
 		public void DeleteActions(int shipID, int moduleIndex)
@@ -567,7 +567,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 
 				HexMapEditor.Current.SelectColor(EColors.invisible);
 				HexMapEditor.Current.EditCell(ship.cell);
-				ship.cell.text = 0;
+				ship.cell.shotsCount = 0;
 			}
 		}
 
@@ -592,7 +592,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 		{
 			if (!base.changedMoveCell.Equals(_cell))
 			{
-				if (_visiable)
+				if (_visible)
 				{
 					soundController.PlayTrack(SoundsContainer.TrackNames.shipMoving1.ToString());
 					startEnginesSystem.Play();

@@ -367,7 +367,7 @@ namespace Assets.Battlefield.Scripts.Fx
                     type = SoundsContainer.TrackNames.plasmaExt;
                     break;
             }
-            sys.renderer.material = AutoSingletonBehaviour<FxContainer>.Current.shotMatrials[materialNumber];
+            sys.renderer.material = AutoSingletonBehaviour<FxContainer>.Current.shotMaterials[materialNumber];
             sys.transform.position = startPosition.position;
             sys.transform.rotation = startPosition.rotation;
             RotateBullet(sys, victim);
@@ -406,8 +406,7 @@ namespace Assets.Battlefield.Scripts.Fx
             Vector3 zVector = sys.transform.up;
             Vector3 victimVector = victim.vector - sys.transform.position;
             Vector3 objectVector = -sys.transform.forward;
-            Quaternion rotation = Quaternion.Lerp(Quaternion.LookRotation(zVector, objectVector), Quaternion.LookRotation(zVector, victimVector), 1);
-            sys.transform.rotation = rotation;
+            sys.transform.rotation = Quaternion.Lerp(Quaternion.LookRotation(zVector, objectVector), Quaternion.LookRotation(zVector, victimVector), 1);
         }
 
         ParticleScript GetNewParticleSystem(int num)

@@ -29,9 +29,9 @@ using Random = UnityEngine.Random;
 namespace Assets.Battlefield.Scripts.Manager {
     public class BattleManager : AutoSingletonBehaviour<BattleManager> {
         [SerializeField]
-        private CameraZoomSwipe gridCameraZoonSwipe;
+        private CameraZoomSwipe gridCameraZoomSwipe;
         [SerializeField]
-        private CameraZoomSwipe uiCameraZoonSwipe;
+        private CameraZoomSwipe uiCameraZoomSwipe;
         [SerializeField]
         private HexGrid _hexGrid;
         [SerializeField]
@@ -321,7 +321,7 @@ namespace Assets.Battlefield.Scripts.Manager {
         }
         
         void Start () {
-            mainCamera = gridCameraZoonSwipe.GetComponent<Camera>();
+            mainCamera = gridCameraZoomSwipe.GetComponent<Camera>();
 
             downloadWindow.SetActive(true);
             _downloadCoroutine = StartCoroutine(StationManager.ShowTips(tips));
@@ -353,8 +353,7 @@ namespace Assets.Battlefield.Scripts.Manager {
             try {
                 System.Net.IPAddress ipAddress = System.Net.Dns.GetHostAddresses(StationManager.CHAT_URL)[0];
                 client.Connect(ipAddress, StationManager.CHAT_PORT);
-                string msg = "Battle#" + Globals.port;
-                ChatManager.onChatConnect.Invoke(msg);
+                ChatManager.onChatConnect.Invoke("Battle#" + Globals.port);
                 LogManager.SendMessage("Connect to port: "+ Globals.port);
             } catch (Exception e) {
                 Debug.Log(e.ToString());
@@ -386,8 +385,8 @@ namespace Assets.Battlefield.Scripts.Manager {
             } catch (NullReferenceException) {
             }
 
-            gridCameraZoonSwipe.Init(false, gridCameraZoonSwipe.CallInputFieldForBattleGrid);
-            uiCameraZoonSwipe.Init(true, uiCameraZoonSwipe.ClickModuleHex);
+            gridCameraZoomSwipe.Init(false, gridCameraZoomSwipe.CallInputFieldForBattleGrid);
+            uiCameraZoomSwipe.Init(true, uiCameraZoomSwipe.ClickModuleHex);
 
             downloadWindow.SetActive(false);
             StopCoroutine(_downloadCoroutine);
@@ -753,7 +752,7 @@ namespace Assets.Battlefield.Scripts.Manager {
                 endWindow.SetActive(true);
                 battleEnd.text = DontDestroy.GetLoc(344);
                 confirmButton.onClick.RemoveAllListeners();
-                confirmButton.onClick.AddListener(() => CreateAndSaveEvacutaionAction(activeShip.id));
+                confirmButton.onClick.AddListener(() => CreateAndSaveEvacuationAction(activeShip.id));
                 confirmButton.onClick.AddListener(() => endWindow.SetActive(false));
             }
             else
@@ -814,7 +813,7 @@ namespace Assets.Battlefield.Scripts.Manager {
             FlashingForAction(new Color(1, 0, 1, 1));
         }
 
-        public void CreateAndSaveEvacutaionAction(int id)
+        public void CreateAndSaveEvacuationAction(int id)
         {
             CancelAll();
             EscapingAction e = new EscapingAction(id);
@@ -983,7 +982,7 @@ namespace Assets.Battlefield.Scripts.Manager {
                 diff.AddRange(allObjectsList.FindAll(s => !recievedObjects.Contains(s.id)));
                 foreach (PhysicalBody s in diff) {
                     //эффект  распыления
-                    if (s.visiable) {
+                    if (s.visible) {
                         StartCoroutine(s.Attenuation());
                     }
                 }
@@ -1056,60 +1055,58 @@ namespace Assets.Battlefield.Scripts.Manager {
             int time = (int)timeInSeconds;
             var minutes = time / 60;
             var seconds = time % 60;
-            var result = IntToDoubleString(minutes) + ":" + IntToDoubleString(seconds);
-
-            return result;
+            return IntToDoubleString(minutes) + ":" + IntToDoubleString(seconds);
         }
 
         public IEnumerator MoveAndZoomCam(Vector3 vector) {
             float orthographicSize = 100;
             float deltaX;
-            if (gridCameraZoonSwipe.transform.position.x > vector.x) {
+            if (gridCameraZoomSwipe.transform.position.x > vector.x) {
                 deltaX = -camMoveSpeed;
             } else {
                 deltaX = camMoveSpeed;
             }
             float deltaZ;
-            if (gridCameraZoonSwipe.transform.position.z > vector.z) {
+            if (gridCameraZoomSwipe.transform.position.z > vector.z) {
                 deltaZ = -camMoveSpeed;
             } else {
                 deltaZ = camMoveSpeed;
             }
 
-            float f;
+            float deltaSize;
             if (mainCamera.orthographicSize > orthographicSize) {
-                f = -camMoveSpeed;
+                deltaSize = -camMoveSpeed;
             } else {
-                f = camMoveSpeed;
+                deltaSize = camMoveSpeed;
             }
 
             StartCoroutine(MoveX(vector.x, deltaX));
             StartCoroutine(MoveZ(vector.z, deltaZ));
-            StartCoroutine(MoveSize(orthographicSize, f));
+            StartCoroutine(MoveSize(orthographicSize, deltaSize));
             yield return null;
         }
 
         private IEnumerator MoveX(float x, float deltaX) {
-            while (Mathf.Abs(gridCameraZoonSwipe.transform.position.x - x) > camMoveSpeed) {
-                gridCameraZoonSwipe.transform.position += new Vector3(deltaX, 0);
+            while (Mathf.Abs(gridCameraZoomSwipe.transform.position.x - x) > camMoveSpeed) {
+                gridCameraZoomSwipe.transform.position += new Vector3(deltaX, 0);
                 yield return null;
             }
-            gridCameraZoonSwipe.transform.position = new Vector3(x, gridCameraZoonSwipe.transform.position.y, gridCameraZoonSwipe.transform.position.z);
+            gridCameraZoomSwipe.transform.position = new Vector3(x, gridCameraZoomSwipe.transform.position.y, gridCameraZoomSwipe.transform.position.z);
             yield return null;
         }
 
         private IEnumerator MoveZ(float z, float deltaZ) {
-            while (Mathf.Abs(gridCameraZoonSwipe.transform.position.z - z) > camMoveSpeed) {
-                gridCameraZoonSwipe.transform.position += new Vector3(0, 0, deltaZ);
+            while (Mathf.Abs(gridCameraZoomSwipe.transform.position.z - z) > camMoveSpeed) {
+                gridCameraZoomSwipe.transform.position += new Vector3(0, 0, deltaZ);
                 yield return null;
             }
-            gridCameraZoonSwipe.transform.position = new Vector3(gridCameraZoonSwipe.transform.position.x, gridCameraZoonSwipe.transform.position.y, z);
+            gridCameraZoomSwipe.transform.position = new Vector3(gridCameraZoomSwipe.transform.position.x, gridCameraZoomSwipe.transform.position.y, z);
             yield return null;
         }
 
-        private IEnumerator MoveSize(float orthographicSize, float f) {
+        private IEnumerator MoveSize(float orthographicSize, float deltaSize) {
             while (Mathf.Abs(mainCamera.orthographicSize - orthographicSize) > camMoveSpeed) {
-                mainCamera.orthographicSize += f;
+                mainCamera.orthographicSize += deltaSize;
                 yield return null;
             }
             mainCamera.orthographicSize = orthographicSize;

@@ -70,7 +70,7 @@ namespace Assets.Battlefield.Scripts.Manager
             _isOpen = false;
         }
 
-        IEnumerator FlashingBioship()
+        IEnumerator FlashingBiochip()
         {
             float color = changedBiochipImage.color.a;
             while (true)
@@ -168,7 +168,7 @@ namespace Assets.Battlefield.Scripts.Manager
                 gameObject.SetActive(true);
                 if (changedBiochip != null)
                 {
-                    changedBiochipFlashing = StartCoroutine(FlashingBioship());
+                    changedBiochipFlashing = StartCoroutine(FlashingBiochip());
                 }
                 SetClose();
             }
@@ -214,7 +214,7 @@ namespace Assets.Battlefield.Scripts.Manager
             DeactivateOldBiochip();
             changedBiochip = biochipView.GetBiochip();
             changedBiochipImage.sprite = biochipView.GetImage();
-            changedBiochipFlashing = StartCoroutine(FlashingBioship());
+            changedBiochipFlashing = StartCoroutine(FlashingBiochip());
 
         }
     }

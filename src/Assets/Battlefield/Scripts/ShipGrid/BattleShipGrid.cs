@@ -10,7 +10,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
     public class BattleShipGrid : MonoBehaviour
     {
         [Serializable]
-        public struct InfoPanelsValiables
+        public struct InfoPanelsVariables
         {
             public Sprite topPanel;
             public Sprite downPanel;
@@ -26,7 +26,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
         public Image topPanelInfo;
         public Image downPanelInfo;
 
-        public List<InfoPanelsValiables> infoPanelsVariables;
+        public List<InfoPanelsVariables> infoPanelsVariables;
         [HideInInspector]
         public List<ModuleHex> grid = new List<ModuleHex>();
 
@@ -97,10 +97,10 @@ namespace Assets.Battlefield.Scripts.ShipGrid
             {
                 int[] coord = ShipGridCreator.IndexToXY(i);
                 ModuleHex hexObject = Instantiate(hexPrefab, content, false);
-                float height = hexObject.GetComponent<RectTransform>().rect.width;
-                float width = hexObject.GetComponent<RectTransform>().rect.height;
-                float halfHeight = width / 2;
-                float halfWidth = height / 2;
+                float width = hexObject.GetComponent<RectTransform>().rect.width;
+                float height = hexObject.GetComponent<RectTransform>().rect.height;
+                float halfHeight = height / 2;
+                float halfWidth = width / 2;
                 float x = (coord[0] + coord[1] * 0.5f) * (halfWidth * 2);
                 float y = coord[1] * halfHeight * 1.5f;
                 hexObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(x, y);
@@ -122,7 +122,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
 
         private void SetInfoColor(Bodies.Ship ship)
         {
-            InfoPanelsValiables panel;
+            InfoPanelsVariables panel;
             if (ship == null)
             {
                 panel = infoPanelsVariables.Find(s => s.allyState == Bodies.AllyState.enemy);

@@ -11,7 +11,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
         [SerializeField] private Text label;
         [SerializeField] private GameObject target;
 
-        public int text
+        public int targetedShots
         {
             get
             {
@@ -60,7 +60,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
             Image hexImage = GetComponent<Image>();
             hexImage.color = new Color32(0, 226, 255, 255);
 
-            text = 0;
+            targetedShots = 0;
             if (module != null)
             {
                 stationGrid.Module_Info module_Info = new stationGrid.Module_Info();
@@ -105,7 +105,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
                                     BattleGrid.HexMapEditor.Current.EditCell(cell);
 
                                     hexImage.color = Color.red;
-                                    text++;
+                                    targetedShots++;
                                     if (Manager.BattleManager.Current.activeShip.activeWeaponContainer == null)
                                     {
                                         Manager.BattleManager.Current.CloseShip();
@@ -127,7 +127,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
                                 {
                                     Manager.BattleManager.Current.activeShip.DeleteActions(bodyId, index);
                                     hexImage.color = new Color32(0, 226, 255, 255);
-                                    text = 0;
+                                    targetedShots = 0;
                                 }
                             }
                         });
@@ -159,7 +159,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
         {
             Image hexImage = GetComponent<Image>();
             hexImage.color = Color.red;
-            text++;
+            targetedShots++;
         }
 
         public void SetHP(float hp)

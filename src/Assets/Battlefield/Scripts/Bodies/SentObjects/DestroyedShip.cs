@@ -8,7 +8,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SentObjects {
             
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.destroyedShip;
 
             material = GetComponent<MeshRenderer>().materials[0];
@@ -18,21 +18,21 @@ namespace Assets.Battlefield.Scripts.Bodies.SentObjects {
             if (soundController == null)
                 InitSoundController();
 
-            MakeVisible(visiable);
+            MakeVisible(visible);
         }
 
-        private void MakeVisible(bool visiable) {
-            if (!visiable) {
+        private void MakeVisible(bool visible) {
+            if (!visible) {
                 material.color = new Color(1f, 1f, 1f, 0f);
             } else {
                 material.color = new Color(1f, 1f, 1f, 1f);
             }
-            _visiable = visiable;
+            _visible = visible;
         }
 
         public override System.Collections.IEnumerator Attenuation() {
 
-            if (_visiable) {
+            if (_visible) {
                 while (material.color.a >= 0.1f) {
                     material.color = new Color(1f, 1f, 1f, material.color.a - 0.1f);
                     yield return new WaitForSeconds(0.1f);
@@ -49,7 +49,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SentObjects {
                 material.color = new Color(1f, 1f, 1f, 1);
             }
 
-           _visiable = !_visiable;
+           _visible = !_visible;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SentObjects {
 
         public List<Module> modules = new List<Module>();
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.station;
 
             material = GetComponent<MeshRenderer>().materials[0];
@@ -24,7 +24,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SentObjects {
             if (soundController == null)
                 InitSoundController();
 
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
 
         public Module GetModule(int index) {

@@ -11,7 +11,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
             
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.capsule;
 
             material = GetComponent<MeshRenderer>().materials[0];
@@ -23,23 +23,23 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
                 soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.eject));
             }
 
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
 
-        protected override void MakeVisibleAtTheBeginning(bool visiable)
+        protected override void MakeVisibleAtTheBeginning(bool visible)
         {
-            if (!visiable) {
+            if (!visible) {
                 material.color = new Color(1f, 1f, 1f, 0f);
                 trail.startWidth = 0;
             } else {
                 material.color = Color.white;
                 trail.startWidth = 7.5f;
             }
-            _visiable = visiable;
+            _visible = visible;
         }
         public override System.Collections.IEnumerator Attenuation() {
 
-            if (_visiable)
+            if (_visible)
             {
                 trail.startWidth = 0;
                 while (material.color.a > 0)
@@ -58,7 +58,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
                     yield return new WaitForSeconds(0.1f);
                 }
             }
-            _visiable = !_visiable;
+            _visible = !_visible;
         }
     }
 }

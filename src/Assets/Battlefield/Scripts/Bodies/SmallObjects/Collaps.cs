@@ -9,7 +9,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects
         public Collaps() {
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.collaps;
 
             InitCell(ds, false);
@@ -20,26 +20,26 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects
                 soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.collapsarSet));
             }
 
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
 
-        protected override void MakeVisibleAtTheBeginning(bool visiable) {
-            if (!visiable) {
+        protected override void MakeVisibleAtTheBeginning(bool visible) {
+            if (!visible) {
                 GetComponent<ParticleSystem>().Stop();
             } else {
                 GetComponent<ParticleSystem>().Play();
             }
-            _visiable = visiable;
+            _visible = visible;
         }
 
         public override IEnumerator Attenuation() {
-            if (_visiable) {
+            if (_visible) {
                 GetComponent<ParticleSystem>().Stop();
             } else {
                 soundController.PlayTrack(SoundsContainer.TrackNames.collapsarSet.ToString(), 0);
                 GetComponent<ParticleSystem>().Play();
             }
-            _visiable = !_visiable;
+            _visible = !_visible;
 
             yield return null;
         }

@@ -16,7 +16,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
             
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.drone;
 
             material = GetComponent<MeshRenderer>().materials[0];
@@ -32,12 +32,12 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
                 soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.droneLauncher));
             }
 
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
 
         public override IEnumerator Attenuation() {
             
-            if (_visiable) {
+            if (_visible) {
                 while (material.color.a > 0) {
                     material.color = new Color(1f, 1f, 1f, material.color.a - 0.1f);
                     yield return new WaitForSeconds(0.1f);
@@ -50,7 +50,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
                     yield return new WaitForSeconds(0.1f);
                 }
             }
-            _visiable = !_visiable;
+            _visible = !_visible;
         }
 
         protected override IEnumerator TargetShot(TargetShotSaver saver) {

@@ -10,7 +10,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects
             
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.mine;
 
             InitCell(ds, false);
@@ -20,21 +20,21 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects
                 InitSoundController();
                 soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.mortarSet));
             }
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
 
-        protected override void MakeVisibleAtTheBeginning(bool visiable)
+        protected override void MakeVisibleAtTheBeginning(bool visible)
         {
-            if (!visiable) {
+            if (!visible) {
                 GetComponent<ParticleSystem>().Stop();
             } else {
                 GetComponent<ParticleSystem>().Play();
             }
-            _visiable = visiable;
+            _visible = visible;
         }
         public override IEnumerator Attenuation() {
 
-            if (_visiable)
+            if (_visible)
             {
                 GetComponent<ParticleSystem>().Stop();
             }
@@ -43,7 +43,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects
                 soundController.PlayTrack(SoundsContainer.TrackNames.mortarSet.ToString(), 0);
                 GetComponent<ParticleSystem>().Play();
             }
-            _visiable = !_visiable;
+            _visible = !_visible;
 
             yield return null;
         }

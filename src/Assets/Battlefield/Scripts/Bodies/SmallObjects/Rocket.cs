@@ -8,7 +8,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
             
         }
 
-        public override void Init(DataStorage ds, bool visiable) {
+        public override void Init(DataStorage ds, bool visible) {
             type = ECreatableObjects.rocket;
 
             material = GetComponent<MeshRenderer>().materials[0];
@@ -21,12 +21,12 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
                 soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.rocketLaunch));
             }
 
-            MakeVisibleAtTheBeginning(visiable);
+            MakeVisibleAtTheBeginning(visible);
         }
 
         public override System.Collections.IEnumerator Attenuation() {
 
-            if (_visiable) {
+            if (_visible) {
                 while (material.color.a > 0) {
                     material.color = new Color(1f, 1f, 1f, material.color.a - 0.1f);
                     yield return new WaitForSeconds(0.1f);
@@ -39,7 +39,7 @@ namespace Assets.Battlefield.Scripts.Bodies.SmallObjects {
                     yield return new WaitForSeconds(0.1f);
                 }
             }
-            _visiable = !_visiable;
+            _visible = !_visible;
         }
     }
 }

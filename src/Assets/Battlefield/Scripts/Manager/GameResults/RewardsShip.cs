@@ -32,8 +32,7 @@ namespace Assets.Battlefield.Scripts.Manager.GameResults
 
         public void Init(ShipChanges shipChanges)
         {
-            var name = ((Ship)AutoSingletonBehaviour<BattleManager>.Current.GetObject(shipChanges.id)).corp.name;
-            shipNameText.text = name;
+            shipNameText.text = ((Ship)AutoSingletonBehaviour<BattleManager>.Current.GetObject(shipChanges.id)).corp.name;
             creditsValueText.text = "" + (shipChanges.creditsAfter - shipChanges.creditsBefore);
             technologiesValueText.text = "" + (shipChanges.technologiesAfter - shipChanges.technologiesBefore);
 

@@ -30,7 +30,7 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
             { UIElements.crewContainers, false},
             { UIElements.energyDistButton, false},
         };
-        private static Dictionary<UIElements, bool> previusUIElementStates = new Dictionary<UIElements, bool>()
+        private static Dictionary<UIElements, bool> previousUIElementStates = new Dictionary<UIElements, bool>()
         {
             { UIElements.endTurnButton, false},
             { UIElements.weaponContainers, false},
@@ -44,7 +44,7 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
             return vectorOne.x * vectorTwo.x + vectorOne.y * vectorTwo.y;
         }
 
-        private IEnumerator ShowOrNotUIElementsEnumenator(bool changeShip)
+        private IEnumerator ShowOrNotUIElementsEnumerator(bool changeShip)
         {
             if (changeShip)
             {
@@ -72,11 +72,11 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
 
             CrewScroller.Current.ShowOrNotCrewmembers(uiElementStates[UIElements.crewContainers]);
             WeaponScroller.Current.ShowOrNotWeaponContainers(uiElementStates[UIElements.weaponContainers]);
-            if(previusUIElementStates[UIElements.moveButton] != uiElementStates[UIElements.moveButton])
+            if(previousUIElementStates[UIElements.moveButton] != uiElementStates[UIElements.moveButton])
                 EndTurnButtonScroller.Current.OpenOrCloseOneElement(0, uiElementStates[UIElements.moveButton]);
-            if (previusUIElementStates[UIElements.endTurnButton] != uiElementStates[UIElements.endTurnButton])
+            if (previousUIElementStates[UIElements.endTurnButton] != uiElementStates[UIElements.endTurnButton])
                 EndTurnButtonScroller.Current.OpenOrCloseOneElement(1, uiElementStates[UIElements.endTurnButton]);
-            if (previusUIElementStates[UIElements.energyDistButton] != uiElementStates[UIElements.energyDistButton])
+            if (previousUIElementStates[UIElements.energyDistButton] != uiElementStates[UIElements.energyDistButton])
                 EndTurnButtonScroller.Current.OpenOrCloseOneElement(2, uiElementStates[UIElements.energyDistButton]);
         }
 
@@ -84,7 +84,7 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
         {
 
             var changeShip = false;
-            SavePreviusUIElementStates();
+            SavePreviousUIElementStates();
             switch (nowUIState)
             {
                 case UIState.actions:
@@ -116,16 +116,16 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
                 StopCoroutine(changeShipCoroutine);
             }
 
-            changeShipCoroutine = StartCoroutine(ShowOrNotUIElementsEnumenator(changeShip));
+            changeShipCoroutine = StartCoroutine(ShowOrNotUIElementsEnumerator(changeShip));
         }
 
-        private void SavePreviusUIElementStates()
+        private void SavePreviousUIElementStates()
         {
-            previusUIElementStates[UIElements.crewContainers] = uiElementStates[UIElements.crewContainers];
-            previusUIElementStates[UIElements.weaponContainers] = uiElementStates[UIElements.weaponContainers];
-            previusUIElementStates[UIElements.moveButton] = uiElementStates[UIElements.moveButton];
-            previusUIElementStates[UIElements.energyDistButton] = uiElementStates[UIElements.energyDistButton];
-            previusUIElementStates[UIElements.endTurnButton] = uiElementStates[UIElements.endTurnButton];
+            previousUIElementStates[UIElements.crewContainers] = uiElementStates[UIElements.crewContainers];
+            previousUIElementStates[UIElements.weaponContainers] = uiElementStates[UIElements.weaponContainers];
+            previousUIElementStates[UIElements.moveButton] = uiElementStates[UIElements.moveButton];
+            previousUIElementStates[UIElements.energyDistButton] = uiElementStates[UIElements.energyDistButton];
+            previousUIElementStates[UIElements.endTurnButton] = uiElementStates[UIElements.endTurnButton];
         }
 
         public void ChangeState(UIEvent state)
