@@ -188,7 +188,7 @@ public static partial class Scenes
         med.dead_crews = Enumerable.Range(0, 3).Select(i =>
         {
             var slot = Make<Dead_crew>("deadCrew", dead.transform);
-            slot.deadRectoots = Enumerable.Range(0, 3).Select(j => Crew("deadMember", slot.transform)).ToList();
+            slot.deadRecroots = Enumerable.Range(0, 3).Select(j => Crew("deadMember", slot.transform)).ToList();
             slot.reviveButton = NewButton("clone", slot.transform, "Clone", slot.CallConfirm);
             slot.cost = Make<Text>("cloneCost", slot.transform);
             slot.ResetDeadCrew();

@@ -161,8 +161,8 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
             }
         }
 
-        float fooFactor = Screen.width / this.GetComponentInParent<Canvas>().GetComponent<CanvasScaler>().referenceResolution.x;
-        movedHex.GetComponent<RectTransform>().anchoredPosition += eventData.delta / fooFactor;
+        float scaleFactor = Screen.width / this.GetComponentInParent<Canvas>().GetComponent<CanvasScaler>().referenceResolution.x;
+        movedHex.GetComponent<RectTransform>().anchoredPosition += eventData.delta / scaleFactor;
     }
 
     public void OnEndDrag(PointerEventData eventData)

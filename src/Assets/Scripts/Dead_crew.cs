@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public class Dead_crew : MonoBehaviour 
 {
-	public List<Recroot> deadRectoots;
+	public List<Recroot> deadRecroots;
 	public Button reviveButton;
 	public Text cost;
 	private int _dead_crew_id;
@@ -22,8 +22,8 @@ public class Dead_crew : MonoBehaviour
 			int lvl = crew[j]["lvl"].AsInt;
 			string gender = "dead";
 			string type = crew[j]["class"];
-			deadRectoots[j].gameObject.SetActive(true);
-			deadRectoots[j].GetComponent<Recroot>().Init(id, name, type, lvl,false, new int[] { }, new int[] { }, gender, new int[0], "null", "null");
+			deadRecroots[j].gameObject.SetActive(true);
+			deadRecroots[j].GetComponent<Recroot>().Init(id, name, type, lvl,false, new int[] { }, new int[] { }, gender, new int[0], "null", "null");
 		}
 		reviveButton.interactable = true;
 		this.cost.color = Globals.resources[(int)Globals.General.crystals] >= int.Parse(cost) ? Color.white : Color.red;
@@ -32,7 +32,7 @@ public class Dead_crew : MonoBehaviour
 
 	public void ResetDeadCrew()
 	{
-		foreach(Recroot rec in deadRectoots)
+		foreach(Recroot rec in deadRecroots)
 		{
 			rec.gameObject.SetActive(false);
 		}

@@ -416,10 +416,10 @@ public class PrepareShip : MonoBehaviour
 		
 	public bool IsEmbarkation(string recClass, int shipId, int crewId)
 	{
-		List<ShipsOnSector.hex> module = new List<ShipsOnSector.hex>();
+		List<ShipsOnSector.hex> modules = new List<ShipsOnSector.hex>();
 		List<int> perks = new List<int>();
 
-		module = ShipsOnSector.Current.GetShipList.Find(s => s.id == shipId).modules;
+		modules = ShipsOnSector.Current.GetShipList.Find(s => s.id == shipId).modules;
 		perks = allCrew.Find(c => c.id == crewId && !c.inShip).perks;
 
 		switch (recClass) {
@@ -427,8 +427,8 @@ public class PrepareShip : MonoBehaviour
 			return true;
 
 		case "tactic":
-			foreach (ShipsOnSector.hex module1 in module) {
-				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.combat_computer) {
+			foreach (ShipsOnSector.hex module in modules) {
+				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.combat_computer) {
 					return true;
 				}
 			}
@@ -439,8 +439,8 @@ public class PrepareShip : MonoBehaviour
 			break;
 
 		case "radioman":
-			foreach (ShipsOnSector.hex module1 in module) {
-				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.scanner) {
+			foreach (ShipsOnSector.hex module in modules) {
+				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.scanner) {
 					return true;
 				}
 			}
@@ -450,8 +450,8 @@ public class PrepareShip : MonoBehaviour
 			break;
 
 		case "pilot":
-			foreach (ShipsOnSector.hex module1 in module) {
-				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.bridge) {
+			foreach (ShipsOnSector.hex module in modules) {
+				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.bridge) {
 					return true;
 				}
 			}
@@ -462,8 +462,8 @@ public class PrepareShip : MonoBehaviour
 			break;
 
 		case "mechanic":
-			foreach (ShipsOnSector.hex module1 in module) {
-				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.reactor) {
+			foreach (ShipsOnSector.hex module in modules) {
+				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.reactor) {
 					return true;
 				}
 			}
@@ -474,14 +474,14 @@ public class PrepareShip : MonoBehaviour
 			break;
 
 		case "gunner":
-			foreach (ShipsOnSector.hex module1 in module) {
-				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.simpleShotWeapon 
-					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.mortarWeapon
-					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.moveImpactWeapon
-					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.massDestructionWeapon
-					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.shieldImpactWeapon
-					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.atomizationShotWeapon
-					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module1.descID) == stationGrid.ContainerGenerator.BigModuleType.throughShotWeapon) {
+			foreach (ShipsOnSector.hex module in modules) {
+				if (AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.simpleShotWeapon 
+					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.mortarWeapon
+					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.moveImpactWeapon
+					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.massDestructionWeapon
+					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.shieldImpactWeapon
+					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.atomizationShotWeapon
+					|| AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetModuleType(module.descID) == stationGrid.ContainerGenerator.BigModuleType.throughShotWeapon) {
 					return true;
 				}
 			}

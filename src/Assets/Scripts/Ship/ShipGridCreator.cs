@@ -81,8 +81,8 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
     }
 
     #region Grid
-    [ContextMenu("fffffffffffff")]
-    public void Set()
+    [ContextMenu("SetPlasmaGunHp")]
+    public void SetPlasmaGunHp()
     {
         foreach (ShipHex sh in grid)
         {
@@ -476,8 +476,7 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
             {
                 if (ships.FindAll(delegate (ship s) 
                 {
-                    bool b = true;
-                    return s.descID == corps[id].container.info.desc_id && s.isEmpty == b;
+                    return s.descID == corps[id].container.info.desc_id && s.isEmpty;
                 }
                 ).Count < corps[id].container.amount)
                 {

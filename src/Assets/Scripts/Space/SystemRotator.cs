@@ -38,13 +38,13 @@ public class SystemRotator : MonoBehaviour
     {
         instance = this;
         if (download.Length > 0)
-            D_GetDistance();
+            SetDownloadPlanetsDistance();
     }
 
     private void Update()
     {
         if (download.Length > 0)
-            D_Move();
+            MoveDownloadPlanets();
 
         if (ready == false)
             return;
@@ -236,7 +236,7 @@ public class SystemRotator : MonoBehaviour
                 return;
             }
 
-            planets[j].target.localPosition = GetPositon(theStar.position, planets[j].distance, planets[j].currentAng, planets[j].offsetSin, planets[j].offsetCos);
+            planets[j].target.localPosition = GetPosition(theStar.position, planets[j].distance, planets[j].currentAng, planets[j].offsetSin, planets[j].offsetCos);
             planets[j].target.Rotate((Vector3.back * planets[j].rotationSpeed) * globalSpeed);
             planets[j].currentAng += planets[j].speed * Time.deltaTime * globalSpeed;
 
@@ -247,7 +247,7 @@ public class SystemRotator : MonoBehaviour
                     planets[j].satellite[i].target.localPosition = new Vector3(planets[j].target.localPosition.x, 0, planets[j].target.localPosition.z);
                     planets[j].satellite[i].startPosition = true;
                 }
-                planets[j].satellite[i].target.localPosition = GetPositon(planets[j].target.localPosition, planets[j].satellite[i].distance, planets[j].satellite[i].currentAng, planets[j].satellite[i].offsetSin, planets[j].satellite[i].offsetCos);
+                planets[j].satellite[i].target.localPosition = GetPosition(planets[j].target.localPosition, planets[j].satellite[i].distance, planets[j].satellite[i].currentAng, planets[j].satellite[i].offsetSin, planets[j].satellite[i].offsetCos);
                 planets[j].satellite[i].target.Rotate((Vector3.back * planets[j].satellite[i].rotationSpeed) * globalSpeed);
                 planets[j].satellite[i].currentAng += planets[j].satellite[i].speed * Time.deltaTime * globalSpeed;
             }
@@ -265,26 +265,26 @@ public class SystemRotator : MonoBehaviour
         }
     }
 
-    private Vector3 GetPositon(Vector3 around, float dist, float angle, float sin, float cos)
+    private Vector3 GetPosition(Vector3 around, float dist, float angle, float sin, float cos)
     {
         float posX = around.x + Mathf.Sin(angle) * dist * sin;
-        float poxY = around.y + Mathf.Cos(angle) * dist * cos;
+        float posY = around.y + Mathf.Cos(angle) * dist * cos;
         around.x = posX;
-        around.y = poxY;
+        around.y = posY;
         return around;
     }
 
-    private void D_Move()
+    private void MoveDownloadPlanets()
     {
         for (int j = 0; j < download.Length; j++)
         {
-            download[j].target.position = GetPositon(theStar.position, download[j].distance, download[j].currentAng, download[j].offsetSin, download[j].offsetCos);
+            download[j].target.position = GetPosition(theStar.position, download[j].distance, download[j].currentAng, download[j].offsetSin, download[j].offsetCos);
             download[j].target.Rotate((Vector3.back * download[j].rotationSpeed) * globalSpeed);
             download[j].currentAng += download[j].speed * Time.deltaTime * globalSpeed;
         }
     }
 
-    private void D_GetDistance()
+    private void SetDownloadPlanetsDistance()
     {
         for (int j = 0; j < download.Length; j++)
         {

@@ -267,10 +267,10 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
             int[] gridIndex = IndexToXY(xy[i]);
 
             var gh = Instantiate(hexPrefab, gridTransform, false);
-            float height = gh.GetComponent<RectTransform>().rect.width;
-            float width = gh.GetComponent<RectTransform>().rect.height;
-            float xOffset = height / 2;
-            float yOffset = width / 2;
+            float width = gh.GetComponent<RectTransform>().rect.width;
+            float height = gh.GetComponent<RectTransform>().rect.height;
+            float xOffset = width / 2;
+            float yOffset = height / 2;
 
             float indexToCordX = (gridIndex[0] + gridIndex[1] * 0.5f) * (xOffset * 2);
             float indexToCordY = gridIndex[1] * yOffset * 1.5f;
