@@ -81,7 +81,7 @@ namespace stationGrid {
 		public bool isShip;
 		public bool isSector;
 		public bool isPlate;
-		public bool isEmty;
+		public bool isEmpty;
 		public int current_hp;
 		public int GetAmountHangareContainers { get { return amountHangareContainers; } }
 		private int amountHangareContainers = 1;
@@ -173,7 +173,7 @@ namespace stationGrid {
 			isHangareContainer = hangare;
 			isPlate = plate;
 			isShip = ship;
-			isEmty = empty;
+			isEmpty = empty;
 			current_hp = container.current_hp;
 			if(BuildModuleWindow.instance != null) {
 				info = BuildModuleWindow.instance.info;
@@ -221,7 +221,7 @@ namespace stationGrid {
 				if(isShip && name != null) {
 					name.GetComponent<Text>().text = "" + _container.info.name;
 					try {
-						if(!isEmty) {
+						if(!isEmpty) {
 							if(!isSector) buttonInfo.SetActive(false);
 							buttonSell.SetActive(false);
 						} else {
@@ -443,7 +443,7 @@ namespace stationGrid {
 			}
 		}
 		public bool IsEmpty() {
-			return isEmty;
+			return isEmpty;
 		}
 		public void ActivateBorder() {
 			try {

@@ -84,7 +84,7 @@ namespace stationGrid
 
         public void WindowBuilder(GridBuilder.WindowType windowType, bool open)
         {
-            if ((int)windowType < 30 || (int)windowType > 34)
+            if (windowType < GridBuilder.WindowType.shopDonateArt || windowType > GridBuilder.WindowType.shopDonateCrew)
             {
                 //вызываем контейнер который делает окно
                 ContainerGenerator.Current.GenerateModules(windowType);

@@ -463,12 +463,12 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
         contManager.GetModulesFromInventory(DBType.modules);
         contManager.GetModulesFromInventory(DBType.corps);
         contManager.GetModulesFromInventory(DBType.steelplates);
-        if (contManager.GetShipContainer().FindAll(invShip => invShip.container.info.type == DBType.corps && invShip.isEmty).Count != 0)
+        if (contManager.GetShipContainer().FindAll(invShip => invShip.container.info.type == DBType.corps && invShip.isEmpty).Count != 0)
         {
             List<ModuleContainerHolder> corps = contManager.GetShipContainer().FindAll(
             delegate (ModuleContainerHolder invShip)
             {
-                return invShip.container.info.type == DBType.corps && invShip.isEmty && invShip != null;
+                return invShip.container.info.type == DBType.corps && invShip.isEmpty && invShip != null;
             }
             );
 

@@ -10,7 +10,7 @@ using stationGrid;
 
 public class BuildModuleWindow : MonoBehaviour
 {
-    public GridBuilder.WindowType w_t;
+    public GridBuilder.WindowType testWindowType;
     /// <summary>
     /// Тестерные параметры
     /// </summary>
@@ -118,7 +118,7 @@ public class BuildModuleWindow : MonoBehaviour
     [ContextMenu("FindModule")]
     public void FindModule()
     {
-        ModuleContainer module = ContainerGenerator.Current.GetModuleByIdAndType(testId, this.w_t);
+        ModuleContainer module = ContainerGenerator.Current.GetModuleByIdAndType(testId, this.testWindowType);
         testLvl = module.needParentLevel;
         testDescId = module.info.desc_id;
     }

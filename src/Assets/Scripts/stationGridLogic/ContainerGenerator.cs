@@ -637,12 +637,12 @@ namespace stationGrid
                     for (var i = 0; i < json["corp"].Count; i++)
                     {
                         var k = shipContainers.FindAll(corpId => corpId.container.id == json["corp"][i]["id"].AsInt &&
-                                                                 corpId.isEmty == true).Count.ToString();
+                                                                 corpId.isEmpty == true).Count.ToString();
                         if (allModules.Contains(allModules.Find(moduleId =>
                             moduleId.id == json["corp"][i]["id"].AsInt && moduleId.info.type == DBType.corps)))
                         {
                             if (!shipContainers.Contains(shipContainers.Find(ship =>
-                                ship.container.id == json["corp"][i]["id"].AsInt && ship.isEmty == true)))
+                                ship.container.id == json["corp"][i]["id"].AsInt && ship.isEmpty == true)))
                             {
                                 module = allModules.Find(moduleId =>
                                     moduleId.id == json["corp"][i]["id"].AsInt && moduleId.info.type == DBType.corps);
@@ -664,7 +664,7 @@ namespace stationGrid
                             }
                             else if (shipContainers
                                          .FindAll(corpId => corpId.container.id == json["corp"][i]["id"].AsInt &&
-                                                            corpId.isEmty == true).Count <
+                                                            corpId.isEmpty == true).Count <
                                      json["corp"][i]["amount"].AsInt)
                             {
                                 amount = shipContainers
@@ -960,11 +960,11 @@ namespace stationGrid
             }
         }
 
-        public void RebuildAllDownContainers(GridBuilder.WindowType daddyType)
+        public void RebuildAllDownContainers(GridBuilder.WindowType parentType)
         {
             foreach (var cont in downContainers)
             {
-                if (cont.parentType == daddyType)
+                if (cont.parentType == parentType)
                 {
                     cont.ReInit();
                 }
@@ -1055,15 +1055,15 @@ namespace stationGrid
                                                 module.level == 1);
         }
 
-        public void ShowContainer(GridBuilder.WindowType soFarType)
+        public void ShowContainer(GridBuilder.WindowType windowType)
         {
-            if (soFarType >= GridBuilder.WindowType.shopStationProgress &&
-                soFarType <= GridBuilder.WindowType.shopDefendStation)
+            if (windowType >= GridBuilder.WindowType.shopStationProgress &&
+                windowType <= GridBuilder.WindowType.shopDefendStation)
             {
                 for (var i = 0; i < shopContent.transform.childCount; i++)
                 {
                     if (shopContent.transform.GetChild(i).GetComponent<ModuleContainerHolder>().parentType ==
-                        soFarType)
+                        windowType)
                     {
                         shopContent.transform.GetChild(i).gameObject.SetActive(true);
                     }
@@ -1073,12 +1073,12 @@ namespace stationGrid
                     }
                 }
             }
-            else if (soFarType == GridBuilder.WindowType.Academy || soFarType == GridBuilder.WindowType.Laboratory)
+            else if (windowType == GridBuilder.WindowType.Academy || windowType == GridBuilder.WindowType.Laboratory)
             {
                 for (var i = 0; i < crewContent.transform.childCount; i++)
                 {
                     if (crewContent.transform.GetChild(i).GetComponent<ModuleContainerHolder>().parentType ==
-                        soFarType)
+                        windowType)
                     {
                         crewContent.transform.GetChild(i).gameObject.SetActive(true);
                     }
@@ -1091,7 +1091,7 @@ namespace stationGrid
                 for (var i = 0; i < crewTopContent.transform.childCount; i++)
                 {
                     if (crewTopContent.transform.GetChild(i).GetComponent<ModuleContainerHolder>().parentType ==
-                        soFarType)
+                        windowType)
                     {
                         crewTopContent.transform.GetChild(i).gameObject.SetActive(true);
                     }
@@ -1106,7 +1106,7 @@ namespace stationGrid
                 for (var i = 0; i < content.transform.childCount; i++)
                 {
                     if (content.transform.GetChild(i).GetComponent<ModuleContainerHolder>().parentType ==
-                        soFarType)
+                        windowType)
                     {
                         content.transform.GetChild(i).gameObject.SetActive(true);
                     }
@@ -1119,7 +1119,7 @@ namespace stationGrid
                 for (var i = 0; i < topContent.transform.childCount; i++)
                 {
                     if (topContent.transform.GetChild(i).GetComponent<ModuleContainerHolder>().parentType ==
-                        soFarType)
+                        windowType)
                     {
                         topContent.transform.GetChild(i).gameObject.SetActive(true);
                     }
