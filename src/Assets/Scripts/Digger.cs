@@ -85,10 +85,10 @@ public class Digger : MonoBehaviour {
 
 	private void SetTarget()
 	{
-			float random = Random.Range(0f, _secondPoint.transform.localScale.x);
-			float random2 = Random.Range(0f, 1f);
-			float x = _secondPoint.transform.position.x + random * Mathf.Cos(random2);
-			float y = _secondPoint.transform.position.y + random * Mathf.Sin(random2);
+			float distance = Random.Range(0f, _secondPoint.transform.localScale.x);
+			float angle = Random.Range(0f, 1f);
+			float x = _secondPoint.transform.position.x + distance * Mathf.Cos(angle);
+			float y = _secondPoint.transform.position.y + distance * Mathf.Sin(angle);
 			target = new Vector3(x, y, explosionPositionZ);
 	}
 

@@ -79,16 +79,16 @@ public class DailyDonusManager : MonoBehaviour
 	{
 		get
 		{
-			int num = ResponseRequestClass.user["days_count"].AsInt;
-			if (num > slots.Count - 2)
+			int day = ResponseRequestClass.user["days_count"].AsInt;
+			if (day > slots.Count - 2)
 			{
 				return slots.Count - 2;
 			}
-			if (num < 0)
+			if (day < 0)
 			{
 				return 0;
 			}
-			return num;
+			return day;
 		}
 	}
 
@@ -104,11 +104,11 @@ public class DailyDonusManager : MonoBehaviour
 	public void Init()
 	{
 		WindowAnimation.instance.OpenWindow(dailyWindow);
-		int num = ResponseRequestClass.bonuses.AsArray.Count;
-		int num2 = ((num <= slots.Count - 2) ? 0 : (num - 5));
+		int bonusCount = ResponseRequestClass.bonuses.AsArray.Count;
+		int firstDay = ((bonusCount <= slots.Count - 2) ? 0 : (bonusCount - 5));
 		for (int i = 0; i < slots.Count; i++)
 		{
-			slots[i].dayCount.text = ((!(DBParser.lang == "ru")) ? "Day " : "День ") + (num2 + i + 1);
+			slots[i].dayCount.text = ((DBParser.lang != "ru") ? "Day " : "День ") + (firstDay + i + 1);
 			if (i > currentDay)
 			{
 				foreach (Button door in slots[i].doors)
@@ -119,11 +119,11 @@ public class DailyDonusManager : MonoBehaviour
 		}
 		for (int j = 0; j < currentDay; j++)
 		{
-			foreach (Button door2 in slots[j].doors)
+			foreach (Button door in slots[j].doors)
 			{
-				door2.gameObject.SetActive(false);
+				door.gameObject.SetActive(false);
 			}
-			slots[j].Init(TypeIdentify(ResponseRequestClass.bonuses[j + num2]), false);
+			slots[j].Init(TypeIdentify(ResponseRequestClass.bonuses[j + firstDay]), false);
 		}
 		slots[currentDay].lightning.enabled = true;
 		slots[currentDay].anim.SetTrigger("lightOn");
@@ -131,44 +131,44 @@ public class DailyDonusManager : MonoBehaviour
 
 	public Sprite TypeIdentify(JSONNode node)
 	{
-		string text = ((!(DBParser.lang == "ru")) ? "Received " : "Получено ");
-		string text2 = node["type"];
+		string description = ((DBParser.lang != "ru") ? "Received " : "Получено ");
+		string bonusType = node["type"];
 		Sprite result = null;
 		switch ((string)node["type"])
 		{
 		case "rookie":
-			text2 = node["class"];
-			result = IdentifyBonus(text2);
-			text = text + " " + ((DBParser.lang == "ru") ? ru_bonus_desc[text2] : en_bonus_desc[text2]) + " x1";
+			bonusType = node["class"];
+			result = IdentifyBonus(bonusType);
+			description = description + " " + ((DBParser.lang == "ru") ? ru_bonus_desc[bonusType] : en_bonus_desc[bonusType]) + " x1";
 			break;
 		case "module":
 		{
-			ModuleContainer moduleByIdAndDBType2 = AutoSingletonBehaviour<ContainerGenerator>.Current.GetModuleByIdAndDBType(node["id"].AsInt, DBType.modules);
-			result = moduleByIdAndDBType2.info.icon;
-			text = text + " " + ((DBParser.lang == "ru") ? ru_bonus_desc["module"] : en_bonus_desc["module"]) + " " + moduleByIdAndDBType2.info.name + " x1";
+			ModuleContainer module = AutoSingletonBehaviour<ContainerGenerator>.Current.GetModuleByIdAndDBType(node["id"].AsInt, DBType.modules);
+			result = module.info.icon;
+			description = description + " " + ((DBParser.lang == "ru") ? ru_bonus_desc["module"] : en_bonus_desc["module"]) + " " + module.info.name + " x1";
 			break;
 		}
 		case "ship_corp":
 		{
-			ModuleContainer moduleByIdAndDBType = AutoSingletonBehaviour<ContainerGenerator>.Current.GetModuleByIdAndDBType(node["id"].AsInt, DBType.corps);
-			result = moduleByIdAndDBType.info.icon;
-			text = text + " " + ((DBParser.lang == "ru") ? ru_bonus_desc["ship_corp"] : en_bonus_desc["ship_corp"]) + " " + moduleByIdAndDBType.info.name + " x1";
+			ModuleContainer module = AutoSingletonBehaviour<ContainerGenerator>.Current.GetModuleByIdAndDBType(node["id"].AsInt, DBType.corps);
+			result = module.info.icon;
+			description = description + " " + ((DBParser.lang == "ru") ? ru_bonus_desc["ship_corp"] : en_bonus_desc["ship_corp"]) + " " + module.info.name + " x1";
 			break;
 		}
 		}
 		if (result == null)
 		{
-			result = IdentifyBonus(text2);
-			text = text + " " + ((DBParser.lang == "ru") ? ru_bonus_desc[text2] : en_bonus_desc[text2]) + ((node["amount"] != null) ? (" x" + (string)node["amount"]) : " x1");
+			result = IdentifyBonus(bonusType);
+			description = description + " " + ((DBParser.lang == "ru") ? ru_bonus_desc[bonusType] : en_bonus_desc[bonusType]) + ((node["amount"] != null) ? (" x" + (string)node["amount"]) : " x1");
 		}
-		bonusText.text = text;
+		bonusText.text = description;
 		return result;
 	}
 
 	public Sprite IdentifyBonus(string type)
 	{
-		int num = (int)Enum.Parse(typeof(BonusType), type);
-		return bonusImages[num];
+		int index = (int)Enum.Parse(typeof(BonusType), type);
+		return bonusImages[index];
 	}
 
 	public void SetActiveBonus()
