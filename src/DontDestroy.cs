@@ -222,10 +222,10 @@ public class DontDestroy : MonoBehaviour
 				builds_m.Add(list[i]);
 			}
 			
-			List<Gex_Info> list2 = buildings_hex;
-			for (int j = 0; j < list2.Count; j++)
+			List<Gex_Info> hexList = buildings_hex;
+			for (int j = 0; j < hexList.Count; j++)
 			{
-				build_h.Add(list2[j]);
+				build_h.Add(hexList[j]);
 			}
 
 			list = module;
