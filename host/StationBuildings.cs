@@ -1,4 +1,4 @@
-// Scene 1's station view (issue 4): the hex grid with its cells, engineers and action buttons, the building info, the shop
+// Scene 1's station view: the hex grid with its cells, engineers and action buttons, the building info, the shop
 // of buildings, the production window with its queue, and the ModuleContainer prefabs of ContainerGenerator.
 using System.Linq;
 using stationGrid;

@@ -1,4 +1,4 @@
-// Scene 1's ships and crew (issue 5): the hangar, the academy and the med centre as tabs of the production window (a cell's
+// Scene 1's ships and crew: the hangar, the academy and the med centre as tabs of the production window (a cell's
 // "Enter" opens them), the ship view with its assembly timer, and the typed line that drags a card onto its place.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Scene 1's tutorial (issue 9): the darker with its hole and click field over the button to press, the tip, the pointer,
+// Scene 1's tutorial: the darker with its hole and click field over the button to press, the tip, the pointer,
 // the dialogue (DialogMessage, tapped to go on), the drag overlay standing for the card to drag, and the station's shop
 // icon; the Tutorial's pointers to the station, hangar, space and crew objects of the other areas.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the game's web API server (plain; not a rebuilt game server): the plainest answers to the later issues'
+// Stand-in for the game's web API server (plain; not a rebuilt game server): the plainest answers to the
 // endpoints that the start reaches, from the player's state, so that the start completes.
 using Newtonsoft.Json.Linq;
 

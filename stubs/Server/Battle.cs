@@ -407,14 +407,14 @@ namespace StandIn
                 foreach (Crew c in b.crews)
                 {
                     JObject crew = c.json;
-                    int cb = (int?)crew["battles"] ?? 0, cl = (int)crew["lvl"];
+                    int crewBattles = (int?)crew["battles"] ?? 0, crewLevel = (int)crew["lvl"];
                     bool injured = !b.destroyed && !b.modules.Any(m => m.index == c.module && m.Working);
                     var perks = crew["perks_id"].Select(id => (int)Db("perks", (int)id)["description_id"]).ToList();
                     JToken perk = db["perks"].FirstOrDefault(x => (bool)x["curable"] && crew["perks_id"].All(id => (int)id != (int)x["id"]));
                     if (injured && perk != null) ((JArray)crew["perks_id"]).Add(perk["id"]);
-                    crew["battles"] = cb + 1;
-                    crew["lvl"] = Level("crew_levels", cb + 1, cl);
-                    w.Write((string)crew["name"]); w.Write(c.type); w.Write(cl); w.Write((int)crew["lvl"]); w.Write(cb); w.Write(cb + 1);
+                    crew["battles"] = crewBattles + 1;
+                    crew["lvl"] = Level("crew_levels", crewBattles + 1, crewLevel);
+                    w.Write((string)crew["name"]); w.Write(c.type); w.Write(crewLevel); w.Write((int)crew["lvl"]); w.Write(crewBattles); w.Write(crewBattles + 1);
                     w.Write(b.destroyed ? 2 : injured ? 1 : 0);
                     w.Write(perks.Count); perks.ForEach(w.Write);
                     var now = crew["perks_id"].Select(id => (int)Db("perks", (int)id)["description_id"]).ToList();

@@ -13,7 +13,7 @@ namespace StandIn
 {
     public static class Chat
     {
-        public class Peer { public StreamWriter w; public TcpClient tcp; public string name; public readonly List<string> channels = new List<string>(); }
+        public class Peer { public StreamWriter writer; public TcpClient tcp; public string name; public readonly List<string> channels = new List<string>(); }
 
         public static readonly List<Peer> Peers = new List<Peer>();
         static TcpListener listener;
@@ -37,7 +37,7 @@ namespace StandIn
 
         static void Serve(TcpClient c)
         {
-            var peer = new Peer { tcp = c, w = new StreamWriter(c.GetStream()) { AutoFlush = true } };
+            var peer = new Peer { tcp = c, writer = new StreamWriter(c.GetStream()) { AutoFlush = true } };
             try
             {
                 var r = new StreamReader(c.GetStream());
@@ -61,7 +61,7 @@ namespace StandIn
             else if (a[0] == "leave") p.channels.Remove(a[1]);
             else if (a[0] == "say" && p.channels.Contains(a[1]))
                 foreach (Peer o in Peers.Where(o => o != p && o.channels.Contains(a[1])))
-                    try { o.w.WriteLine(string.Join("\t", "msg", a[1], p.name, a[2], a[3])); } catch (Exception) { }
+                    try { o.writer.WriteLine(string.Join("\t", "msg", a[1], p.name, a[2], a[3])); } catch (Exception) { }
         }
     }
 }

@@ -8,8 +8,8 @@ namespace UnityEngine
     {
         internal Transform _parent;
         internal List<Transform> children = new List<Transform>();
-        Vector3 _lp, _ls = Vector3.one;
-        Quaternion _lr = Quaternion.identity;
+        Vector3 _localPosition, _localScale = Vector3.one;
+        Quaternion _localRotation = Quaternion.identity;
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         internal Transform root => _parent == null ? this : _parent.root;
@@ -17,11 +17,11 @@ namespace UnityEngine
         internal void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == _parent) return;
-            Vector3 wp = position; Quaternion wr = rotation;
+            Vector3 worldPosition = position; Quaternion worldRotation = rotation;
             _parent?.children.Remove(this);
             _parent = p;
             p?.children.Add(this);
-            if (worldPositionStays) { position = wp; rotation = wr; }
+            if (worldPositionStays) { position = worldPosition; rotation = worldRotation; }
             EngineLoop.Refresh(gameObject);
         }
 
@@ -38,21 +38,21 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
-        public Vector3 localPosition { get => _lp; set => _lp = value; }
-                public Vector3 localScale { get => _ls; set => _ls = value; }
-        public Vector3 localEulerAngles { get => _lr.eulerAngles; set => _lr = Quaternion.Euler(value); }
-        Vector3 lossyScale => _parent == null ? _ls : Mul(_parent.lossyScale, _ls);
+        public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
+                public Vector3 localScale { get => _localScale; set => _localScale = value; }
+        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
+        Vector3 lossyScale => _parent == null ? _localScale : Mul(_parent.lossyScale, _localScale);
 
         public Vector3 position
         {
-            get => _parent == null ? _lp : _parent.position + _parent.rotation * Mul(_parent.lossyScale, _lp);
-            set => _lp = _parent == null ? value : Div(Inverse(_parent.rotation) * (value - _parent.position), _parent.lossyScale);
+            get => _parent == null ? _localPosition : _parent.position + _parent.rotation * Mul(_parent.lossyScale, _localPosition);
+            set => _localPosition = _parent == null ? value : Div(Inverse(_parent.rotation) * (value - _parent.position), _parent.lossyScale);
         }
 
         public Quaternion rotation
         {
-            get => _parent == null ? _lr : _parent.rotation * _lr;
-            set => _lr = _parent == null ? value : Inverse(_parent.rotation) * value;
+            get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
+            set => _localRotation = _parent == null ? value : Inverse(_parent.rotation) * value;
         }
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Mul(lossyScale, p);
@@ -60,9 +60,9 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void Rotate(Vector3 eulers) => _lr = _lr * Quaternion.Euler(eulers);
+        public void Rotate(Vector3 eulers) => _localRotation = _localRotation * Quaternion.Euler(eulers);
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
-        public void Rotate(Vector3 axis, float angle) => _lr = _lr * Quaternion.AngleAxis(angle, axis);
+        public void Rotate(Vector3 axis, float angle) => _localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
         public void LookAt(Transform target) => rotation = Quaternion.LookRotation(target.position - position, Vector3.up);
 
         static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
