@@ -123,10 +123,10 @@ namespace stationGrid
         {
             get
             {
-                int str = ResponseRequestClass.buildings.Find(o => o.type == GridBuilder.WindowType.CommandCenter).level;
-                List<DB> booleanUpgradeDataList = GridBuilder.buildings.FindAll(bl => bl.desc_id == _hex.info.desc_id).OrderBy(o => o.lvl).ToList();
-                int number = booleanUpgradeDataList.FindIndex(obj => obj.lvl == _hex.lvl);
-                if (number < booleanUpgradeDataList.Count - 1 && booleanUpgradeDataList.Find(o => o.lvl == _hex.lvl + 1).station_req <= str) return true;
+                int commandCenterLevel = ResponseRequestClass.buildings.Find(o => o.type == GridBuilder.WindowType.CommandCenter).level;
+                List<DB> upgradeLevels = GridBuilder.buildings.FindAll(bl => bl.desc_id == _hex.info.desc_id).OrderBy(o => o.lvl).ToList();
+                int levelIndex = upgradeLevels.FindIndex(obj => obj.lvl == _hex.lvl);
+                if (levelIndex < upgradeLevels.Count - 1 && upgradeLevels.Find(o => o.lvl == _hex.lvl + 1).station_req <= commandCenterLevel) return true;
                 return false;
             }
         }
@@ -146,10 +146,10 @@ namespace stationGrid
             this.x = x;
             this.y = y;
 
-            float height = GetComponent<RectTransform>().sizeDelta.x;
-            float width = GetComponent<RectTransform>().sizeDelta.y;
-            float vertical = width / 2.0f;
-            float horizontal = height / 2.0f;
+            float width = GetComponent<RectTransform>().sizeDelta.x;
+            float height = GetComponent<RectTransform>().sizeDelta.y;
+            float vertical = height / 2.0f;
+            float horizontal = width / 2.0f;
 
             float resX = (x + y * 0.5f) * (horizontal * 2.0f);
             float resY = y * vertical * 1.5f;
@@ -348,47 +348,47 @@ namespace stationGrid
                         {
 
                             GridBuilder.WindowType opentype = GridBuilder.WindowType.Arsenal;
-                            SubTabButton.SubType contactType = SubTabButton.SubType.Module;
+                            SubTabButton.SubType subType = SubTabButton.SubType.Module;
                             switch (_hex.wType)
                             {
                                 case GridBuilder.WindowType.Arsenal:
                                     opentype = GridBuilder.WindowType.moduleprod;
-                                    contactType = SubTabButton.SubType.Weapon;
+                                    subType = SubTabButton.SubType.Weapon;
                                     break;
                                 case GridBuilder.WindowType.Shipyard:
                                     opentype = GridBuilder.WindowType.moduleprod;
-                                    contactType = SubTabButton.SubType.Corp;
+                                    subType = SubTabButton.SubType.Corp;
                                     break;
                                 case GridBuilder.WindowType.Workroom:
                                     opentype = GridBuilder.WindowType.moduleprod;
-                                    contactType = SubTabButton.SubType.Module;
+                                    subType = SubTabButton.SubType.Module;
                                     break;
                                 case GridBuilder.WindowType.ArmorPlates:
                                     opentype = GridBuilder.WindowType.moduleprod;
-                                    contactType = SubTabButton.SubType.Armor;
+                                    subType = SubTabButton.SubType.Armor;
                                     break;
                                 case GridBuilder.WindowType.Hangare:
                                     opentype = GridBuilder.WindowType.Hangare;
-                                    contactType = SubTabButton.SubType.None;
+                                    subType = SubTabButton.SubType.None;
                                     break;
                                 case GridBuilder.WindowType.Laboratory:
                                     opentype = GridBuilder.WindowType.Academy;
-                                    contactType = SubTabButton.SubType.Biochips;
+                                    subType = SubTabButton.SubType.Biochips;
                                     break;
                                 case GridBuilder.WindowType.Medicine:
                                     opentype = GridBuilder.WindowType.Medicine;
-                                    contactType = SubTabButton.SubType.None;
+                                    subType = SubTabButton.SubType.None;
                                     break;
                                 case GridBuilder.WindowType.Academy:
                                     opentype = GridBuilder.WindowType.Academy;
-                                    contactType = SubTabButton.SubType.Recroot;
+                                    subType = SubTabButton.SubType.Recroot;
                                     break;
                             }
                             buttons[2].gameObject.SetActive(true);
                             buttons[2].button.onClick.AddListener(() =>
 
                             {
-                                WindowController.instance.OpenWithSubTab(prodWindow, opentype, contactType);
+                                WindowController.instance.OpenWithSubTab(prodWindow, opentype, subType);
                             });  
                         }
 
@@ -606,12 +606,12 @@ namespace stationGrid
             if (!IsEmpty && movedHex != null)
             {
                 Vector2 delta = eventData.position - eventData.pressPosition;
-                float dpiDPI =
+                float scaleFactor =
                 Screen.width / transform.GetComponentInParent<Canvas>().GetComponent<CanvasScaler>().referenceResolution.x;
                 if (isConst)
-                    movedHex.GetComponent<RectTransform>().anchoredPosition = delta / dpiDPI + startPosition + (Vector2)GridBuilder.Current.transform.localPosition;
+                    movedHex.GetComponent<RectTransform>().anchoredPosition = delta / scaleFactor + startPosition + (Vector2)GridBuilder.Current.transform.localPosition;
                 else
-                    movedHex.GetComponent<RectTransform>().anchoredPosition = delta / dpiDPI + startPosition;
+                    movedHex.GetComponent<RectTransform>().anchoredPosition = delta / scaleFactor + startPosition;
             }
 
         }

@@ -408,7 +408,7 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
     private OneSignal.IdsAvailableCallback getOneSignalPlayerID;
     
     [ContextMenu("GetItemsCount")]
-    private void SetRoom()
+    private void GetItemsCount()
     {
         Debug.Log(objects.FindAll(o => o.wType == GridBuilder.WindowType.SolarBattery).Count);
     }
@@ -943,18 +943,18 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
     /// <summary>
     /// Запрос на проверку имени
     /// </summary>
-    /// <param name="text">Имя игрока</param>
+    /// <param name="playerName">Имя игрока</param>
     /// <returns></returns>
-    private IEnumerator CheckProgress(string text, bool repeat = false)
+    private IEnumerator CheckProgress(string playerName, bool repeat = false)
     {
-        while (string.IsNullOrEmpty(text))
+        while (string.IsNullOrEmpty(playerName))
         {
             yield return null;
         }
 
-        Debug.Log(text);
+        Debug.Log(playerName);
         var request = new Dictionary<string, string>();
-        request.Add("name", text);
+        request.Add("name", playerName);
         var json = request.ToJson();
         Debug.Log(json);
         yield return StartCoroutine(ResponseRequestClass.SendResponce(POST_CHECK_NAME, json));
@@ -1035,9 +1035,9 @@ public class StationManager : AutoSingletonBehaviour<StationManager>
         rankText.text = ResponseRequestClass.user["rank"];
         if (ResponseRequestClass.user["raiting"].AsInt != 0)
         {
-            rankSlider.value = (float) (1 /
+            rankSlider.value = 1 /
                                         ((float)DontDestroy.GetRankById(true, ResponseRequestClass.user["rank"].AsInt).req /
-                                         ResponseRequestClass.user["raiting"].AsInt));
+                                         ResponseRequestClass.user["raiting"].AsInt);
         }
         else
         {

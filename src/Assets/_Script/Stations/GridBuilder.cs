@@ -397,12 +397,12 @@ namespace stationGrid
                 try
                 {
                     int[] xy = ShipGridCreator.IndexToXY(startGex.hex);
-                    soCloseGex = FindHex(xy[0], xy[1]);
-                    hexBuild.Init(soCloseGex.GetX(), soCloseGex.GetY(), allBuildings.Find(hx => hx.id == startGex.id));
+                    targetHex = FindHex(xy[0], xy[1]);
+                    hexBuild.Init(targetHex.GetX(), targetHex.GetY(), allBuildings.Find(hx => hx.id == startGex.id));
                     Debug.Log(hexBuild.GetGex.wType.ToString());
-                    soCloseGex.ReInit(hexBuild.GetGex, true);
-                    soCloseGex.engineer = GetFreeEngineer();
-                    soCloseGex.ContinueBuild(time);
+                    targetHex.ReInit(hexBuild.GetGex, true);
+                    targetHex.engineer = GetFreeEngineer();
+                    targetHex.ContinueBuild(time);
                 }
                 catch
                 {
@@ -428,12 +428,12 @@ namespace stationGrid
                     try
                     {
                         int[] xy = ShipGridCreator.IndexToXY(startGex.hex);
-                        soCloseGex = FindHex(xy[0], xy[1]);
-                        hexBuild.Init(soCloseGex.GetX(), soCloseGex.GetY(), allBuildings.Find(hx => hx.id == startGex.id));
+                        targetHex = FindHex(xy[0], xy[1]);
+                        hexBuild.Init(targetHex.GetX(), targetHex.GetY(), allBuildings.Find(hx => hx.id == startGex.id));
                         Debug.Log(hexBuild.GetGex.wType.ToString());
-                        soCloseGex.ReInit(hexBuild.GetGex, true);
-                        soCloseGex.engineer = GetFreeEngineer();
-                        soCloseGex.ContinueBuild(time);
+                        targetHex.ReInit(hexBuild.GetGex, true);
+                        targetHex.engineer = GetFreeEngineer();
+                        targetHex.ContinueBuild(time);
                         onBuild.Remove(onBuild[i]);
                     }
                     catch
@@ -501,19 +501,19 @@ namespace stationGrid
             return null;
         }
 
-        private HexHolder soCloseGex;      //новый гекс, что типо близко к выбранному
+        private HexHolder targetHex;      //новый гекс, что типо близко к выбранному
 
         public void NewBuild(WindowType constructionType)
         {
             if (currentSelectedHex == null || !currentSelectedHex.IsEmpty)
             {
-                soCloseGex = emptyGrid[UnityEngine.Random.Range(0, emptyGrid.Count)];
+                targetHex = emptyGrid[UnityEngine.Random.Range(0, emptyGrid.Count)];
             }
             else
             {
-                soCloseGex = currentSelectedHex;
+                targetHex = currentSelectedHex;
             }
-            SetFocusToBuilding(soCloseGex);
+            SetFocusToBuilding(targetHex);
             if (currentSelectedHex != null)
             {
                 currentSelectedHex.CloseAllInfo();
@@ -526,7 +526,7 @@ namespace stationGrid
             {
                 if (g.wType == constructionType && g.lvl == 1)
                 {
-                    hexBuild.Init(soCloseGex.GetX(), soCloseGex.GetY(), g);
+                    hexBuild.Init(targetHex.GetX(), targetHex.GetY(), g);
                 }
             }
             hexBuild.transform.localPosition *= transform.localScale.x;
@@ -579,12 +579,12 @@ namespace stationGrid
                     {
                         if (hex.GetX() == hexBuild.GetX() && hex.GetY() == hexBuild.GetY())
                         {
-                            soCloseGex = hex;
+                            targetHex = hex;
                         }
                     }
-                    soCloseGex.ReInit(hexBuild.GetGex, true);
-                    soCloseGex.engineer = GetFreeEngineer();
-                    soCloseGex.BuildStart(false);
+                    targetHex.ReInit(hexBuild.GetGex, true);
+                    targetHex.engineer = GetFreeEngineer();
+                    targetHex.BuildStart(false);
                     hexBuild.gameObject.SetActive(false);
                     buildPanel.SetActive(false);
                     ContainerGenerator.Current.RebuildAllBuildings();
@@ -702,11 +702,11 @@ namespace stationGrid
 
         private EngineerWeekdays GetFreeEngineer()
         {
-            foreach (EngineerWeekdays rm in engineers)
+            foreach (EngineerWeekdays engineer in engineers)
             {
-                if (!rm.isBusy)
+                if (!engineer.isBusy)
                 {
-                    return rm;
+                    return engineer;
                 }
             }
             return null;
@@ -851,11 +851,11 @@ namespace stationGrid
         public int GetMaxBuildingTypeLevel(WindowType type)
         {
             int lvl = -1;
-            foreach (var f in grid)
+            foreach (var hex in grid)
             {
-                if (!f.IsEmpty && f.GetHexType == type) 
-                    if(lvl < f.buildingLevel)
-                        lvl = f.buildingLevel;
+                if (!hex.IsEmpty && hex.GetHexType == type) 
+                    if(lvl < hex.buildingLevel)
+                        lvl = hex.buildingLevel;
             }
             lvl += 1;
             return lvl;
@@ -877,10 +877,10 @@ namespace stationGrid
 
         public int GetAmountOfBuildingsType(WindowType type)
         {
-            List<DB> tryer = StationManager.objects.FindAll(o => o.wType == type && o.station_req <= ResponseRequestClass.command_center_level).OrderBy(o=>o.lvl).ToList();
+            List<DB> levels = StationManager.objects.FindAll(o => o.wType == type && o.station_req <= ResponseRequestClass.command_center_level).OrderBy(o=>o.lvl).ToList();
             try
             {
-                return tryer[tryer.Count - 1].max_count;
+                return levels[levels.Count - 1].max_count;
             }
             catch
             {
@@ -896,14 +896,14 @@ namespace stationGrid
             Gex gex = allBuildings.Find(building => building.wType == type);
             if(gex != null)
             {
-                List<DB> tryer = StationManager.objects.FindAll(obj => obj.wType == type && obj.type == DBType.buildings);
+                List<DB> levels = StationManager.objects.FindAll(obj => obj.wType == type && obj.type == DBType.buildings);
                 try
                 {
-                    result[1] = tryer.Find(obj => obj.station_req == ResponseRequestClass.command_center_level).max_count;
+                    result[1] = levels.Find(obj => obj.station_req == ResponseRequestClass.command_center_level).max_count;
                 }
                 catch
                 {
-                    result[1] = tryer[tryer.Count - 1].max_count;
+                    result[1] = levels[levels.Count - 1].max_count;
                 }
             }
             return result;
@@ -916,9 +916,9 @@ namespace stationGrid
 
         public bool IsThereSuchABuilding(WindowType type)
         {
-            foreach (var a in grid)
+            foreach (var hex in grid)
             {
-                if(a.IsEmpty != true && a.GetHexType == type)
+                if(hex.IsEmpty != true && hex.GetHexType == type)
                 {
                     return true;
                 }
