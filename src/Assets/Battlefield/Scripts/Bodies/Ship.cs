@@ -53,7 +53,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 		protected string _playerToken;
 		public bool isActive;
 
-		List<int> _visiableObjects = new List<int>();
+		List<int> _visibleObjects = new List<int>();
 		List<int> _scannedObjects = new List<int>();
 
 		public int evacuatedTurns
@@ -221,7 +221,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 		{
 			type = ECreatableObjects.ship;
 			modules.Clear();
-			_visiableObjects.Clear();
+			_visibleObjects.Clear();
 			_scannedObjects.Clear();
 
 			Deserialize(ds);
@@ -231,12 +231,12 @@ namespace Assets.Battlefield.Scripts.Bodies
 			}
 
 			_corp.InitCorp(this);
-			Module_Info module = DontDestroy.corps.Find(x => x.desc_id == _corp.desc);
+			Module_Info corpInfo = DontDestroy.corps.Find(x => x.desc_id == _corp.desc);
 			try
 			{
 				material = GetComponent<MeshRenderer>().materials[0];
-				material.mainTexture = module.icon.texture;
-				material.SetTexture(1, module.texture);
+				material.mainTexture = corpInfo.icon.texture;
+				material.SetTexture(1, corpInfo.texture);
 			}
 			catch (System.NullReferenceException)
 			{
@@ -582,8 +582,8 @@ namespace Assets.Battlefield.Scripts.Bodies
 
 		public void ReturnShoots(int moduleIndex)
 		{
-			Module module_info = GetModule(moduleIndex);
-			_generalParameters.currentEnergy -= module_info.generalParameters.energy;
+			Module module = GetModule(moduleIndex);
+			_generalParameters.currentEnergy -= module.generalParameters.energy;
 			BattleManager.Current.ChangeActivePoints();
 			BattleManager.Current.GetWeaponContainer(id, moduleIndex).count++;
 		}
@@ -652,7 +652,7 @@ namespace Assets.Battlefield.Scripts.Bodies
 			_corp.ReadFromDs(ds);
 			BattleManager.RefreshList(ref _modules, ds);
 			energyDistribution.ReadFromDs(ds);
-			_visiableObjects.DeserializeFrom(ds);
+			_visibleObjects.DeserializeFrom(ds);
 			_scannedObjects.DeserializeFrom(ds);
 			_leaveBattleStatus = (LeaveBattleStatus) ds.ReadInt32();
 			BattleManager.RefreshList(ref _crews, ds);

@@ -550,16 +550,16 @@ namespace Assets.Battlefield.Scripts.Manager {
                     case EffectType.injury:
                         List<Ship> enemies = allObjectsList.OfType<Ship>().ToList().FindAll(s => s.allyState == AllyState.enemy);
                         HexMapEditor.Current.SelectColor(EColors.biochipRange);
-                        foreach (Ship i in enemies) {
-                            HexMapEditor.Current.EditCell(i.cell);
+                        foreach (Ship ship in enemies) {
+                            HexMapEditor.Current.EditCell(ship.cell);
                         }
                         break;
 
                     case EffectType.blackmark:
                         enemies = allObjectsList.OfType<Ship>().ToList().FindAll(s => activeShip.scannedObjects.Contains(s.id));
                         HexMapEditor.Current.SelectColor(EColors.biochipRange);
-                        foreach (Ship i in enemies) {
-                            HexMapEditor.Current.EditCell(i.cell);
+                        foreach (Ship ship in enemies) {
+                            HexMapEditor.Current.EditCell(ship.cell);
                         }
                         break;
 
@@ -663,11 +663,11 @@ namespace Assets.Battlefield.Scripts.Manager {
             if(isFirst || (state < GameState.actions && _allObjects.ContainsKey(shipId))) {
                 if (((Ship)_allObjects[shipId]).allyState == AllyState.our) {
                     state = GameState.planing;
-                    Ship t = (Ship)GetObject(shipId);
-                    t.isActive = true;
+                    Ship ship = (Ship)GetObject(shipId);
+                    ship.isActive = true;
 
                     Ship oldShip = activeShip;
-                    activeShip = t;
+                    activeShip = ship;
 
                     if (!isFirst && oldShip != activeShip)
                         UIScroller.Current.ChangeState(UIEvent.changeShip);
@@ -838,9 +838,9 @@ namespace Assets.Battlefield.Scripts.Manager {
         }
 
         public void DeleteActionsForActiveShipInShip(int shipId, int indexModule) {
-            int oldShipId = activeShip.id;
+            int activeShipId = activeShip.id;
             Ship enemyShip = (Ship)GetObject(shipId);
-            _allActions[oldShipId].DeleteShotsInModuleInShip(enemyShip, indexModule);
+            _allActions[activeShipId].DeleteShotsInModuleInShip(enemyShip, indexModule);
         }
 
         public void ChangeActivePoints() {
@@ -887,12 +887,12 @@ namespace Assets.Battlefield.Scripts.Manager {
         {
             battleFieldIsChangedText.text = (count > 0 ? DontDestroy.GetLoc(481) + count : DontDestroy.GetLoc(482));
             battleFieldIsChangedText.color = Color.white;
-            float color = battleFieldIsChangedText.color.a;
+            float alpha = battleFieldIsChangedText.color.a;
 
-            while (color > 0f)
+            while (alpha > 0f)
             {
-                color -= 0.05f;
-                battleFieldIsChangedText.color = new Color(1f, 1f, 1f, color);
+                alpha -= 0.05f;
+                battleFieldIsChangedText.color = new Color(1f, 1f, 1f, alpha);
                 yield return new WaitForSeconds(0.1f);
             }
 
