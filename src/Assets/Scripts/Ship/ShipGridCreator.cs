@@ -540,7 +540,7 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                 {
                     Template t = Instantiate(templatePrefab, templatesContent.transform, false);
                     t.id = templs["templates"][id]["id"].AsInt;
-                    t.NewName((string)templs["templates"][id]["name"]);
+                    t.NewName(templs["templates"][id]["name"]);
 
                     templateStruct newTemplate = new templateStruct();
                     newTemplate.id = templs["templates"][id]["id"].AsInt;
@@ -730,7 +730,7 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                         ship.status = "assembly";
 
                         ship.id = shipList[id]["id"].AsInt;
-                        ship.shipName = (string)shipList[id]["name"];
+                        ship.shipName = shipList[id]["name"];
                         ship.lvl = shipList[id]["lvl"].AsInt;
                         ship.type = DBType.corps;
                         ship.descID = ContainerGenerator.Current.GetAllModules().Find(obj => obj.id == shipList[id]["ship_corp_id"].AsInt && obj.info.type == ship.type).info.desc_id;
@@ -769,8 +769,8 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                         }
                         ship.isEmpty = false;
                         ship.isTemporary = false;
-                        ship.status = (string)shipList[id]["status"];
-                        ship.current_sector = (string)shipList[id]["current_sector"];
+                        ship.status = shipList[id]["status"];
+                        ship.current_sector = shipList[id]["current_sector"];
                         if (shipList[id]["time"].ToString() != "null")
                         {
                             ship.time = DateTime.Parse((string)shipList[id]["time"]);
@@ -782,10 +782,10 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                         Debug.Log("Rework");
                         ship = new ship();
                         ship = ships.Find(shipId => shipId.id == shipList[id]["id"].AsInt && shipId.isEmpty == false);
-                        ship.shipName = (string)shipList[id]["name"];
+                        ship.shipName = shipList[id]["name"];
                         ship.lvl = shipList[id]["lvl"].AsInt;
                         ship.battles = shipList[id]["battles"].AsInt;
-                        ship.current_sector = (string)shipList[id]["current_sector"];
+                        ship.current_sector = shipList[id]["current_sector"];
 
                         ship.modules = new List<hex>();
                         for (int i = 0; i < shipList[id]["modules_id"].Count; i++)
@@ -825,7 +825,7 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                         }
                         ship.isEmpty = false;
                         ship.isTemporary = false;
-                        ship.status = (string)shipList[id]["status"];
+                        ship.status = shipList[id]["status"];
                         if (shipList[id]["time"].ToString() != "null")
                         {
                             ship.time = DateTime.Parse((string)shipList[id]["time"]);
@@ -1515,11 +1515,11 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
     // Recolor all empty hexes in white
     public void IlluminationGrid()
     {
-        foreach (ShipHex objs in grid)
+        foreach (ShipHex shipHex in grid)
         {
-            if (objs.isEmpty)
+            if (shipHex.isEmpty)
             {
-                objs.GetComponent<Image>().color = Color.white;
+                shipHex.GetComponent<Image>().color = Color.white;
             }
         }
     }
@@ -1527,11 +1527,11 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
     // Recolor all empty hexes in translucent white
     public void DeIlluminationGrid()
     {
-        foreach (ShipHex objs in grid)
+        foreach (ShipHex shipHex in grid)
         {
-            if (objs.isEmpty)
+            if (shipHex.isEmpty)
             {
-                objs.GetComponent<Image>().color = new Color32(255, 255, 255, 150);
+                shipHex.GetComponent<Image>().color = new Color32(255, 255, 255, 150);
             }
         }
     }
@@ -1549,29 +1549,29 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
 
     public void GetCorps()
     {
-        ShipBody GetCorps = new ShipBody();
+        ShipBody corpBody = new ShipBody();
 
-        List<ShipBody> _corps = new List<ShipBody>();
+        List<ShipBody> corpBodies = new List<ShipBody>();
 
         List<DB> bodies = ContainerGenerator.buildings.FindAll(objects => objects.type == DBType.corps);
         foreach (DB obj in bodies)
         {
-            GetCorps.descID = DontDestroy.modules.Find(corpID => corpID.desc_id == obj.desc_id && corpID.type == obj.type).desc_id;
-            GetCorps.type = DontDestroy.modules.Find(corpType => corpType.desc_id == obj.desc_id && corpType.type == obj.type).type;
-            GetCorps.mure = obj.mure;
-            GetCorps.mass = obj.mass;
-            GetCorps.max_crew = obj.max_crew;
+            corpBody.descID = DontDestroy.modules.Find(corpID => corpID.desc_id == obj.desc_id && corpID.type == obj.type).desc_id;
+            corpBody.type = DontDestroy.modules.Find(corpType => corpType.desc_id == obj.desc_id && corpType.type == obj.type).type;
+            corpBody.mure = obj.mure;
+            corpBody.mass = obj.mass;
+            corpBody.max_crew = obj.max_crew;
             if(obj.additional_hexes != null)
             {
-                GetCorps.additional_hexes = obj.additional_hexes;
+                corpBody.additional_hexes = obj.additional_hexes;
             }
             else
             {
-                GetCorps.additional_hexes = null;
+                corpBody.additional_hexes = null;
             }
-            _corps.Add(GetCorps);
+            corpBodies.Add(corpBody);
         }
-        corps = _corps;
+        corps = corpBodies;
     }
 
     #region Check
@@ -1716,9 +1716,9 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
     #region Get Hangare Level
     private int GetMaxShipsCountInHangare()
     {
-        ResponseRequestClass.Building layer = ResponseRequestClass.buildings.Find(b => b.type == GridBuilder.WindowType.Hangare);
+        ResponseRequestClass.Building hangar = ResponseRequestClass.buildings.Find(b => b.type == GridBuilder.WindowType.Hangare);
 
-        switch (layer.level)
+        switch (hangar.level)
         {
             case 1: return 3;
             case 2: return 5;
