@@ -517,7 +517,7 @@ public class Tutorial : MonoBehaviour
 	//Магазин
 	private IEnumerator ShopFillWait()
 	{
-		while(AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetDownContainersCount() < 10)
+		while(AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetShopContainersCount() < 10)
 		{
 			Debug.Log("Wait");
 			yield return null;

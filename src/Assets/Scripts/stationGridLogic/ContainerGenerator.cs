@@ -430,7 +430,7 @@ namespace stationGrid
 
             return cont1.info.desc_id == cont2.info.desc_id;
         }
-        public int GetDownContainersCount()
+        public int GetShopContainersCount()
         {
             return shopContainers.Count;
         }
@@ -577,7 +577,7 @@ namespace stationGrid
         {
             var json = JSON.Parse(ResponseRequestClass.inventory);
             var module = new ModuleContainer();
-            ModuleContainerHolder amount;
+            ModuleContainerHolder holder;
                 if (type == DBType.modules)
                 {
                     for (var i = 0; i < json[type.ToString()].Count; i++)
@@ -596,13 +596,13 @@ namespace stationGrid
                                 module.needParentLevel = allModules.Find(moduleId =>
                                     moduleId.id == json[type.ToString()][i]["id"].AsInt &&
                                     moduleId.info.type == type).needParentLevel;
-                                var num = Instantiate(hangareContainer, hangareContent.transform, false);
-                                num.GetComponent<ModuleContainerHolder>()
+                                var containerObject = Instantiate(hangareContainer, hangareContent.transform, false);
+                                containerObject.GetComponent<ModuleContainerHolder>()
                                     .Initialize(module, false, true, false, false, false);
-                                num.GetComponent<ModuleContainerHolder>().current_hp =
+                                containerObject.GetComponent<ModuleContainerHolder>().current_hp =
                                     json[type.ToString()][i]["current_hp"].AsInt;
-                                num.GetComponent<DragAndDropModule>().id = module.id;
-                                hangareContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                                containerObject.GetComponent<DragAndDropModule>().id = module.id;
+                                hangareContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                             }
                             else if (hangareContainers.Find(invModule => invModule.container.id ==
                                                                          json[type.ToString()][i]["id"].AsInt &&
@@ -610,13 +610,13 @@ namespace stationGrid
                                          .GetAmountHangareContainers < json[type.ToString()][i]["amount"].AsInt)
                             {
                                 Debug.Log("new amount");
-                                amount = hangareContainers.Find(invModule => invModule.container.id ==
+                                holder = hangareContainers.Find(invModule => invModule.container.id ==
                                                                              json[type.ToString()][i]["id"].AsInt &&
                                                                              invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt);
-                                while (amount.GetAmountHangareContainers !=
+                                while (holder.GetAmountHangareContainers !=
                                        json[type.ToString()][i]["amount"].AsInt)
                                 {
-                                    amount.IncAmountContainers();
+                                    holder.IncAmountContainers();
                                 }
 
                                 hangareContainers[
@@ -624,7 +624,7 @@ namespace stationGrid
                                                                                  json[type.ToString()][i]["id"]
                                                                                      .AsInt &&
                                                                                  invModule.current_hp == json[type.ToString()][i]["current_hp"].AsInt)] =
-                                    amount;
+                                    holder;
                             }
                         }
                     }
@@ -653,13 +653,13 @@ namespace stationGrid
 
                                 for (int j = 1; j <= module.amount; j++)
                                 {
-                                    var num = Instantiate(shipContainer, emptyShipContent.transform, false);
-                                    num.GetComponent<ModuleContainerHolder>()
+                                    var containerObject = Instantiate(shipContainer, emptyShipContent.transform, false);
+                                    containerObject.GetComponent<ModuleContainerHolder>()
                                         .Initialize(module, false, false, true, true, false);
-                                    shipContainers.Add(num.GetComponent<ModuleContainerHolder>());
-                                    num.GetComponent<DragAndDropModule>().isEmpty = true;
-                                    num.GetComponent<ModuleContainerHolder>().name.text = module.info.name;
-                                    num.GetComponent<ModuleContainerHolder>().current_hp = -1;
+                                    shipContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
+                                    containerObject.GetComponent<DragAndDropModule>().isEmpty = true;
+                                    containerObject.GetComponent<ModuleContainerHolder>().name.text = module.info.name;
+                                    containerObject.GetComponent<ModuleContainerHolder>().current_hp = -1;
                                 }
                             }
                             else if (shipContainers
@@ -667,27 +667,27 @@ namespace stationGrid
                                                             corpId.isEmpty == true).Count <
                                      json["corp"][i]["amount"].AsInt)
                             {
-                                amount = shipContainers
+                                holder = shipContainers
                                     .Find(corpId => corpId.container.id == json["corp"][i]["id"].AsInt);
-                                while (amount.container.amount < json["corp"][i]["amount"].AsInt)
+                                while (holder.container.amount < json["corp"][i]["amount"].AsInt)
                                 {
-                                    amount.IncAmountContainers();
-                                    var num = Instantiate(shipContainer, emptyShipContent.transform, false);
-                                    num.GetComponent<ModuleContainerHolder>().Initialize(
+                                    holder.IncAmountContainers();
+                                    var containerObject = Instantiate(shipContainer, emptyShipContent.transform, false);
+                                    containerObject.GetComponent<ModuleContainerHolder>().Initialize(
                                         allModules.Find(moduleId =>
-                                            moduleId.id == amount.container.id &&
+                                            moduleId.id == holder.container.id &&
                                             moduleId.info.type == DBType.corps), false, false, true, true, false);
-                                    shipContainers.Add(num.GetComponent<ModuleContainerHolder>());
-                                    num.GetComponent<DragAndDropModule>().isEmpty = true;
-                                    num.GetComponent<ModuleContainerHolder>().name.text = amount.container.info.name;
-                                    num.GetComponent<ModuleContainerHolder>().current_hp = -1;
-                                    amount.container.amount++;
+                                    shipContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
+                                    containerObject.GetComponent<DragAndDropModule>().isEmpty = true;
+                                    containerObject.GetComponent<ModuleContainerHolder>().name.text = holder.container.info.name;
+                                    containerObject.GetComponent<ModuleContainerHolder>().current_hp = -1;
+                                    holder.container.amount++;
                                 }
 
                                 shipContainers[
                                         shipContainers.FindIndex(
                                             corpId => corpId.container.id == json["corp"][i]["id"].AsInt)] =
-                                    amount;
+                                    holder;
                             }
                         }
                     }
@@ -714,31 +714,31 @@ namespace stationGrid
                                 module = allModules.Find(moduleId =>
                                     moduleId.id == json["steelplates"][i]["id"].AsInt && moduleId.info.type == type);
                                 module.amount = json["steelplates"][i]["amount"].AsInt;
-                                var num = Instantiate(plateContainer, platesContent.transform, false);
-                                num.GetComponent<ModuleContainerHolder>()
+                                var containerObject = Instantiate(plateContainer, platesContent.transform, false);
+                                containerObject.GetComponent<ModuleContainerHolder>()
                                     .Initialize(module, false, true, false, false, true);
-                                num.GetComponent<ModuleContainerHolder>().current_hp = -1;
-                                num.GetComponent<DragAndDropModule>().id = module.id;
-                                num.GetComponent<DragAndDropModule>().isPlate = true;
-                                platesContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                                containerObject.GetComponent<ModuleContainerHolder>().current_hp = -1;
+                                containerObject.GetComponent<DragAndDropModule>().id = module.id;
+                                containerObject.GetComponent<DragAndDropModule>().isPlate = true;
+                                platesContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                             }
                             else if (platesContainers.Find(invArmor =>
                                 invArmor.container.id == json["steelplates"][i]["id"].AsInt).GetAmountHangareContainers <
                                      json["steelplates"][i]["amount"].AsInt)
                             {
                                 Debug.Log("new amount");
-                                amount = platesContainers.Find(invArmor =>
+                                holder = platesContainers.Find(invArmor =>
                                     invArmor.container.id == json["steelplates"][i]["id"].AsInt);
-                                while (amount.GetAmountHangareContainers !=
+                                while (holder.GetAmountHangareContainers !=
                                        json["steelplates"][i]["amount"].AsInt)
                                 {
-                                    amount.IncAmountContainers();
+                                    holder.IncAmountContainers();
                                 }
 
                                 platesContainers[
                                         platesContainers.FindIndex(invArmor => invArmor.container.id ==
                                                                                json["steelplates"][i]["id"].AsInt)] =
-                                    amount;
+                                    holder;
                             }
                         }
                     }
@@ -1139,30 +1139,30 @@ namespace stationGrid
                 if (c.parentType >= GridBuilder.WindowType.shopStationProgress &&
                     c.parentType <= GridBuilder.WindowType.shopDefendStation)
                 {
-                    var num = Instantiate(shopContainer, shopContent.transform, false);
-                    num.GetComponent<ModuleContainerHolder>()
+                    var containerObject = Instantiate(shopContainer, shopContent.transform, false);
+                    containerObject.GetComponent<ModuleContainerHolder>()
                         .Initialize(c, false, false, false, false, false);
-                    shopContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                    shopContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                 }
                 else if (c.parentType == GridBuilder.WindowType.Academy ||
                          c.parentType == GridBuilder.WindowType.Laboratory)
                 {
                     if (c.info.type != DBType.buildings)
                     {
-                        var num = Instantiate(container, crewContent.transform, false);
-                        num.GetComponent<ModuleContainerHolder>()
+                        var containerObject = Instantiate(container, crewContent.transform, false);
+                        containerObject.GetComponent<ModuleContainerHolder>()
                             .Initialize(c, false, false, false, false, false);
-                        downContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                        downContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                     }
                 }
                 else
                 {
                     if (c.info.type != DBType.buildings)
                     {
-                        var num = Instantiate(container, content.transform, false);
-                        num.GetComponent<ModuleContainerHolder>()
+                        var containerObject = Instantiate(container, content.transform, false);
+                        containerObject.GetComponent<ModuleContainerHolder>()
                             .Initialize(c, false, false, false, false, false);
-                        downContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                        downContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                     }
                 }
             }
@@ -1175,15 +1175,15 @@ namespace stationGrid
                 c.parentType == GridBuilder.WindowType.Laboratory)
             {
                 StationManager.Current.windowModule.WindowBuilder(c.parentType, true);
-                var num = Instantiate(topContainer, crewTopContent.transform, false);
-                num.GetComponent<ModuleContainerHolder>()
+                var containerObject = Instantiate(topContainer, crewTopContent.transform, false);
+                containerObject.GetComponent<ModuleContainerHolder>()
                     .Initialize(c, true, false, false, false, false);
             }
             else
             {
                 StationManager.Current.windowModule.WindowBuilder(c.parentType, true);
-                var num = Instantiate(topContainer, topContent.transform, false);
-                num.GetComponent<ModuleContainerHolder>()
+                var containerObject = Instantiate(topContainer, topContent.transform, false);
+                containerObject.GetComponent<ModuleContainerHolder>()
                     .Initialize(c, true, false, false, false, false);
             }
 
@@ -1193,24 +1193,24 @@ namespace stationGrid
         {
             if (c.parentType == GridBuilder.WindowType.Shipyard)
             {
-                GameObject num;
+                GameObject containerObject;
                 if (isEmpty)
                 {
-                    num = Instantiate(shipContainer, emptyShipContent.transform, false);
+                    containerObject = Instantiate(shipContainer, emptyShipContent.transform, false);
                 }
                 else
                 {
-                    num = Instantiate(shipContainer, shipContent.transform, false);
+                    containerObject = Instantiate(shipContainer, shipContent.transform, false);
                 }
 
-                num.GetComponent<ModuleContainerHolder>()
+                containerObject.GetComponent<ModuleContainerHolder>()
                     .Initialize(c, false, false, true, isEmpty, false);
-                num.GetComponent<DragAndDropModule>().id = id;
-                num.GetComponent<DragAndDropModule>().isEmpty = isEmpty;
-                num.GetComponent<ModuleContainerHolder>().SetID(id);
-                num.GetComponent<ModuleContainerHolder>().name.text = name;
-                num.GetComponentsInChildren<Text>()[num.GetComponentsInChildren<Text>().Count() - 1].text = null;
-                shipContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                containerObject.GetComponent<DragAndDropModule>().id = id;
+                containerObject.GetComponent<DragAndDropModule>().isEmpty = isEmpty;
+                containerObject.GetComponent<ModuleContainerHolder>().SetID(id);
+                containerObject.GetComponent<ModuleContainerHolder>().name.text = name;
+                containerObject.GetComponentsInChildren<Text>()[containerObject.GetComponentsInChildren<Text>().Count() - 1].text = null;
+                shipContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
             }
         }
 
@@ -1226,11 +1226,11 @@ namespace stationGrid
 
             if (c.parentType == GridBuilder.WindowType.Shipyard)
             {
-                var num = Instantiate(shipContainer, emptyShipContent.transform, false);
-                num.GetComponent<ModuleContainerHolder>()
+                var containerObject = Instantiate(shipContainer, emptyShipContent.transform, false);
+                containerObject.GetComponent<ModuleContainerHolder>()
                     .Initialize(c, false, false, true, true, false);
-                shipContainers.Add(num.GetComponent<ModuleContainerHolder>());
-                num.GetComponent<DragAndDropModule>().id = shipCreator.newShip(c, false);
+                shipContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
+                containerObject.GetComponent<DragAndDropModule>().id = shipCreator.newShip(c, false);
             }
             else if (c.parentType == GridBuilder.WindowType.ArmorPlates)
             {
@@ -1239,12 +1239,12 @@ namespace stationGrid
                     con1 => con1.container.id == c.id && con1.container.parentType == c.parentType);
                 if (con == null)
                 {
-                    var num = Instantiate(plateContainer, platesContent.transform, false);
-                    num.GetComponent<ModuleContainerHolder>()
+                    var containerObject = Instantiate(plateContainer, platesContent.transform, false);
+                    containerObject.GetComponent<ModuleContainerHolder>()
                         .Initialize(c, false, true, false, false, true);
-                    platesContainers.Add(num.GetComponent<ModuleContainerHolder>());
-                    num.GetComponent<DragAndDropModule>().id = c.id;
-                    num.GetComponent<DragAndDropModule>().isPlate = true;
+                    platesContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
+                    containerObject.GetComponent<DragAndDropModule>().id = c.id;
+                    containerObject.GetComponent<DragAndDropModule>().isPlate = true;
                 }
                 else
                 {
@@ -1258,10 +1258,10 @@ namespace stationGrid
                     con1 => con1.container.id == c.id && con1.container.type == c.type);
                 if (con == null)
                 {
-                    var num = Instantiate(hangareContainer, hangareContent.transform, false);
-                    num.GetComponent<ModuleContainerHolder>()
+                    var containerObject = Instantiate(hangareContainer, hangareContent.transform, false);
+                    containerObject.GetComponent<ModuleContainerHolder>()
                         .Initialize(c, false, true, false, false, false);
-                    hangareContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                    hangareContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                 }
                 else
                 {
@@ -1289,11 +1289,11 @@ namespace stationGrid
                             con1.current_hp == current_hp);
                 if (con == null)
                 {
-                    var num = Instantiate(hangareContainer, hangareContent.transform, false);
-                    num.GetComponent<ModuleContainerHolder>()
+                    var containerObject = Instantiate(hangareContainer, hangareContent.transform, false);
+                    containerObject.GetComponent<ModuleContainerHolder>()
                         .Initialize(c, false, true, false, false, false);
-                    num.GetComponent<ModuleContainerHolder>().current_hp = current_hp;
-                    hangareContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                    containerObject.GetComponent<ModuleContainerHolder>().current_hp = current_hp;
+                    hangareContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                 }
                 else
                 {
@@ -1317,11 +1317,11 @@ namespace stationGrid
                             {
                                 continue;
                             }
-                            var num = Instantiate(hangareContainer, hangareContent.transform, false);
-                            num.GetComponent<ModuleContainerHolder>()
+                            var containerObject = Instantiate(hangareContainer, hangareContent.transform, false);
+                            containerObject.GetComponent<ModuleContainerHolder>()
                                 .Initialize(c, false, true, false, false, false);
-                            num.GetComponent<ModuleContainerHolder>().current_hp = current_hp;
-                            hangareContainers.Add(num.GetComponent<ModuleContainerHolder>());
+                            containerObject.GetComponent<ModuleContainerHolder>().current_hp = current_hp;
+                            hangareContainers.Add(containerObject.GetComponent<ModuleContainerHolder>());
                             return;
                         }
                     }
