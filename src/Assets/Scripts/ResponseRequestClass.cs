@@ -466,9 +466,9 @@ public class ResponseRequestClass
                         {
                             continue;
                         }
-                        DB module = stationGrid.ContainerGenerator.Current.GetModuleByIdAndType(blds[i]["id"].AsInt, DBType.buildings);
+                        DB buildingRecord = stationGrid.ContainerGenerator.Current.GetModuleByIdAndType(blds[i]["id"].AsInt, DBType.buildings);
 
-                        _buildings.Add(new Building(blds[i]["id"].AsInt, blds[i]["hex"].AsInt, module.lvl, module.wType));
+                        _buildings.Add(new Building(blds[i]["id"].AsInt, blds[i]["hex"].AsInt, buildingRecord.lvl, buildingRecord.wType));
                     }
                     _buildings = _buildings.OrderByDescending(o => o.type).ThenBy(o => o.level).ToList();
 
@@ -763,10 +763,10 @@ public class ResponseRequestClass
 
     public static void TryGetValues(ref JSONNode field, JSONNode node, string field_name)
     {
-        JSONNode temp = Parce(node, field_name);
-        if (temp != null)
+        JSONNode value = Parce(node, field_name);
+        if (value != null)
         {
-            field = temp;
+            field = value;
         }
     }
 

@@ -500,14 +500,14 @@ public class DBParser
         obj.req_level = _dbJson[type.ToString()][id]["req_lvl"].AsInt;
         obj.max_crew = _dbJson[type.ToString()][id]["max_crew"].AsInt;
 
-        var table = new List<int>();
+        var additionalHexes = new List<int>();
         if (_dbJson[type.ToString()][id]["additional_hexes"].Count != 0)
         {
             for (int i = 0; i < _dbJson[type.ToString()][id]["additional_hexes"].Count; i++)
             {
-                table.Add(_dbJson[type.ToString()][id]["additional_hexes"][i].AsInt);
+                additionalHexes.Add(_dbJson[type.ToString()][id]["additional_hexes"][i].AsInt);
             }
-            obj.additional_hexes = table;
+            obj.additional_hexes = additionalHexes;
         }
         else
         {
@@ -719,7 +719,7 @@ public class DBParser
 
     public static List<DontDestroy.Rank> Get_User_Ranks()
     {
-        var lvlT = new DontDestroy.Rank();
+        var rankT = new DontDestroy.Rank();
         List<DontDestroy.Rank> res = new List<DontDestroy.Rank>();
 
         if (_dbJson == null)
@@ -729,9 +729,9 @@ public class DBParser
 
         for (int i = 0; i < _dbJson["ranks"].Count; i++)
         {
-            lvlT.id = _dbJson["ranks"][i]["id"].AsInt;
-            lvlT.req = int.Parse(_dbJson["ranks"][i]["req"]);
-            res.Add(lvlT);
+            rankT.id = _dbJson["ranks"][i]["id"].AsInt;
+            rankT.req = int.Parse(_dbJson["ranks"][i]["req"]);
+            res.Add(rankT);
         }
 
         return res;

@@ -201,8 +201,8 @@ public class Tutorial : MonoBehaviour
 
 	public float GetScrollValueForItem<T>(List<T> list, int row_count, Predicate<T> predicate)
 	{
-		var ind = list.FindIndex(predicate);
-		return 1f - 1f / Mathf.CeilToInt((float) list.Count / row_count) * Mathf.FloorToInt(ind / row_count);
+		var index = list.FindIndex(predicate);
+		return 1f - 1f / Mathf.CeilToInt((float) list.Count / row_count) * Mathf.FloorToInt(index / row_count);
 	}
 
 	public static void Complete()
@@ -1250,7 +1250,7 @@ public class Tutorial : MonoBehaviour
 			
 			hole.transform.GetChild(0).gameObject.SetActive(false);
 			yield return new WaitForSeconds(1f);
-			List<int> mdl = new List<int>() {1, 1, 6, 11, 16, 26, 31, 36, 46, 49}; //сырой список id модулей в том порядке, в котором нам нужно
+			List<int> moduleIds = new List<int>() {1, 1, 6, 11, 16, 26, 31, 36, 46, 49}; //сырой список id модулей в том порядке, в котором нам нужно
 			if (_repeatsCount > 2 && _repeatsCount < 13)
 			{
 				tutorialObj.SetActive(false);
@@ -1279,7 +1279,7 @@ public class Tutorial : MonoBehaviour
 				for (int i = 0; i < hangareModulesList.transform.childCount; i++)
 				{
 					if (hangareModulesList.transform.GetChild(i).GetComponent<stationGrid.ModuleContainerHolder>().container
-					    .id == mdl[_repeatsCount - 4])
+					    .id == moduleIds[_repeatsCount - 4])
 					{
 						obj = hangareModulesList.transform.GetChild(i).gameObject;
 						break;
@@ -1524,13 +1524,13 @@ public class Tutorial : MonoBehaviour
 		SkipDialogue();
 		_skipped = true;
 		
-		GameObject giftOfTruth = new GameObject();
-		giftOfTruth.AddComponent<UnityEngine.UI.Button>();
+		GameObject placeholder = new GameObject();
+		placeholder.AddComponent<UnityEngine.UI.Button>();
 		
 		steps_count = (int) currentStep - 1;
 		while (steps.Count <= steps_count)
 		{
-			steps.Add(giftOfTruth.GetComponent<UnityEngine.UI.Button>());
+			steps.Add(placeholder.GetComponent<UnityEngine.UI.Button>());
 		}
 
 		currentStep = (TutorialSteps) steps_count;
@@ -1566,7 +1566,7 @@ public class Tutorial : MonoBehaviour
 	{
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["359"][DBParser.lang],
+			DontDestroy.localization["359"][DBParser.lang],
 		});
 		while (!_dialogueSkipped)
 		{
@@ -1574,7 +1574,7 @@ public class Tutorial : MonoBehaviour
 		}
 
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["403"][DBParser.lang]);
+		InitTip(DontDestroy.localization["403"][DBParser.lang]);
 		MoveTip(mapButton);
 		ActivateButton(clickField, mapButton, ActionClick);
 		while (!_isActionComplete)
@@ -1587,7 +1587,7 @@ public class Tutorial : MonoBehaviour
 
 		sectorsScroll.value = 1f;
 		yield return new WaitForSeconds(1f);
-		InitTip((string) DontDestroy.localization["404"][DBParser.lang]);
+		InitTip(DontDestroy.localization["404"][DBParser.lang]);
 		MoveTip(sectorButton);
 		ActivateButton(clickField, sectorButton, ActionClick);
 		while (!_isActionComplete)
@@ -1606,7 +1606,7 @@ public class Tutorial : MonoBehaviour
 		}
 
 		yield return new WaitForSeconds(1f);
-		InitTip((string) DontDestroy.localization["405"][DBParser.lang]);
+		InitTip(DontDestroy.localization["405"][DBParser.lang]);
 		MoveTip(shipsInSector.transform.GetChild(0).GetComponent<ShipInSectorButtons>().returnShip.gameObject);
 		ActivateButton(clickField, shipsInSector.transform.GetChild(0).GetComponent<ShipInSectorButtons>().returnShip.gameObject, ActionClick);
 		while (!_isActionComplete)
@@ -1615,7 +1615,7 @@ public class Tutorial : MonoBehaviour
 		}
 
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["460"][DBParser.lang]);
+		InitTip(DontDestroy.localization["460"][DBParser.lang]);
 		MoveTip(closeAssembleShipsButton);
 		ActivateButton(clickField, closeAssembleShipsButton, ActionClick);
 		while (!_isActionComplete)
@@ -1624,7 +1624,7 @@ public class Tutorial : MonoBehaviour
 		}
 		
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["418"][DBParser.lang]);
+		InitTip(DontDestroy.localization["418"][DBParser.lang]);
 		MoveTip(mapButton);
 		ActivateButton(clickField, mapButton, ActionClick);
 		while (!_isActionComplete)
@@ -1641,8 +1641,8 @@ public class Tutorial : MonoBehaviour
 		hole.SetActive(false);
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["360"][DBParser.lang],
-			(string) DontDestroy.localization["361"][DBParser.lang],
+			DontDestroy.localization["360"][DBParser.lang],
+			DontDestroy.localization["361"][DBParser.lang],
 		}, 1);
 		while (!_dialogueSkipped)
 		{
@@ -1653,7 +1653,7 @@ public class Tutorial : MonoBehaviour
 		var targetHex =
 			stationGrid.GridBuilder.Current.FindHex(ShipGridCreator.IndexToXY(targetHexId)[0],
 				ShipGridCreator.IndexToXY(targetHexId)[1]);
-		InitTip((string) DontDestroy.localization["407"][DBParser.lang]);
+		InitTip(DontDestroy.localization["407"][DBParser.lang]);
 		MoveTip(targetHex.gameObject);
 		hole.GetComponent<RectTransform>().sizeDelta *= grid.transform.localScale.x;
 		clickField.GetComponent<RectTransform>().sizeDelta *= grid.transform.localScale.x;
@@ -1664,7 +1664,7 @@ public class Tutorial : MonoBehaviour
 		}
 		
 		hole.SetActive(false);
-		InitTip((string) DontDestroy.localization["408"][DBParser.lang]);
+		InitTip(DontDestroy.localization["408"][DBParser.lang]);
 		MoveTip(enterButton.gameObject);
 		ActivateButton(clickField, enterButton.gameObject, NextStep);
 		
@@ -1686,7 +1686,7 @@ public class Tutorial : MonoBehaviour
 			yield return null;
 		}
 		
-		var mdl = BuildModuleWindow.instance.modulesForBuild.Find(o => o.id == 46 && o.moduleType == stationGrid.GridBuilder.WindowType.Arsenal);
+		var moduleForBuild = BuildModuleWindow.instance.modulesForBuild.Find(o => o.id == 46 && o.moduleType == stationGrid.GridBuilder.WindowType.Arsenal);
 
 		for (int i = 0; i < BuildModuleWindow.instance.modulesForBuild.Count; i++)
 		{
@@ -1695,17 +1695,17 @@ public class Tutorial : MonoBehaviour
 
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["362"][DBParser.lang]
+			DontDestroy.localization["362"][DBParser.lang]
 		}, 1);
 		while (!_dialogueSkipped)
 		{
 			yield return null;
 		}
 
-		mdl.gameObject.SetActive(true);
-		InitTip((string) DontDestroy.localization["409"][DBParser.lang]);
-		MoveTip(mdl.gameObject);
-		ActivateButton(clickField, mdl.gameObject, ActionClick);
+		moduleForBuild.gameObject.SetActive(true);
+		InitTip(DontDestroy.localization["409"][DBParser.lang]);
+		MoveTip(moduleForBuild.gameObject);
+		ActivateButton(clickField, moduleForBuild.gameObject, ActionClick);
 		
 		while (!_isActionComplete)
 		{
@@ -1713,7 +1713,7 @@ public class Tutorial : MonoBehaviour
 		}
 		_isActionComplete = false;
 		
-		InitTip((string) DontDestroy.localization["458"][DBParser.lang]);
+		InitTip(DontDestroy.localization["458"][DBParser.lang]);
 		MoveTip(confButton);
 		ActivateButton(clickField, confButton, ActionClick);
 		
@@ -1730,7 +1730,7 @@ public class Tutorial : MonoBehaviour
 			yield return null;
 		}
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["450"][DBParser.lang]);
+		InitTip(DontDestroy.localization["450"][DBParser.lang]);
 		MoveTip(boostprodButton);
 		ActivateButton(clickField, boostprodButton, ActionClick);
 		
@@ -1745,7 +1745,7 @@ public class Tutorial : MonoBehaviour
 		
 		if (BuildModuleWindow.instance.modulesQueue.Count > 0)
 		{
-			InitTip((string) DontDestroy.localization["467"][DBParser.lang]);
+			InitTip(DontDestroy.localization["467"][DBParser.lang]);
 			MoveTip(confButton);
 			ActivateButton(clickField, confButton, ActionClick);
 			while (!_isActionComplete && BuildModuleWindow.instance.modulesQueue.Count > 0)
@@ -1772,7 +1772,7 @@ public class Tutorial : MonoBehaviour
 		_isActionComplete = false;
 		clickField.gameObject.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
 		hole.SetActive(false);
-		InitTip((string) DontDestroy.localization["411"][DBParser.lang]);
+		InitTip(DontDestroy.localization["411"][DBParser.lang]);
 		MoveTip(modTab);
 		ActivateButton(clickField, modTab, ActionClick);
 		while (!_isActionComplete)
@@ -1787,25 +1787,25 @@ public class Tutorial : MonoBehaviour
 			yield return null;
 		}
 		
-		var mdl = BuildModuleWindow.instance.modulesForBuild.Find(o => o.id == 16 && o.moduleType == stationGrid.GridBuilder.WindowType.Workroom);
+		var moduleForBuild = BuildModuleWindow.instance.modulesForBuild.Find(o => o.id == 16 && o.moduleType == stationGrid.GridBuilder.WindowType.Workroom);
 
 		for (int i = 0; i < BuildModuleWindow.instance.modulesForBuild.Count; i++)
 		{
 			BuildModuleWindow.instance.modulesForBuild[i].gameObject.SetActive(false);
 		}
 
-		mdl.gameObject.SetActive(true);
+		moduleForBuild.gameObject.SetActive(true);
 
-		InitTip((string) DontDestroy.localization["412"][DBParser.lang]);
-		MoveTip(mdl.gameObject);
-		ActivateButton(clickField, mdl.gameObject, ActionClick);
+		InitTip(DontDestroy.localization["412"][DBParser.lang]);
+		MoveTip(moduleForBuild.gameObject);
+		ActivateButton(clickField, moduleForBuild.gameObject, ActionClick);
 		while (!_isActionComplete)
 		{
 			yield return null;
 		}
 
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["458"][DBParser.lang]);
+		InitTip(DontDestroy.localization["458"][DBParser.lang]);
 		MoveTip(confButton);
 		ActivateButton(clickField, confButton, ActionClick);
 		while (!_isActionComplete)
@@ -1822,7 +1822,7 @@ public class Tutorial : MonoBehaviour
 
 		_modulesForInstall = new int[] {46, 16};
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["410"][DBParser.lang]);
+		InitTip(DontDestroy.localization["410"][DBParser.lang]);
 		MoveTip(boostprodButton);
 		ConfirmNoStep();
 		
@@ -1847,14 +1847,14 @@ public class Tutorial : MonoBehaviour
 		
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["364"][DBParser.lang]
+			DontDestroy.localization["364"][DBParser.lang]
 		}, 1);
 		while (!_dialogueSkipped)
 		{
 			yield return null;
 		}
 
-		InitTip((string) DontDestroy.localization["414"][DBParser.lang]);
+		InitTip(DontDestroy.localization["414"][DBParser.lang]);
 		MoveTip(hangareTab);
 		ActivateButton(clickField, hangareTab, ActionClick);
 		while (!_isActionComplete)
@@ -1871,7 +1871,7 @@ public class Tutorial : MonoBehaviour
 		
 		AutoSingletonBehaviour<ShipGridCreator>.Current.OpenShip(0, false);
 
-		InitTip((string) DontDestroy.localization["461"][DBParser.lang]);
+		InitTip(DontDestroy.localization["461"][DBParser.lang]);
 		MoveTip(equipButton);
 		ActivateButton(clickField, equipButton, ActionClick);
 		while (!_isActionComplete)
@@ -1892,7 +1892,7 @@ public class Tutorial : MonoBehaviour
 		GameObject obj;
 		int i = 0;
 		
-		InitTip((string) DontDestroy.localization["415"][DBParser.lang]);
+		InitTip(DontDestroy.localization["415"][DBParser.lang]);
 		clickField.GetComponent<Button>().onClick.RemoveAllListeners();
 		MoveTip(hangareWindow,false,false);
 		
@@ -1936,7 +1936,7 @@ public class Tutorial : MonoBehaviour
 		tutorialObj.SetActive(false);
 		
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["416"][DBParser.lang]);
+		InitTip(DontDestroy.localization["416"][DBParser.lang]);
 		MoveTip(assemblyShip);
 		ActivateButton(clickField, assemblyShip, ActionClick);
 		while (!_isActionComplete)
@@ -1958,7 +1958,7 @@ public class Tutorial : MonoBehaviour
 			yield return null;
 		}
 		
-		InitTip((string) DontDestroy.localization["418"][DBParser.lang]);
+		InitTip(DontDestroy.localization["418"][DBParser.lang]);
 		MoveTip(exitButton);
 		ActivateButton(clickField, exitButton, ActionClick);
 		while (!_isActionComplete)
@@ -2120,7 +2120,7 @@ public class Tutorial : MonoBehaviour
 
 	public IEnumerator SendShipWithoutCrew()
 	{
-		InitTip((string) DontDestroy.localization["419"][DBParser.lang]);
+		InitTip(DontDestroy.localization["419"][DBParser.lang]);
 		MoveTip(mapButton);
 		ActivateButton(clickField, mapButton, ActionClick);
 		while (!_isActionComplete)
@@ -2134,7 +2134,7 @@ public class Tutorial : MonoBehaviour
 
 		sectorsScroll.value = 1f;
 		yield return new WaitForSeconds(1f);
-		InitTip((string) DontDestroy.localization["420"][DBParser.lang]);
+		InitTip(DontDestroy.localization["420"][DBParser.lang]);
 		MoveTip(sectorButton);
 		ActivateButton(clickField, sectorButton, ActionClick);
 		while (!_isActionComplete)
@@ -2152,7 +2152,7 @@ public class Tutorial : MonoBehaviour
 		}
 
 		yield return new WaitForSeconds(1f);
-		InitTip((string) DontDestroy.localization["463"][DBParser.lang]);
+		InitTip(DontDestroy.localization["463"][DBParser.lang]);
 		MoveTip(ShipsOnSector.Current.list.transform.GetChild(0).gameObject);
 		ActivateButton(clickField, ShipsOnSector.Current.list.transform.GetChild(0).GetComponentInChildren<UnityEngine.UI.Image>().gameObject, ActionClick);
 		while (!_isActionComplete)
@@ -2161,7 +2161,7 @@ public class Tutorial : MonoBehaviour
 		}
 		_isActionComplete = false;
 		
-		InitTip((string) DontDestroy.localization["464"][DBParser.lang]);
+		InitTip(DontDestroy.localization["464"][DBParser.lang]);
 		MoveTip(sendShipButton);
 		ActivateButton(clickField, sendShipButton, ActionClick);
 		while (!_isActionComplete)
@@ -2170,7 +2170,7 @@ public class Tutorial : MonoBehaviour
 		}
 		_isActionComplete = false;
 		
-		InitTip((string) DontDestroy.localization["465"][DBParser.lang]);
+		InitTip(DontDestroy.localization["465"][DBParser.lang]);
 		MoveTip(confirmSetCrew);
 		ActivateButton(clickField, confirmSetCrew, ActionClick);
 		while (!_isActionComplete)
@@ -2194,7 +2194,7 @@ public class Tutorial : MonoBehaviour
 		}
 
 		yield return new WaitForSeconds(1f);
-		InitTip((string) DontDestroy.localization["423"][DBParser.lang]);
+		InitTip(DontDestroy.localization["423"][DBParser.lang]);
 		MoveTip(shipsInSector.transform.GetChild(0).GetComponent<ShipInSectorButtons>().battleShip.gameObject);
 		ActivateButton(clickField, shipsInSector.transform.GetChild(0).GetComponent<ShipInSectorButtons>().battleShip.gameObject, ActionClick);
 		while (!_isActionComplete)
@@ -2317,9 +2317,9 @@ public class Tutorial : MonoBehaviour
 		
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["382"][DBParser.lang],
-			(string) DontDestroy.localization["383"][DBParser.lang],
-			(string) DontDestroy.localization["384"][DBParser.lang],
+			DontDestroy.localization["382"][DBParser.lang],
+			DontDestroy.localization["383"][DBParser.lang],
+			DontDestroy.localization["384"][DBParser.lang],
 		},0);
 		while (!_dialogueSkipped)
 		{
@@ -2327,7 +2327,7 @@ public class Tutorial : MonoBehaviour
 		}
 		
 		steps.Add(steps[0]);
-		InitTip((string) DontDestroy.localization["442"][DBParser.lang]);
+		InitTip(DontDestroy.localization["442"][DBParser.lang]);
 		ActivateButton(clickField, steps[0].gameObject, ActionClick);
 		MoveTip(steps[0].gameObject);
 		
@@ -2344,7 +2344,7 @@ public class Tutorial : MonoBehaviour
 		List<stationGrid.ModuleContainerHolder> items = AutoSingletonBehaviour<stationGrid.ContainerGenerator>.Current.GetShopContainers(stationGrid.GridBuilder.WindowType.shopStationProgress);
 		hole.SetActive(false);
 		yield return new WaitForSeconds(1.5f);
-		InitTip((string) DontDestroy.localization["443"][DBParser.lang]);
+		InitTip(DontDestroy.localization["443"][DBParser.lang]);
 		MoveTip(btn.gameObject);
 		ActivateButton(clickField, btn.gameObject, ActionClick);
 
@@ -2356,7 +2356,7 @@ public class Tutorial : MonoBehaviour
 		_isActionComplete = false;
 
 		btn = stationGrid.ModulePanelOpener.instance.shopButtonObj.GetComponent<UnityEngine.UI.Button>();
-		InitTip((string) DontDestroy.localization["444"][DBParser.lang]);
+		InitTip(DontDestroy.localization["444"][DBParser.lang]);
 		MoveTip(btn.gameObject);
 		ActivateButton(clickField, btn.gameObject, ActionClick);
 
@@ -2367,7 +2367,7 @@ public class Tutorial : MonoBehaviour
 
 		_isActionComplete = false;
 
-		InitTip((string) DontDestroy.localization["445"][DBParser.lang]);
+		InitTip(DontDestroy.localization["445"][DBParser.lang]);
 		MoveTip(confirmBuildButton);
 		ActivateButton(clickField, confirmBuildButton, ActionClick);
 		
@@ -2394,7 +2394,7 @@ public class Tutorial : MonoBehaviour
 			yield return null;
 		}
 
-		InitTip((string) DontDestroy.localization["446"][DBParser.lang]);
+		InitTip(DontDestroy.localization["446"][DBParser.lang]);
 		MoveTip(boostBuildButton);
 		ActivateButton(clickField, boostBuildButton, ActionClick);
 		
@@ -2409,7 +2409,7 @@ public class Tutorial : MonoBehaviour
 
 		if (targetHex.confirmWait)
 		{
-			InitTip((string) DontDestroy.localization["466"][DBParser.lang]);
+			InitTip(DontDestroy.localization["466"][DBParser.lang]);
 			MoveTip(targetHex.gameObject);
 
 			hole.GetComponent<RectTransform>().sizeDelta *= grid.transform.localScale.x;
@@ -2423,7 +2423,7 @@ public class Tutorial : MonoBehaviour
 			_isActionComplete = false;
 		}
 
-		InitTip((string) DontDestroy.localization["448"][DBParser.lang]);
+		InitTip(DontDestroy.localization["448"][DBParser.lang]);
 		MoveTip(enterButton);
 		ActivateButton(clickField, enterButton, ActionClick);
 		while (!_isActionComplete)
@@ -2437,20 +2437,20 @@ public class Tutorial : MonoBehaviour
 			yield return null;
 		}
 
-		var mdl = BuildModuleWindow.instance.modulesForBuild.Find(o => o.id == 4 && o.moduleType == stationGrid.GridBuilder.WindowType.Shipyard );
+		var moduleForBuild = BuildModuleWindow.instance.modulesForBuild.Find(o => o.id == 4 && o.moduleType == stationGrid.GridBuilder.WindowType.Shipyard );
 
 		yield return null;
 
-		InitTip((string) DontDestroy.localization["449"][DBParser.lang]);
-		MoveTip(mdl.gameObject);
-		ActivateButton(clickField, mdl.gameObject, ActionClick);
+		InitTip(DontDestroy.localization["449"][DBParser.lang]);
+		MoveTip(moduleForBuild.gameObject);
+		ActivateButton(clickField, moduleForBuild.gameObject, ActionClick);
 		while (!_isActionComplete)
 		{
 			yield return null;
 		}
 
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["462"][DBParser.lang]);
+		InitTip(DontDestroy.localization["462"][DBParser.lang]);
 		MoveTip(confButton);
 		ActivateButton(clickField, confButton, ActionClick);
 		while (!_isActionComplete)
@@ -2469,7 +2469,7 @@ public class Tutorial : MonoBehaviour
 
 		_modulesForInstall = new[]{1, 6, 11, 16, 26, 36, 46, 49};
 		_isActionComplete = false;
-		InitTip((string) DontDestroy.localization["450"][DBParser.lang]);
+		InitTip(DontDestroy.localization["450"][DBParser.lang]);
 		MoveTip(boostprodButton);
 		clickField.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
 		ConfirmNoStepNoNext();
@@ -2487,14 +2487,14 @@ public class Tutorial : MonoBehaviour
 		
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["387"][DBParser.lang],
+			DontDestroy.localization["387"][DBParser.lang],
 		},0);
 		while (!_dialogueSkipped)
 		{
 			yield return null;
 		}
 
-		InitTip((string) DontDestroy.localization["451"][DBParser.lang]);
+		InitTip(DontDestroy.localization["451"][DBParser.lang]);
 		MoveTip(hangareTab);
 		ActivateButton(clickField, hangareTab, ActionClick);
 
@@ -2545,7 +2545,7 @@ public class Tutorial : MonoBehaviour
 
 		int i = 0;
 
-		InitTip((string) DontDestroy.localization["415"][DBParser.lang]);
+		InitTip(DontDestroy.localization["415"][DBParser.lang]);
 		MoveTip( hangareWindow,false);
 
 		while (i < _modulesForInstall.Length)
@@ -2592,7 +2592,7 @@ public class Tutorial : MonoBehaviour
 
 		_isActionComplete = false;
 		
-		InitTip((string) DontDestroy.localization["455"][DBParser.lang]);
+		InitTip(DontDestroy.localization["455"][DBParser.lang]);
 		MoveTip(assemblyShip);
 		ActivateButton(clickField, assemblyShip, ActionClick);
 		while (!_isActionComplete)
@@ -2616,8 +2616,8 @@ public class Tutorial : MonoBehaviour
 		
 		ShowDialogue(new List<string>
 		{
-			(string) DontDestroy.localization["388"][DBParser.lang],
-			(string) DontDestroy.localization["389"][DBParser.lang],
+			DontDestroy.localization["388"][DBParser.lang],
+			DontDestroy.localization["389"][DBParser.lang],
 		},1);
 		while (!_dialogueSkipped)
 		{
