@@ -36,7 +36,7 @@ namespace stationGrid
                 icon.SetActive(true);
                 text.text = "" + build.GetComponent<ModuleContainerHolder>().price;
                 
-                if (build.GetComponent<ModuleContainerHolder>().price > Globals.resources[0])
+                if (build.GetComponent<ModuleContainerHolder>().price > Globals.resources[(int)Globals.General.credits])
                 {
                     text.color = Color.red;
                 }
@@ -65,7 +65,7 @@ namespace stationGrid
         {
             if (build.GetComponent<ModuleContainerHolder>().isAboveCommandCenterLevel())
             {
-                if (build.GetComponent<ModuleContainerHolder>().price <= Globals.resources[0] &&
+                if (build.GetComponent<ModuleContainerHolder>().price <= Globals.resources[(int)Globals.General.credits] &&
                     Globals.resources[4] > 0 && GridBuilder.Current.CanWeBuild(build.GetComponent<ModuleContainerHolder>()
                         .buildingType))
                 {
@@ -76,7 +76,7 @@ namespace stationGrid
                 }
                 else
                 {
-                    if (build.GetComponent<ModuleContainerHolder>().price > Globals.resources[0])
+                    if (build.GetComponent<ModuleContainerHolder>().price > Globals.resources[(int)Globals.General.credits])
                     {
                         modulePanel.GetComponent<ModulePanelOpener>().error.SetActive(true);
                         modulePanel.GetComponent<ModulePanelOpener>().errorText.text = DBParser.lang == "ru" ? "Недостаточно денег" : "Not enough credits";
@@ -107,18 +107,18 @@ namespace stationGrid
             DeleteObj();
         }
 
-        public void GexInit(HexHolder obj, int num)
+        public void GexInit(HexHolder hex, int buttonIndex)
         {
-            gexType = obj.GetHexType;
+            gexType = hex.GetHexType;
 
-            if (num == 2)
+            if (buttonIndex == 2)
             {
                 if (gexType >= GridBuilder.WindowType.Shield && gexType <= GridBuilder.WindowType.Scientist)
                 {
-                    if(obj.GetHexButtonNameIcon != string.Empty)
+                    if(hex.GetHexButtonNameIcon != string.Empty)
                     {
-                        icon.GetComponent<Image>().sprite = obj.GetHexButtonIcon;
-                        text.text = obj.GetHexButtonNameIcon;
+                        icon.GetComponent<Image>().sprite = hex.GetHexButtonIcon;
+                        text.text = hex.GetHexButtonNameIcon;
                     }
                     else
                     {
@@ -132,9 +132,9 @@ namespace stationGrid
                 }
             }
 
-            if (num == 4)
+            if (buttonIndex == 4)
             {
-                if (15 > Globals.resources[3])
+                if (15 > Globals.resources[(int)Globals.General.crystals])
                 {
                     text.color = Color.red;
                 }

@@ -97,7 +97,6 @@ namespace stationGrid
     
         Vector2 GetTarget()
         {
-            Vector2 target;
             float x;
             float y;
             if(!isBusy)
@@ -107,15 +106,14 @@ namespace stationGrid
             }
             else
             {
-                float _x = Mathf.Cos(newAngle) * radiusX * radiusFactor;
-                float _y = Mathf.Sin(newAngle) * radiusY * radiusFactor;
-                x = moveTarget.x + _x;
-                y = moveTarget.y + _y;
+                float offsetX = Mathf.Cos(newAngle) * radiusX * radiusFactor;
+                float offsetY = Mathf.Sin(newAngle) * radiusY * radiusFactor;
+                x = moveTarget.x + offsetX;
+                y = moveTarget.y + offsetY;
                 newAngle += Random.Range(120, 220) * Mathf.Deg2Rad;
             }
         
-            target = new Vector2(x, y);
-            return target;
+            return new Vector2(x, y);
         }
         #endregion
     }
