@@ -203,9 +203,9 @@ public class WeaponContainer : MonoBehaviour, ContainerController
     public void SetParameters(BattleScene.Bodies.Module module, int shipId)
     {
         weapon = module;
-        stationGrid.Module_Info swap = DontDestroy.modules.Find(s => s.desc_id == weapon.desc);
-        image.sprite = swap.icon;
-        weaponName = swap.name;
+        stationGrid.Module_Info weaponInfo = DontDestroy.modules.Find(s => s.desc_id == weapon.desc);
+        image.sprite = weaponInfo.icon;
+        weaponName = weaponInfo.name;
         _shipID = shipId;
         this.maxCount = this.count = module.overheat;
         radius = module.fire_range;
@@ -390,20 +390,20 @@ public class WeaponScroller : AutoSingletonBehaviour<WeaponScroller>
 
     public void ActivateNewShip(int id)
     {
-        bool isWork;
+        bool showArrows;
         int count = UIManager.UIScroller.Current.weaponContainers.FindAll(s => s.gameObject.activeInHierarchy).Count;
         if (count > 4)
         {
-            isWork = true;
+            showArrows = true;
         }
         else
         {
-            isWork = false;
+            showArrows = false;
         }
 
         foreach (var v in arrows)
         {
-            v.SetActive(isWork);
+            v.SetActive(showArrows);
         }
     }
 

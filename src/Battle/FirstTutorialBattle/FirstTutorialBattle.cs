@@ -211,13 +211,13 @@ namespace BattleTutorial
 
         private IEnumerator CloseDarker()
         {
-            float color = this.darker.GetComponent<Image>().color.a;
+            float alpha = this.darker.GetComponent<Image>().color.a;
             while (true)
             {
-                while (color > 0)
+                while (alpha > 0)
                 {
-                    color -= 0.1f;
-                    darker.GetComponent<Image>().color = new Color(0, 0, 0, color);
+                    alpha -= 0.1f;
+                    darker.GetComponent<Image>().color = new Color(0, 0, 0, alpha);
                     yield return new WaitForSeconds(0.1f);
                 }
 
@@ -296,15 +296,15 @@ namespace BattleTutorial
 
         private void FindPositionForHintBg()
         {
-            RectTransform clickImageTransform = clickField.GetComponent<RectTransform>();
+            RectTransform clickFieldTransform = clickField.GetComponent<RectTransform>();
             RectTransform hintTransform = hintBg.GetComponent<RectTransform>();
             float right = 160;
             float up = 30;
-            if (clickImageTransform.anchoredPosition.x > 0)
+            if (clickFieldTransform.anchoredPosition.x > 0)
             {
                 right = -right;
             }
-            if (clickImageTransform.anchoredPosition.y > 0)
+            if (clickFieldTransform.anchoredPosition.y > 0)
             {
                 up = -up;
             }
@@ -331,11 +331,11 @@ namespace BattleTutorial
         {
             dialogPanel.SetActive(false);
             activeCell = targetCell;
-            Vector3 globalTransform = new Vector3(activeCell.position.x - startCell.position.x, activeCell.position.z - startCell.position.z) / (Camera.main.orthographicSize/cam.orthographicSize);
+            Vector3 cellOffset = new Vector3(activeCell.position.x - startCell.position.x, activeCell.position.z - startCell.position.z) / (Camera.main.orthographicSize/cam.orthographicSize);
             Tutorial.Move(nonDarker, endSliders[0]);
             Tutorial.Move(clickField, endSliders[0]);
-            Tutorial.MoveToCell(nonDarker, globalTransform);
-            Tutorial.MoveToCell(clickField, globalTransform);
+            Tutorial.MoveToCell(nonDarker, cellOffset);
+            Tutorial.MoveToCell(clickField, cellOffset);
             Tutorial.ActivateButton(clickField, action);
             if (reSizer != null)
             {

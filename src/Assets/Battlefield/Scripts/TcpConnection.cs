@@ -26,7 +26,7 @@ namespace Assets.Battlefield.Scripts
 
         private static string host = "127.0.0.1";
 
-        public static IEnumerator StartTcpConnection(string hostName, int p)
+        public static IEnumerator StartTcpConnection(string hostName, int newPort)
         {
             try
             {
@@ -36,13 +36,13 @@ namespace Assets.Battlefield.Scripts
             {
             }
 
-            port = p;
+            port = newPort;
             var correctHostName = hostName.Split('/').Last();
-            var _host = Dns.GetHostAddresses(correctHostName).ToList().Find(s => s.AddressFamily == AddressFamily.InterNetwork || s.AddressFamily == AddressFamily.InterNetworkV6);
-            host = _host.ToString();
+            var hostAddress = Dns.GetHostAddresses(correctHostName).ToList().Find(s => s.AddressFamily == AddressFamily.InterNetwork || s.AddressFamily == AddressFamily.InterNetworkV6);
+            host = hostAddress.ToString();
             Debug.Log(host);
             userName = Globals.token;
-            client = new TcpClient(_host.AddressFamily);
+            client = new TcpClient(hostAddress.AddressFamily);
             client.NoDelay = true;
             client.ReceiveTimeout = 15000;
             client.SendTimeout = 500;

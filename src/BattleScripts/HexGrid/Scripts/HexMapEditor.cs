@@ -292,10 +292,10 @@ namespace BattleGrid
                 notWhiteCells[activeEColor].Add(cell);
         }
 
-        public void SelectColor(EColors index)
+        public void SelectColor(EColors color)
         {
-            activeColor = colors[index];
-            activeEColor = index;
+            activeColor = colors[color];
+            activeEColor = color;
         }
 
         public void EditCells(HexCell center, int brushSize, EColors colorId)

@@ -17,13 +17,13 @@ namespace BattleGrid
 
         private static Vector2[] cornersUV = new Vector2[]
         {
-            new Vector2(0f, 1.32f),
+            new Vector2(0f, outerUV),
             new Vector2(1f, 0.66f),
             new Vector2(1f, -0.66f),
-            new Vector2(0f, -1.32f),
+            new Vector2(0f, -outerUV),
             new Vector2(-1, -0.66f),
             new Vector2(-1, 0.66f),
-            new Vector2(0f, 1.32f)
+            new Vector2(0f, outerUV)
         };
 
         public static int[][] coordinateDirections = new int[][]

@@ -199,10 +199,10 @@ public class BattleSceneChange : MonoBehaviour
         }
     }
 
-    public void CurrentShip(int[] ship)
+    public void CurrentShip(int[] shipIds)
     {
-        shipsID = new int[ship.Length];
-        shipsID = ship;
+        shipsID = new int[shipIds.Length];
+        shipsID = shipIds;
         foreach (var mode in modes)
         {
             if(mode.mode == "single")
@@ -468,7 +468,7 @@ public class BattleSceneChange : MonoBehaviour
     
     public IEnumerator Countdown()
     {
-        var countdownText = DBParser.lang == "ru" ? "Старт через: " : "Launch in: ";
+        var countdownPrefix = DBParser.lang == "ru" ? "Старт через: " : "Launch in: ";
         countDownText.gameObject.SetActive(true);
         
         int time = 31;
@@ -476,7 +476,7 @@ public class BattleSceneChange : MonoBehaviour
         while (time > 0)
         {
             time--;
-            countDownText.text = countdownText + time;
+            countDownText.text = countdownPrefix + time;
             yield return new WaitForSeconds(1f);
         }
         
@@ -614,11 +614,11 @@ public class BattleSceneChange : MonoBehaviour
     {
         countDownText.gameObject.SetActive(false);
         
-        string[] waitText = new string[4]{string.Empty, ".", "..", "..."};
+        string[] dots = new string[4]{string.Empty, ".", "..", "..."};
         int index = 0;
         while (true)
         {
-            textField.text = currentWaitText + waitText[index];
+            textField.text = currentWaitText + dots[index];
             index += 1;
             index = index > 3 ? 0 : index;
             yield return new WaitForSeconds(1f);
@@ -628,9 +628,9 @@ public class BattleSceneChange : MonoBehaviour
     private static bool _isVsStation;
     public void MembersCountControl(int count)
     {
-        uint savedCount = (uint)count;
+        uint receivedCount = (uint)count;
         
-        incomeCount = savedCount > corpMembers.Count ? (uint)corpMembers.Count : savedCount;
+        incomeCount = receivedCount > corpMembers.Count ? (uint)corpMembers.Count : receivedCount;
         this.savedCount = this.savedCount > corpMembers.Count ? (uint)corpMembers.Count : this.savedCount;
 
         if (_isVsStation)
@@ -654,13 +654,13 @@ public class BattleSceneChange : MonoBehaviour
             }
         }
 
-        if (savedCount == this.savedCount) return;
+        if (receivedCount == this.savedCount) return;
         
         for (int i = 0; i < corpMembers.Count; i++)
         {
-            corpMembers[i].enabled = i < savedCount;
+            corpMembers[i].enabled = i < receivedCount;
         }
 
-        this.savedCount = savedCount;
+        this.savedCount = receivedCount;
     }
 }

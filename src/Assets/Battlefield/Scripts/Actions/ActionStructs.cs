@@ -12,7 +12,7 @@ namespace Assets.Battlefield.Scripts.Actions
     {
         private MoveAction _moveAction;
         private UseBiochipAction _bioAction;
-        private EndTurnAction _thisIsTheEnd;
+        private EndTurnAction _endTurnAction;
         private EscapingAction _escapingAction;
         private readonly List<ShootAction> _shots = new List<ShootAction>();
         public Queue<GameAction> queue = new Queue<GameAction>();
@@ -28,7 +28,7 @@ namespace Assets.Battlefield.Scripts.Actions
             {
                 _escapingAction = value;
                 ClearActions(false);
-                _thisIsTheEnd = null;
+                _endTurnAction = null;
             }
         }
 
@@ -36,7 +36,7 @@ namespace Assets.Battlefield.Scripts.Actions
         {
             set
             {
-                _thisIsTheEnd = value;
+                _endTurnAction = value;
                 SetActionsQueue();
             }
         }
@@ -85,7 +85,7 @@ namespace Assets.Battlefield.Scripts.Actions
             {
                 queue.Enqueue(_shots[i]);
             }
-            queue.Enqueue(_thisIsTheEnd);
+            queue.Enqueue(_endTurnAction);
             ClearActions(true);
         }
 
@@ -97,7 +97,7 @@ namespace Assets.Battlefield.Scripts.Actions
             if (all)
             {
                 _escapingAction = null;
-                _thisIsTheEnd = null;
+                _endTurnAction = null;
             }
         }
     }

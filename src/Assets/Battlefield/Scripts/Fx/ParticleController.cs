@@ -98,10 +98,10 @@ namespace Assets.Battlefield.Scripts.Fx
             yield return null;
         }
 
-        public IEnumerator PlayParticles(Transform startPosition, UnityEngine.Vector3 victim, Module weapon, ResultSaver saver)
+        public IEnumerator PlayParticles(Transform startPosition, UnityEngine.Vector3 victimPosition, Module weapon, ResultSaver saver)
         {
             PhysicalBody phantom = new PhysicalBody();
-            phantom.vector = victim;
+            phantom.vector = victimPosition;
             yield return StartCoroutine(PlayParticles(startPosition, phantom, weapon, false, phantom.type, saver));
         }
 
@@ -409,10 +409,10 @@ namespace Assets.Battlefield.Scripts.Fx
             sys.transform.rotation = Quaternion.Lerp(Quaternion.LookRotation(zVector, objectVector), Quaternion.LookRotation(zVector, victimVector), 1);
         }
 
-        ParticleScript GetNewParticleSystem(int num)
+        ParticleScript GetNewParticleSystem(int poolIndex)
         {
             ParticleScript script;
-            switch (num)
+            switch (poolIndex)
             {
                 case 0:
                     script = Instantiate(_localExplosionSystem, transform, false);
@@ -429,7 +429,7 @@ namespace Assets.Battlefield.Scripts.Fx
                 default:
                     return null;
             }
-            particles[num].Add(script);
+            particles[poolIndex].Add(script);
             return script;
         }
 

@@ -72,20 +72,20 @@ namespace Assets.Battlefield.Scripts.Manager
 
         IEnumerator FlashingBiochip()
         {
-            float color = changedBiochipImage.color.a;
+            float alpha = changedBiochipImage.color.a;
             while (true)
             {
-                while (color < 1)
+                while (alpha < 1)
                 {
-                    color += 0.1f;
-                    changedBiochipImage.color = new Color(1, 1, 1, color);
+                    alpha += 0.1f;
+                    changedBiochipImage.color = new Color(1, 1, 1, alpha);
                     yield return new WaitForSeconds(0.1f);
                 }
                 yield return new WaitForSeconds(1f);
-                while (color > 0)
+                while (alpha > 0)
                 {
-                    color -= 0.1f;
-                    changedBiochipImage.color = new Color(1, 1, 1, color);
+                    alpha -= 0.1f;
+                    changedBiochipImage.color = new Color(1, 1, 1, alpha);
                     yield return new WaitForSeconds(0.1f);
                 }
                 yield return null;
@@ -116,9 +116,9 @@ namespace Assets.Battlefield.Scripts.Manager
 
             foreach (Biochip b in crewmember.biochips)
             {
-                BiochipView biochipSprite = Instantiate(BattleManager.Current.biochipViewPrefab, biochipsContent, false);
-                biochipSprite.Init(b, this);
-                _biochips.Add(biochipSprite);
+                BiochipView biochipView = Instantiate(BattleManager.Current.biochipViewPrefab, biochipsContent, false);
+                biochipView.Init(b, this);
+                _biochips.Add(biochipView);
             }
             SoundController soundController = GetComponent<SoundController>();
             soundController.AddTrackToPlaylist(SoundsContainer.Current.GetTrack(SoundsContainer.TrackNames.changeWeapon));

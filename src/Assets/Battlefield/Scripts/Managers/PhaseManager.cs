@@ -39,20 +39,20 @@ namespace Assets.Battlefield.Scripts.Manager
 
         private IEnumerator PlaningPhaseTimer(int time)
         {
-            float nowTime = time;
+            float remainingTime = time;
             timerSlider.maxValue = time;
-            while (nowTime > 0)
+            while (remainingTime > 0)
             {
-                nowTime = nowTime - 0.1f;
+                remainingTime = remainingTime - 0.1f;
                 if (!BattleManager.Current.timerSound.isPlaying)
                 {
-                    if ((int)(nowTime) == 10)
+                    if ((int)(remainingTime) == 10)
                     {
                         BattleManager.Current.timerSound.PlayTrack(SoundsContainer.TrackNames.timer10Sec.ToString(), 0f);
                     }
                 }
-                timerSlider.value = nowTime;
-                timerText.text = BattleManager.FormatFloatToTime(nowTime);
+                timerSlider.value = remainingTime;
+                timerText.text = BattleManager.FormatFloatToTime(remainingTime);
                 yield return new WaitForSeconds(0.1f);
             }
             BattleManager.Current.EndTurn();
@@ -86,9 +86,9 @@ namespace Assets.Battlefield.Scripts.Manager
             List<Coroutine> shotCoroutines = new List<Coroutine>();
 
             List<Coroutine> startEngineCoroutines = new List<Coroutine>();
-            foreach (PhysicalBody po in BattleManager.Current.allObjectsList)
+            foreach (PhysicalBody body in BattleManager.Current.allObjectsList)
             {
-                rotateCoroutines.Add(StartCoroutine(po.RotateTo()));               
+                rotateCoroutines.Add(StartCoroutine(body.RotateTo()));               
             }
 
             for (int i = 0; i < rotateCoroutines.Count; i++)
@@ -108,12 +108,12 @@ namespace Assets.Battlefield.Scripts.Manager
 
             Coroutine cor =  StartCoroutine(IterationTick(moveCoroutines, shotCoroutines));
 
-            foreach (PhysicalBody po in BattleManager.Current.allObjectsList)
+            foreach (PhysicalBody body in BattleManager.Current.allObjectsList)
             {
-                moveCoroutines.Add(StartCoroutine(po.MoveTo()));
-                if (resultSave.ContainsKey(po.id))
+                moveCoroutines.Add(StartCoroutine(body.MoveTo()));
+                if (resultSave.ContainsKey(body.id))
                 {
-                    shotCoroutines.Add(StartCoroutine(po.Action(resultSave[po.id])));
+                    shotCoroutines.Add(StartCoroutine(body.Action(resultSave[body.id])));
                 }
             }
 

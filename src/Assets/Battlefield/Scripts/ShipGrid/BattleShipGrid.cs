@@ -67,27 +67,27 @@ namespace Assets.Battlefield.Scripts.ShipGrid
 
             List<int> additionalHexes = ship.corp.additionalHexes;
             int corpSize = ship.corp.mure;
-            int[] corp = new int[7 + additionalHexes.Count];
+            int[] hexIndexes = new int[7 + additionalHexes.Count];
             if (corpSize == 1)
             {
                 for (int i = 0; i < 7; i++)
                 {
-                    corp[i] = i;
+                    hexIndexes[i] = i;
                 }
             }
             else if (corpSize == 2)
             {
-                corp = new int[19 + additionalHexes.Count];
+                hexIndexes = new int[19 + additionalHexes.Count];
                 for (int i = 0; i < 19; i++)
                 {
-                    corp[i] = i;
+                    hexIndexes[i] = i;
                 }
             }
             for (int i = 0; i < additionalHexes.Count; i++)
             {
-                corp[corp.Length - 1 - i] = additionalHexes[i];
+                hexIndexes[hexIndexes.Length - 1 - i] = additionalHexes[i];
             }
-            CreateGrid(corp.ToList(), ship);
+            CreateGrid(hexIndexes.ToList(), ship);
 
         }
 

@@ -33,7 +33,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
             }
         }
 
-        private int ship;
+        private int ownerBodyId;
         private BattleScene.Bodies.Module module;
         public int moduleDescId
         {
@@ -43,7 +43,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
             }
         }
 
-        private Image hpColor;
+        private Image hpFill;
         public Slider hpSlider;
         public Image image;
         public Button btn;
@@ -52,11 +52,11 @@ namespace Assets.Battlefield.Scripts.ShipGrid
 
         public void Init(int bodyId, BattleScene.Bodies.Module module, int index)
         {
-            ship = bodyId;
+            ownerBodyId = bodyId;
             this.index = index;
             this.module = module;
 
-            hpColor = hpSlider.fillRect.GetComponent<Image>();
+            hpFill = hpSlider.fillRect.GetComponent<Image>();
             Image hexImage = GetComponent<Image>();
             hexImage.color = new Color32(0, 226, 255, 255);
 
@@ -96,7 +96,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
                             {
                                 if (Manager.BattleManager.Current.activeShip.activeWeaponContainer.count > 0 && Manager.BattleManager.Current.activeShip.HaveEnergyForShot())
                                 {
-                                    BattleGrid.HexCell cell = Manager.BattleManager.Current.GetObject(ship).cell;
+                                    BattleGrid.HexCell cell = Manager.BattleManager.Current.GetObject(ownerBodyId).cell;
                                     Manager.BattleManager.Current.activeShip.SetShot(this.index, cell);
 
                                     BattleGrid.HexMapEditor.Current.DeleteLastStateForNotWhiteCell(cell);
@@ -167,17 +167,17 @@ namespace Assets.Battlefield.Scripts.ShipGrid
             hpSlider.value = hp;
             if (hp > hpSlider.maxValue * 0.66f)
             {
-                hpColor.color = Color.green;
+                hpFill.color = Color.green;
             }
             else if (hp > hpSlider.maxValue * 0.33f)
-            {   hpColor.color = Color.yellow;
+            {   hpFill.color = Color.yellow;
                 spark.Play();
                 if(!Manager.BattleManager.Current.shipDeploymentSounds.isPlaying)
                     Manager.BattleManager.Current.shipDeploymentSounds.PlayTrack(SoundsContainer.TrackNames.brokenModule1.ToString());
             }
             else
             {
-                hpColor.color = Color.red;
+                hpFill.color = Color.red;
                 spark.Play();
                 burn.Play();
                 if (!Manager.BattleManager.Current.shipDeploymentSounds2.isPlaying)
@@ -193,7 +193,7 @@ namespace Assets.Battlefield.Scripts.ShipGrid
                 switch (body.type)
                 {
                     case Bodies.ECreatableObjects.ship:
-                        corp = ((Bodies.Ship)Manager.BattleManager.Current.GetObject(ship)).corp;
+                        corp = ((Bodies.Ship)Manager.BattleManager.Current.GetObject(ownerBodyId)).corp;
                         return !(corp.FindNeighbors(module.index));
                     case Bodies.ECreatableObjects.station:
                         return !((Bodies.SentObjects.Station)body).FindNeighbors(module.index);

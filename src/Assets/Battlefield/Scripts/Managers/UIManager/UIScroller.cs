@@ -39,7 +39,7 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
             { UIElements.energyDistButton, false},
         };
 
-        private static float VectorValuesSum(Vector2 vectorOne, Vector2 vectorTwo)
+        private static float DotProduct(Vector2 vectorOne, Vector2 vectorTwo)
         {
             return vectorOne.x * vectorTwo.x + vectorOne.y * vectorTwo.y;
         }
@@ -201,7 +201,7 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
 
             if (!needUI)
             {
-                while (VectorValuesSum(uiElement.anchoredPosition, moveVector) > needPosition)
+                while (DotProduct(uiElement.anchoredPosition, moveVector) > needPosition)
                 {
                     uiElement.anchoredPosition -= moveVector * 5;
                     yield return null;
@@ -210,7 +210,7 @@ namespace Assets.Battlefield.Scripts.Manager.UIManager
             else
             {
                 needPosition = deltaValue;
-                while (VectorValuesSum(uiElement.anchoredPosition, moveVector) < needPosition)
+                while (DotProduct(uiElement.anchoredPosition, moveVector) < needPosition)
                 {
                     uiElement.anchoredPosition += moveVector * 5;
                     yield return null;
