@@ -128,7 +128,7 @@ public class ShipsOnSector : MonoBehaviour
 
     void Awake()
     {
-        stationSector = (string)JSON.Parse(ResponseRequestClass.station)["sector"];
+        stationSector = JSON.Parse(ResponseRequestClass.station)["sector"];
     }
 
     // Use this for initialization
@@ -170,15 +170,15 @@ public class ShipsOnSector : MonoBehaviour
         {
             try
             {
-                var l = JSON.Parse(ResponseRequestClass.request);
+                var response = JSON.Parse(ResponseRequestClass.request);
                 this.position.text = BattleSceneChange.instance.infos[Array.FindIndex(BattleSceneChange.instance.infos, i => i.codeName == this.stationSector)].title.text;
 
-                this.time.text = Mathf.RoundToInt(StationManager.NowDateToFloat(DateTime.Parse(l["arrival_time"]))) / 60 + (DBParser.lang == "ru" ? " минут" : " minutes");
-                this.distance.text = Mathf.RoundToInt(float.Parse(l["distance"], System.Globalization.CultureInfo.InvariantCulture)) + (DBParser.lang == "ru" ? " млн. км." : " m. km");
+                this.time.text = Mathf.RoundToInt(StationManager.NowDateToFloat(DateTime.Parse(response["arrival_time"]))) / 60 + (DBParser.lang == "ru" ? " минут" : " minutes");
+                this.distance.text = Mathf.RoundToInt(float.Parse(response["distance"], System.Globalization.CultureInfo.InvariantCulture)) + (DBParser.lang == "ru" ? " млн. км." : " m. km");
 
                 panelPosition = this.position.text;
-                panelTime = Mathf.RoundToInt(StationManager.NowDateToFloat(DateTime.Parse(l["arrival_time"]))) / 60;
-                panelDist = Mathf.RoundToInt(float.Parse(l["distance"], System.Globalization.CultureInfo.InvariantCulture));
+                panelTime = Mathf.RoundToInt(StationManager.NowDateToFloat(DateTime.Parse(response["arrival_time"]))) / 60;
+                panelDist = Mathf.RoundToInt(float.Parse(response["distance"], System.Globalization.CultureInfo.InvariantCulture));
             }
             catch (Exception e)
             {
@@ -240,11 +240,11 @@ public class ShipsOnSector : MonoBehaviour
                     for (int i2 = 0; i2 < ships[i]["modules_id"].Count; i2++)
                     {
                         newHex = new hex();
-                        var g = AutoSingletonBehaviour<ContainerGenerator>.Current.GetAllModules().Find(obj => obj.id == ships[i]["modules_id"][i2]["id"].AsInt && obj.info.type == DBType.modules).info;
+                        var moduleInfo = AutoSingletonBehaviour<ContainerGenerator>.Current.GetAllModules().Find(obj => obj.id == ships[i]["modules_id"][i2]["id"].AsInt && obj.info.type == DBType.modules).info;
 
                         newHex.index = ships[i]["modules_id"][i2]["hex"].AsInt;
-                        newHex.descID = g.desc_id;
-                        newHex.type = g.type;
+                        newHex.descID = moduleInfo.desc_id;
+                        newHex.type = moduleInfo.type;
                         newHex.current_hp = ships[i]["modules_id"][i2]["current_hp"].AsInt;
                         newShip.modules.Add(newHex);
                     }
@@ -253,9 +253,9 @@ public class ShipsOnSector : MonoBehaviour
                         armor = new plate();
                         var plateContainer = AutoSingletonBehaviour<ContainerGenerator>.Current.GetAllModules().Find(obj => obj.id == ships[i]["steelplate"].AsInt && obj.info.type == DBType.steelplates);
                         armor.index = ships[i]["steelplate"].AsInt;
-                        var m = plateContainer.info;
-                        armor.desc_id = m.desc_id;
-                        armor.type = m.type;
+                        var plateInfo = plateContainer.info;
+                        armor.desc_id = plateInfo.desc_id;
+                        armor.type = plateInfo.type;
                         armor.hp = plateContainer.current_hp;
                         armor.modificator = plateContainer.mod;
                         armor.value = plateContainer.mod_value;
@@ -285,7 +285,7 @@ public class ShipsOnSector : MonoBehaviour
                     {
                         newShip.targetSector = null;
                     }
-                    newShip.status = (string)ships[i]["status"];
+                    newShip.status = ships[i]["status"];
 
                     newShip.panelDist = 0;
                     newShip.panelTime = 0;
@@ -322,12 +322,12 @@ public class ShipsOnSector : MonoBehaviour
                 }
                 else if (ships[i]["current_sector"].ToString().Contains(currentSector.name) || ships[i]["current_sector"].ToString() == "null")
                 {
-                    bool exit = false;
+                    bool alreadyShown = false;
                     foreach (Transform ship in list.transform)
                     {
                         if (ship.GetComponent<DragAndDropModule>().id == ships[i]["id"].AsInt)
                         {
-                            exit = true;
+                            alreadyShown = true;
                             break;
                         }
                     }
@@ -335,11 +335,11 @@ public class ShipsOnSector : MonoBehaviour
                     {
                         if (ship.GetComponent<DragAndDropModule>().id == ships[i]["id"].AsInt)
                         {
-                            exit = true;
+                            alreadyShown = true;
                             break;
                         }
                     }
-                    if (exit) continue;
+                    if (alreadyShown) continue;
 
                     if (ships[i]["ship_corp_id"].AsInt == 0)
                         continue;
@@ -364,7 +364,7 @@ public class ShipsOnSector : MonoBehaviour
                     {
                         newShip.targetSector = null;
                     }
-                    newShip.status = (string)ships[i]["status"];
+                    newShip.status = ships[i]["status"];
 
                     shipList[shipList.FindIndex(shipId => shipId.id == ships[i]["id"].AsInt && !shipId.isEmpty)] = newShip;
 

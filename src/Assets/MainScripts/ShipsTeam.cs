@@ -72,12 +72,12 @@ public class ShipsTeam : AutoSingletonBehaviour<ShipsTeam>
     {
         ships.Find(s => s.id == teamId).ships.Remove(ship.gameObject);
 
-        var next = Instantiate(shipPrefab, shipsList.transform, false);
-        next.GetComponent<ModuleContainerHolder>().Initialize(ship.GetComponent<ModuleContainerHolder>().container, false, false, true, false, false);
-        next.GetComponent<ModuleContainerHolder>().name.text = ship.GetComponent<ModuleContainerHolder>().name.text;
-        next.GetComponent<ModuleContainerHolder>().SetID(ship.GetComponent<ModuleContainerHolder>().GetID());
-        next.GetComponent<DragAndDropModule>().id = ship.GetComponent<ModuleContainerHolder>().GetID();
-        next.GetComponent<ShipInSectorButtons>().ship = ShipsOnSector.Current.GetShipList.Find(s => s.id == ship.GetComponent<ModuleContainerHolder>().GetID());
+        var shipCard = Instantiate(shipPrefab, shipsList.transform, false);
+        shipCard.GetComponent<ModuleContainerHolder>().Initialize(ship.GetComponent<ModuleContainerHolder>().container, false, false, true, false, false);
+        shipCard.GetComponent<ModuleContainerHolder>().name.text = ship.GetComponent<ModuleContainerHolder>().name.text;
+        shipCard.GetComponent<ModuleContainerHolder>().SetID(ship.GetComponent<ModuleContainerHolder>().GetID());
+        shipCard.GetComponent<DragAndDropModule>().id = ship.GetComponent<ModuleContainerHolder>().GetID();
+        shipCard.GetComponent<ShipInSectorButtons>().ship = ShipsOnSector.Current.GetShipList.Find(s => s.id == ship.GetComponent<ModuleContainerHolder>().GetID());
     }
 
     public void DissolveTeam(int teamId)
@@ -90,12 +90,12 @@ public class ShipsTeam : AutoSingletonBehaviour<ShipsTeam>
                 {
                     if (ship.activeSelf)
                     {
-                        var next = Instantiate(shipPrefab, shipsList.transform, false);
-                        next.GetComponent<ModuleContainerHolder>().Initialize(ship.GetComponent<ModuleContainerHolder>().container, false, false, true, false, false);
-                        next.GetComponent<ModuleContainerHolder>().name.text = ship.GetComponent<ModuleContainerHolder>().name.text;
-                        next.GetComponent<ModuleContainerHolder>().SetID(ship.GetComponent<ModuleContainerHolder>().GetID());
-                        next.GetComponent<DragAndDropModule>().id = ship.GetComponent<ModuleContainerHolder>().GetID();
-                        next.GetComponent<ShipInSectorButtons>().ship = ShipsOnSector.Current.GetShipList.Find(s => s.id == ship.GetComponent<ModuleContainerHolder>().GetID());
+                        var shipCard = Instantiate(shipPrefab, shipsList.transform, false);
+                        shipCard.GetComponent<ModuleContainerHolder>().Initialize(ship.GetComponent<ModuleContainerHolder>().container, false, false, true, false, false);
+                        shipCard.GetComponent<ModuleContainerHolder>().name.text = ship.GetComponent<ModuleContainerHolder>().name.text;
+                        shipCard.GetComponent<ModuleContainerHolder>().SetID(ship.GetComponent<ModuleContainerHolder>().GetID());
+                        shipCard.GetComponent<DragAndDropModule>().id = ship.GetComponent<ModuleContainerHolder>().GetID();
+                        shipCard.GetComponent<ShipInSectorButtons>().ship = ShipsOnSector.Current.GetShipList.Find(s => s.id == ship.GetComponent<ModuleContainerHolder>().GetID());
                     }
                 }
                 break;

@@ -182,7 +182,7 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
             ShipGridCreator.Current.DeIlluminationGrid();
             ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled = true;
             GameObject go = eventData.pointerEnter != null ? eventData.pointerEnter.transform.parent.gameObject : null;
-            Dropable hex = go != null ? go.GetComponent<Dropable>() : null;
+            Dropable dropTarget = go != null ? go.GetComponent<Dropable>() : null;
             if (lastHex != null)
             {
                 if(lastHex.isEmpty)
@@ -199,8 +199,8 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
                 }
                 else
                 {
-                    ModuleContainer lm = _container;
-                    int lmHP = _currentHP;
+                    ModuleContainer ownContainer = _container;
+                    int ownHP = _currentHP;
                     Init(lastHex.container, lastHex.currentHP);
                     if (ContainerGenerator.Current.GetCountHangareModule
                         (lastHex.container.info.desc_id, 
@@ -209,17 +209,17 @@ public class ShipHex : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragH
                     {
                         this.GetComponent<Image>().color = new Color32(255, 0, 0, 150);
                     }
-                    lastHex.Init(lm, lmHP);
+                    lastHex.Init(ownContainer, ownHP);
                     if (ContainerGenerator.Current.GetCountHangareModule
-                        (lm.info.desc_id, 
-                        lm.info.type,
-                        lmHP) < 0)
+                        (ownContainer.info.desc_id, 
+                        ownContainer.info.type,
+                        ownHP) < 0)
                     {
                         lastHex.GetComponent<Image>().color = new Color32(255, 0, 0, 150);
                     }
                 }
             }
-            else if(hex != null)
+            else if(dropTarget != null)
             {
                 ModuleContainer copyContainer = _container;
                 int copyHP = _currentHP;

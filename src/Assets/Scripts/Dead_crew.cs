@@ -20,10 +20,10 @@ public class Dead_crew : MonoBehaviour
 			int id = crew[j]["id"].AsInt;
 			string name = crew[j]["name"];
 			int lvl = crew[j]["lvl"].AsInt;
-			string gender = "dead";
+			string status = "dead";
 			string type = crew[j]["class"];
 			deadRecroots[j].gameObject.SetActive(true);
-			deadRecroots[j].GetComponent<Recroot>().Init(id, name, type, lvl,false, new int[] { }, new int[] { }, gender, new int[0], "null", "null");
+			deadRecroots[j].GetComponent<Recroot>().Init(id, name, type, lvl,false, new int[] { }, new int[] { }, status, new int[0], "null", "null");
 		}
 		reviveButton.interactable = true;
 		this.cost.color = Globals.resources[(int)Globals.General.crystals] >= int.Parse(cost) ? Color.white : Color.red;

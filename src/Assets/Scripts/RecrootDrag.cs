@@ -7,7 +7,7 @@ using System;
 public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
 
-    private GameObject movedHex;
+    private GameObject movedCrew;
 
     private Recroot currentRec;
     private Recroot lastRec;
@@ -20,7 +20,7 @@ public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     {
         if (!this.tutorialObj)
         {
-            movedHex = PrepareShip.Current.GetCrewMoved();
+            movedCrew = PrepareShip.Current.GetCrewMoved();
             this.currentRec = this.gameObject.GetComponent<Recroot>();
         }
     }
@@ -33,11 +33,11 @@ public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
             {
                 return;
             }
-            movedHex.SetActive(true);
-            movedHex.GetComponent<Recroot>().icon.sprite = this.currentRec.icon.sprite;
-            movedHex.GetComponent<Recroot>().AcademyInit(this.currentRec.recrootName, this.currentRec.lvl, this.currentRec.id, this.currentRec.recClass, this.currentRec.gender,this.currentRec.index);
-            movedHex.transform.position = this.transform.position;
-            movedHex.transform.localScale = this.transform.localScale;
+            movedCrew.SetActive(true);
+            movedCrew.GetComponent<Recroot>().icon.sprite = this.currentRec.icon.sprite;
+            movedCrew.GetComponent<Recroot>().AcademyInit(this.currentRec.recrootName, this.currentRec.lvl, this.currentRec.id, this.currentRec.recClass, this.currentRec.gender,this.currentRec.index);
+            movedCrew.transform.position = this.transform.position;
+            movedCrew.transform.localScale = this.transform.localScale;
         }
         else
         {
@@ -52,7 +52,7 @@ public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         if (!this.tutorialObj)
         {
             var currentScale = Screen.width / this.GetComponentInParent<Canvas>().GetComponent<CanvasScaler>().referenceResolution.x;
-            movedHex.GetComponent<RectTransform>().anchoredPosition += eventData.delta / currentScale;
+            movedCrew.GetComponent<RectTransform>().anchoredPosition += eventData.delta / currentScale;
         }
         else
         {
@@ -66,7 +66,7 @@ public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
         {
         if (!this.tutorialObj)
         {
-            movedHex.SetActive(false);
+            movedCrew.SetActive(false);
             if (!this.currentRec.isEmpty && eventData.pointerEnter != null)
             {
                 this.lastRec = eventData.pointerEnter.GetComponent<Recroot>();
@@ -82,7 +82,7 @@ public class RecrootDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
                     else
                     {
                         this.currentRec.AcademyInit(this.lastRec.recrootName, this.lastRec.lvl, this.lastRec.id, this.lastRec.recClass, this.lastRec.gender, this.lastRec.index);
-                        this.lastRec.AcademyInit(movedHex.GetComponent<Recroot>().recrootName, movedHex.GetComponent<Recroot>().lvl, movedHex.GetComponent<Recroot>().id, movedHex.GetComponent<Recroot>().recClass, movedHex.GetComponent<Recroot>().gender, movedHex.GetComponent<Recroot>().index);
+                        this.lastRec.AcademyInit(movedCrew.GetComponent<Recroot>().recrootName, movedCrew.GetComponent<Recroot>().lvl, movedCrew.GetComponent<Recroot>().id, movedCrew.GetComponent<Recroot>().recClass, movedCrew.GetComponent<Recroot>().gender, movedCrew.GetComponent<Recroot>().index);
                     }
                 }
                 else if (dropable != null)

@@ -60,7 +60,7 @@ namespace Station
 
         public void SetBiochip()
         {
-            MedCenterManager.instance.selectedBiochipId = this;
+            MedCenterManager.instance.selectedBiochip = this;
             MedCenterManager.instance.SetTry();
         }
     }

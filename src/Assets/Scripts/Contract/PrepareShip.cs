@@ -195,7 +195,7 @@ public class PrepareShip : MonoBehaviour
 
 	IEnumerator Dismiss()
 	{
-		bool checkRec = false;
+		bool alreadyListed = false;
 
 		Dictionary<string, string> request = new Dictionary<string, string>();
 		request.Add("token", Tokenizer.GetMd5Hash());
@@ -218,17 +218,17 @@ public class PrepareShip : MonoBehaviour
 
 			for (int i = 0; i < info["crew"].Count; i++) {
 				if (info["crew"][i]["status"].ToString().Contains("ready")) {
-					checkRec = false;
+					alreadyListed = false;
 					ShipsOnSector.crew recroot = new ShipsOnSector.crew();
 					foreach (Transform child in recrootsList.transform) {
 						if (child.GetComponent<DragAndDropModule>().id == info["crew"][i]["id"].AsInt) {
-							checkRec = true;
+							alreadyListed = true;
 							if (!child.gameObject.activeInHierarchy)
 								child.gameObject.SetActive(true);
 							break;
 						}
 					}
-					if (checkRec)
+					if (alreadyListed)
 						continue;
 
 					recroot.id = info["crew"][i]["id"].AsInt;
@@ -377,16 +377,16 @@ public class PrepareShip : MonoBehaviour
 			}
 
 			if (!inStation) {
-				foreach (Transform ships in ShipsOnSector.Current.list.transform) {
-					if (ships.GetComponent<DragAndDropModule>().id == Clicker.clicker.OpenShip.id) {
-						Destroy(ships.gameObject);
+				foreach (Transform shipButton in ShipsOnSector.Current.list.transform) {
+					if (shipButton.GetComponent<DragAndDropModule>().id == Clicker.clicker.OpenShip.id) {
+						Destroy(shipButton.gameObject);
 						break;
 					}
 				}
 			} else {
-				foreach (Transform ships in ShipsOnSector.Current.shipInSectorList.transform) {
-					if (ships.GetComponent<DragAndDropModule>().id == Clicker.clicker.OpenShip.id) {
-						Destroy(ships.gameObject);
+				foreach (Transform shipButton in ShipsOnSector.Current.shipInSectorList.transform) {
+					if (shipButton.GetComponent<DragAndDropModule>().id == Clicker.clicker.OpenShip.id) {
+						Destroy(shipButton.gameObject);
 						break;
 					}
 				}

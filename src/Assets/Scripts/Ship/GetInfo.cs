@@ -10,14 +10,14 @@ public class GetInfo : MonoBehaviour
 {
     public Button getHard;
 
-    public JSONNode hangareLvl;
+    public JSONNode station;
     public bool GetActive;
     public int buildTime;
     public float nowTime;
 
     private int _hangar;
 
-    public Color GetShipColor
+    public Color ShipColor
     {
         set { GetComponent<ModuleContainerHolder>().image.color = value; }
     }
@@ -25,7 +25,7 @@ public class GetInfo : MonoBehaviour
     // the hangar's building id (one per level), which the speed-up request names
     public void GetHangareLvl()
     {
-        JSONArray blds = hangareLvl["buildings_id"].AsArray;
+        JSONArray blds = station["buildings_id"].AsArray;
         for (int i = 0; i < blds.Count; i++)
         {
             DB building = ContainerGenerator.Current.GetModuleByIdAndType(blds[i]["id"].AsInt, DBType.buildings);
@@ -52,7 +52,7 @@ public class GetInfo : MonoBehaviour
         getHard.gameObject.SetActive(false);
         holder.InnactiveButton();
         GetActive = true;
-        GetShipColor = Color.white;
+        ShipColor = Color.white;
         GetComponent<DragAndDropModule>().enabled = true;
         ShipGridCreator.Current.buildCount--;
         ShipGridCreator.Current.ShipIsReady(GetComponent<DragAndDropModule>().id);
@@ -65,7 +65,7 @@ public class GetInfo : MonoBehaviour
 
     private void Confirm()
     {
-        if (Globals.resources[3] >= Price())
+        if (Globals.resources[(int)Globals.General.crystals] >= Price())
             WindowController.ConfirmCall(Boost, DBParser.lang == "ru"
                 ? "Ускорить сборку корабля за " + Price() + " артефакт(ов)?"
                 : "Speed up the assembly of the ship for " + Price() + " artifact(s)?");

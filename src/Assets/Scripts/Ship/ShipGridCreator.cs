@@ -854,9 +854,9 @@ public class ShipGridCreator : AutoSingletonBehaviour<ShipGridCreator>
                     GameObject container = obj.gameObject;
                     if (s.id == container.GetComponent<DragAndDropModule>().id && s.status.Contains("assembly"))
                     {
-                        container.GetComponent<GetInfo>().hangareLvl = SimpleJSON.JSON.Parse(ResponseRequestClass.station);
+                        container.GetComponent<GetInfo>().station = SimpleJSON.JSON.Parse(ResponseRequestClass.station);
                         container.GetComponent<GetInfo>().GetActive = false;
-                        container.GetComponent<GetInfo>().GetShipColor = new Color(1, 1, 1, 0.43f);
+                        container.GetComponent<GetInfo>().ShipColor = new Color(1, 1, 1, 0.43f);
                         container.GetComponent<GetInfo>().GetHangareLvl();
                         container.GetComponent<GetInfo>().buildTime = s.modules.Count;
                         container.GetComponent<GetInfo>().nowTime = StationManager.NowDateToFloat(s.time) + 1;

@@ -52,7 +52,7 @@ namespace MedCenter
 
         public Transform biochipScroll;
 
-        public Station.Biochip selectedBiochipId;
+        public Station.Biochip selectedBiochip;
 
         public GameObject deadCrewWindow;
 
@@ -91,16 +91,16 @@ namespace MedCenter
 
         public void RefreshCrew()
         {
-            List<int> perks = new List<int>();
-            List<int> incurs = new List<int>();
+            List<int> curable = new List<int>();
+            List<int> incurable = new List<int>();
             List<int> biochip = new List<int>();
 
             Refresh(_recroots, _disabledRecroots, ResponseRequestClass.crew.AsArray.Count, recrootPrefab, recrootList);
 
             for (int i = 0; i < _recroots.Count; i++)
             {
-                perks.Clear();
-                incurs.Clear();
+                curable.Clear();
+                incurable.Clear();
                 biochip.Clear();
 
                 JSONNode rec = ResponseRequestClass.crew[i];
@@ -113,9 +113,9 @@ namespace MedCenter
                     {
                         DB perk = StationManager.objects.Find(prk => prk.type == DBType.perks && prk.id == perkArray[k].AsInt);
                         if (perk.curable)
-                            perks.Add(perk.desc_id);
+                            curable.Add(perk.desc_id);
                         else
-                            incurs.Add(perk.desc_id);
+                            incurable.Add(perk.desc_id);
                     }
                 }
 
@@ -132,7 +132,7 @@ namespace MedCenter
                 (rec["id"].AsInt, rec["name"], rec["class"],
                     rec["lvl"].AsInt,
                     false,
-                    perks.ToArray(), incurs.ToArray(), rec["status"], biochip.ToArray(),
+                    curable.ToArray(), incurable.ToArray(), rec["status"], biochip.ToArray(),
                     rec["time"],rec["heal_time"]
                 );
             }
@@ -226,14 +226,14 @@ namespace MedCenter
             if (rec.status == Recroot.RecrootStatus.healing)
             {
                 healInfo.color = Color.green;
-                SetTimeAndStatus((int) (Mathf.FloorToInt(StationManager.NowDateToFloat(rec.healEndDate) / 3600)),
-                    (int) (Mathf.CeilToInt(StationManager.NowDateToFloat(rec.healEndDate) / 60)), DBParser.lang == "ru" ? "На лечении еще" : "for healing");
+                SetTimeAndStatus(Mathf.FloorToInt(StationManager.NowDateToFloat(rec.healEndDate) / 3600),
+                    Mathf.CeilToInt(StationManager.NowDateToFloat(rec.healEndDate) / 60), DBParser.lang == "ru" ? "На лечении еще" : "for healing");
             }
             else if (rec.status == Recroot.RecrootStatus.del_biochip)
             {
                 healInfo.color = Color.red;
-                SetTimeAndStatus((int) (Mathf.FloorToInt(StationManager.NowDateToFloat(rec.healEndDate) / 3600)),
-                    (int) (Mathf.CeilToInt(StationManager.NowDateToFloat(rec.healEndDate) / 60)),
+                SetTimeAndStatus(Mathf.FloorToInt(StationManager.NowDateToFloat(rec.healEndDate) / 3600),
+                    Mathf.CeilToInt(StationManager.NowDateToFloat(rec.healEndDate) / 60),
                     DBParser.lang == "ru" ? "На удалении биочипа еще" : "for biochip removal");
             }
             else if (rec.status == Recroot.RecrootStatus.battle)
@@ -389,8 +389,8 @@ namespace MedCenter
             biochipWindow.SetActive(true);
 
 
-            JSONNode inhabs = SimpleJSON.JSON.Parse(ResponseRequestClass.inventory);
-            JSONArray bioArray = inhabs["biochips"].AsArray;
+            JSONNode inventory = SimpleJSON.JSON.Parse(ResponseRequestClass.inventory);
+            JSONArray bioArray = inventory["biochips"].AsArray;
 
             int dif = bioArray.Count - biochipList.Count;
             for (int k = 0; k < dif; k++)
@@ -428,8 +428,8 @@ namespace MedCenter
         {
             if (selectedRecroot.biochips.Length < 3)
                 WindowController.ConfirmCall(SetBiochips, DBParser.lang == "ru"
-                    ? $"Вы уверены что хотите установить {selectedBiochipId.container.info.name}?"
-                    : $"Are you sure you want to install {selectedBiochipId.container.info.name}?");
+                    ? $"Вы уверены что хотите установить {selectedBiochip.container.info.name}?"
+                    : $"Are you sure you want to install {selectedBiochip.container.info.name}?");
             else
                 WindowController.ConfirmCall(null, DBParser.lang == "ru"
                     ? $"Все места для биочипов заняты, удалите хотя бы один для установки данного биочипа"
@@ -446,7 +446,7 @@ namespace MedCenter
             Dictionary<string, string> request = new Dictionary<string, string>();
             request.Add("token", Tokenizer.GetMd5Hash());
             request.Add("rookie", selectedRecroot.id.ToString());
-            request.Add("biochip", selectedBiochipId.container.id.ToString());
+            request.Add("biochip", selectedBiochip.container.id.ToString());
 
             string json = JsonParcer.JsonParcer.ToJson(request);
 
@@ -459,10 +459,10 @@ namespace MedCenter
 
         public void RemoveTry(Station.Biochip biochip)
         {
-            selectedBiochipId = biochip;
+            selectedBiochip = biochip;
             WindowController.ConfirmCall(RemoveBiochips, DBParser.lang == "ru"
-                ? $"Вы уверены что хотите удалить {selectedBiochipId.container.info.name}?\r\n Биочип будет уничтожен, а член экипажа с вероятностью 5% получит травму"
-                : $"Are you sure you want to delete {selectedBiochipId.container.info.name}?\r\n Biochip will be destroyed and the member of the crew will be injured with a probability of 5%");
+                ? $"Вы уверены что хотите удалить {selectedBiochip.container.info.name}?\r\n Биочип будет уничтожен, а член экипажа с вероятностью 5% получит травму"
+                : $"Are you sure you want to delete {selectedBiochip.container.info.name}?\r\n Biochip will be destroyed and the member of the crew will be injured with a probability of 5%");
         }
         
         public void RemoveBiochips()
@@ -475,7 +475,7 @@ namespace MedCenter
             Dictionary<string, string> request = new Dictionary<string, string>();
             request.Add("token", Tokenizer.GetMd5Hash());
             request.Add("rookie", selectedRecroot.id.ToString());
-            request.Add("biochip", selectedBiochipId.container.id.ToString());
+            request.Add("biochip", selectedBiochip.container.id.ToString());
 
             string json = JsonParcer.JsonParcer.ToJson(request);
 
@@ -520,9 +520,9 @@ namespace MedCenter
             for (int i = 0; i < ResponseRequestClass.deadCrew.Count; i++)
             {
                 JSONArray answer = ResponseRequestClass.deadCrew.AsArray;
-                string hard = ResponseRequestClass.deadCrew[i][ResponseRequestClass.deadCrew[i].Count - 1].ToString();
+                string cost = ResponseRequestClass.deadCrew[i][ResponseRequestClass.deadCrew[i].Count - 1].ToString();
 
-                dead_crews[i].Init(answer[i]["crew"].AsArray, hard, i);
+                dead_crews[i].Init(answer[i]["crew"].AsArray, cost, i);
                 yield return null;
             }
         }

@@ -35,12 +35,12 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
         openShipHangare = new ShipGridCreator.ship();
         openShipSector = new ShipsOnSector.ship();
 
-        foreach (var i in grid)
+        foreach (var cell in grid)
         {
-            i.ClearCell();
-            if (i.gameObject.name != "grid")
+            cell.ClearCell();
+            if (cell.gameObject.name != "grid")
             {
-                Destroy(i.gameObject);
+                Destroy(cell.gameObject);
             }
         }
 
@@ -76,11 +76,11 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
     {
         shipName.text = ship.shipName;
         shipImage.sprite = ContainerGenerator.Current.GetModuleByType(ship.descID, ship.type).info.icon;
-        foreach (var i in ShipGridCreator.Current.corps)
+        foreach (var corp in ShipGridCreator.Current.corps)
         {
-            if (i.descID == openShipHangare.descID)
+            if (corp.descID == openShipHangare.descID)
             {
-                CreateShipGrid(i.mure, i.additional_hexes);
+                CreateShipGrid(corp.mure, corp.additional_hexes);
                 break;
             }
         }
@@ -93,14 +93,14 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
 
     private void CreateModulesOnShip(List<ShipGridCreator.hex> hexes)
     {
-        foreach (var i in hexes)
+        foreach (var module in hexes)
         {
-            foreach (var c in grid)
+            foreach (var cell in grid)
             {
-                if (c.index == i.index)
+                if (cell.index == module.index)
                 {
-                    c.Init(ContainerGenerator.Current.GetModuleByType(i.descID, i.type),i.current_hp);
-                    c.enabled = false;
+                    cell.Init(ContainerGenerator.Current.GetModuleByType(module.descID, module.type),module.current_hp);
+                    cell.enabled = false;
                 }
             }
         }
@@ -155,15 +155,15 @@ public class ShipInfo : AutoSingletonBehaviour<ShipInfo>
 
     private void CreateModulesOnShip(List<ShipsOnSector.hex> hexes)
     {
-        foreach (var i in hexes)
+        foreach (var module in hexes)
         {
-            foreach (var c in grid)
+            foreach (var cell in grid)
             {
-                if (c.index == i.index)
+                if (cell.index == module.index)
                 {
-                    c.Init(ContainerGenerator.Current.GetModuleByType(i.descID, i.type), i.current_hp);
-                    c.info = true;
-                    c.enabled = false;
+                    cell.Init(ContainerGenerator.Current.GetModuleByType(module.descID, module.type), module.current_hp);
+                    cell.info = true;
+                    cell.enabled = false;
                 }
             }
         }

@@ -62,15 +62,15 @@ public class ShipPointers : AutoSingletonBehaviour<ShipPointers>
                     var i = new shipsStatus();
                     if (((string)ships[id]["status"]).ToString().Contains("move"))
                     {
-                        CheckShipInWay(ships[id]["id"].AsInt, (string)ships[id]["name"],
+                        CheckShipInWay(ships[id]["id"].AsInt, ships[id]["name"],
                             ships[id]["ship_corp_id"].AsInt != 0 ? 
                             ContainerGenerator.Current.GetAllModules().Find(obj => obj.id == ships[id]["ship_corp_id"].AsInt && obj.info.type == DBType.corps).info.desc_id : 0,
-                            (string)ships[id]["status"], (string)ships[id]["current_sector"], (string)ships[id]["target_sector"]);
+                            ships[id]["status"], ships[id]["current_sector"], ships[id]["target_sector"]);
                     }
                     i.id = ships[id]["id"].AsInt;
-                    i.status = (string)ships[id]["status"];
-                    i.current_sector = (string)ships[id]["current_sector"];
-                    i.target_sector = (string)ships[id]["target_sector"];
+                    i.status = ships[id]["status"];
+                    i.current_sector = ships[id]["current_sector"];
+                    i.target_sector = ships[id]["target_sector"];
                     this.ships.Add(i);
                 }
             }

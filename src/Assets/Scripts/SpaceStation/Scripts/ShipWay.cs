@@ -79,11 +79,11 @@ public class ShipWay : MonoBehaviour
 
         if(finishPosition != null)
         {
-            foreach (var i in BattleSceneChange.instance.infos)
+            foreach (var info in BattleSceneChange.instance.infos)
             {
-                if(i.codeName == finishPosition)
+                if(info.codeName == finishPosition)
                 {
-                    destination.text = i.title.text;
+                    destination.text = info.title.text;
                     break;
                 }
             }
@@ -166,20 +166,20 @@ public class ShipWay : MonoBehaviour
 
             if (!ResponseRequestClass.request.Contains("error") && !travelDone)
             {
-                var ship = JSON.Parse(ResponseRequestClass.request);
-                if (!((string)ship["data"]["time"]).ToString().Contains("null") || !((string)ship["data"]["start_time"]).ToString().Contains("null"))
+                var response = JSON.Parse(ResponseRequestClass.request);
+                if (!((string)response["data"]["time"]).ToString().Contains("null") || !((string)response["data"]["start_time"]).ToString().Contains("null"))
                 { 
-                    finishTime = System.DateTime.Parse((string)ship["data"]["time"]);
-                    if (!((string)ship["data"]["attack_time"]).ToString().Contains("null"))
+                    finishTime = System.DateTime.Parse((string)response["data"]["time"]);
+                    if (!((string)response["data"]["attack_time"]).ToString().Contains("null"))
                     {
-                        attackDate = (string)ship["data"]["attack_time"];
+                        attackDate = response["data"]["attack_time"];
                         attackTime = StationManager.NowDateToFloat(DateTime.Parse(attackDate)).ToString();
                     }
                     else
                         attackTime = null;
 
-                    nowTime = StationManager.NowDateToFloat(DateTime.Parse((string)ship["data"]["time"]));
-                    flyTime = StationManager.DateToFloat(DateTime.Parse((string)ship["data"]["start_time"]), DateTime.Parse((string)ship["data"]["time"]));
+                    nowTime = StationManager.NowDateToFloat(DateTime.Parse((string)response["data"]["time"]));
+                    flyTime = StationManager.DateToFloat(DateTime.Parse((string)response["data"]["start_time"]), DateTime.Parse((string)response["data"]["time"]));
                 }
                 else
                 {
@@ -218,7 +218,7 @@ public class ShipWay : MonoBehaviour
 
     public void Confirm()
     {
-        if (Globals.resources[3] >= Calculate())
+        if (Globals.resources[(int)Globals.General.crystals] >= Calculate())
         {
             WindowController.ConfirmCall(Boost, DBParser.lang == "ru" 
                 ? "Ускорить перемещение корабля за " + Calculate() + " артефакт(ов)" 
@@ -267,7 +267,7 @@ public class ShipWay : MonoBehaviour
             ShipPointers.Current.getShips.Remove(ShipPointers.Current.getShips.Find(s => s.id == id));
             ShipPointers.Current.getShips.Add(shipStatus);
 
-            Globals.resources[3]--;
+            Globals.resources[(int)Globals.General.crystals]--;
             StationManager.Current.RepeatResources();
 
             yield return StartCoroutine(StationManager.Current.GetStation());

@@ -69,14 +69,14 @@ public class Team : MonoBehaviour
 
     public void AddTeammate(ModuleContainerHolder ship)
     {
-        foreach (var e in ships)
+        foreach (var slot in ships)
         {
-            if(e.GetComponent<ModuleContainerHolder>().GetID() == 0)
+            if(slot.GetComponent<ModuleContainerHolder>().GetID() == 0)
             {
-                e.SetActive(true);
-                e.GetComponent<ModuleContainerHolder>().Initialize(ship.container, false, false, true, false, false);
-                e.GetComponent<ModuleContainerHolder>().name.text = ship.name.text;
-                e.GetComponent<ModuleContainerHolder>().SetID(ship.GetID());
+                slot.SetActive(true);
+                slot.GetComponent<ModuleContainerHolder>().Initialize(ship.container, false, false, true, false, false);
+                slot.GetComponent<ModuleContainerHolder>().name.text = ship.name.text;
+                slot.GetComponent<ModuleContainerHolder>().SetID(ship.GetID());
                 _shipsInfo.Add(ship);
                 break;
             }
@@ -85,14 +85,14 @@ public class Team : MonoBehaviour
 
     public void RemoveTeammate(ModuleContainerHolder ship)
     {
-        foreach (var e in ships)
+        foreach (var slot in ships)
         {
-            if(e.GetComponent<ModuleContainerHolder>().GetID() == ship.GetID())
+            if(slot.GetComponent<ModuleContainerHolder>().GetID() == ship.GetID())
             {
-                ShipsTeam.Current.AddShipFromTeam(_id ,e.GetComponent<ModuleContainerHolder>());
+                ShipsTeam.Current.AddShipFromTeam(_id ,slot.GetComponent<ModuleContainerHolder>());
                 _shipsInfo.Remove(_shipsInfo.Find(i => i.GetID() == ship.GetID()));
-                e.GetComponent<ModuleContainerHolder>().SetID(0);
-                e.SetActive(false);
+                slot.GetComponent<ModuleContainerHolder>().SetID(0);
+                slot.SetActive(false);
                 break;
             }
         }
