@@ -63,7 +63,7 @@ namespace stationGrid {
 	public class ModuleContainerHolder : MonoBehaviour {
 		private ModuleContainer _container;
 		private ModuleContainerHolder _containerHolder;
-		StationManager bigManager;
+		StationManager stationManager;
 		public Image darker;
 		public Image border;
 		public Image image;
@@ -185,7 +185,7 @@ namespace stationGrid {
 		}
 
 		public void ReInit() {
-			bigManager = AutoSingletonBehaviour<StationManager>.Current;
+			stationManager = AutoSingletonBehaviour<StationManager>.Current;
 			image.sprite = _container.info.icon;
 			try {
 				if(darker.gameObject != null && darker.gameObject.activeInHierarchy && image.sprite != null)
@@ -252,8 +252,8 @@ namespace stationGrid {
 						} else {
 							textPrice.GetComponent<Text>().color = Color.white;
 						}
-						int currentCommandCenter = GridBuilder.Current.GetMaxBuildingTypeLevel(_container.parentType);
-						if(_container.needParentLevel > currentCommandCenter) {
+						int parentLevel = GridBuilder.Current.GetMaxBuildingTypeLevel(_container.parentType);
+						if(_container.needParentLevel > parentLevel) {
 							button.interactable = false;
 							image.color = new Color32(255,0,0,100);
 							textBg.color = new Color32(255,0,0,100);
@@ -263,12 +263,12 @@ namespace stationGrid {
 							image.color = Color.white;
 						}
 					} else {
-						int[] res = GridBuilder.Current.GetBuildingAmounts(_container.buildingType);
-						textPrice.GetComponent<Text>().text = res[0] + "/" + res[1];
+						int[] amounts = GridBuilder.Current.GetBuildingAmounts(_container.buildingType);
+						textPrice.GetComponent<Text>().text = amounts[0] + "/" + amounts[1];
 						if(!isAboveCommandCenterLevel()) {
 							image.color = Color.red;
 						} else {
-							if(res[0] == res[1]) {
+							if(amounts[0] == amounts[1]) {
 								button.interactable = false;
 								image.color = Color.red;
 								textBg.color = Color.red;
@@ -387,8 +387,8 @@ namespace stationGrid {
 				AutoSingletonBehaviour<ContainerGenerator>.Current.GenerateTopContainer(_container);
 				Globals.resources[(int)Globals.General.credits] -= _container.GetCurrentPrice_Credits();
 			} else {
-				bigManager.windowModule.GetComponent<ModulePanelOpener>().error.SetActive(true);
-				bigManager.windowModule.GetComponent<ModulePanelOpener>().errorText.text = DBParser.lang == "ru" ? "Недостаточно денег" : "Not enough credits";
+				stationManager.windowModule.GetComponent<ModulePanelOpener>().error.SetActive(true);
+				stationManager.windowModule.GetComponent<ModulePanelOpener>().errorText.text = DBParser.lang == "ru" ? "Недостаточно денег" : "Not enough credits";
 			}
 			
 		}
@@ -405,8 +405,8 @@ namespace stationGrid {
 				Globals.resources[(int)Globals.General.crystals] -= _container.GetCurrentPrice_Hard_Credits();
 				transform.GetComponent<ModuleDelete>().BuildingComplete(_container);
 			} else {
-				bigManager.windowModule.GetComponent<ModulePanelOpener>().error.SetActive(true);
-				bigManager.windowModule.GetComponent<ModulePanelOpener>().errorText.text = DBParser.lang == "ru" ? "Недостаточно кристалов" : "Not enough crystals";
+				stationManager.windowModule.GetComponent<ModulePanelOpener>().error.SetActive(true);
+				stationManager.windowModule.GetComponent<ModulePanelOpener>().errorText.text = DBParser.lang == "ru" ? "Недостаточно кристалов" : "Not enough crystals";
 			}
 		}
 		public void Delete() {

@@ -22,7 +22,7 @@ public class ModuleInfo : MonoBehaviour
     private ModuleContainer _container;
 
     private DB _db;
-    private float _selfDamage = 1;
+    private float _healthFraction = 1;
 
     private List<GameObject> infoPanels;
     
@@ -36,15 +36,15 @@ public class ModuleInfo : MonoBehaviour
         icon.sprite = _container.info.icon;
         if (current_hp != -1)
         {
-            _selfDamage = (float)current_hp / _container.hp;
+            _healthFraction = (float)current_hp / _container.hp;
         }
         else
         {
-            _selfDamage = 1;
+            _healthFraction = 1;
         }
-        health.value = _selfDamage;
+        health.value = _healthFraction;
         ShipHex.SetColor(health);
-        hpPercents.text = (_selfDamage * 100).ToString() + "%";
+        hpPercents.text = (_healthFraction * 100).ToString() + "%";
 
         infoPanels = new List<GameObject>();
         foreach(Transform c in infoList.transform)

@@ -294,7 +294,7 @@ namespace stationGrid
 
             }
 
-            if (15 > Globals.resources[3])
+            if (15 > Globals.resources[(int)Globals.General.crystals])
             {
                 priceList[0].color = Color.red;
             }

@@ -86,7 +86,7 @@ public class PlateInfo : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         {
             lastPlate = eventData.pointerEnter != null ? eventData.pointerEnter.GetComponent<PlateInfo>() : null;
             ShipGridCreator.Current.GetComponent<GridZoomSwipe>().enabled = true;
-            Dropable dr = eventData.pointerEnter != null ? eventData.pointerEnter.transform.parent.gameObject.GetComponent<Dropable>() : null;
+            Dropable dropTarget = eventData.pointerEnter != null ? eventData.pointerEnter.transform.parent.gameObject.GetComponent<Dropable>() : null;
             if (lastPlate != null)
             {
                 if (lastPlate.IsEmpty())
@@ -113,7 +113,7 @@ public class PlateInfo : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
                     }
                 }
             }
-            else if (dr != null)
+            else if (dropTarget != null)
             {
                 ContainerGenerator.Current.AddContainerInHangare(_container);
                 NowIsEmpty();

@@ -45,9 +45,9 @@ public class DonateShopManager : MonoBehaviour
     void Start()
     {
         Debug.Log("Not PC");
-        foreach(var but in donateButtons)
+        foreach(var button in donateButtons)
         {
-            but.GetComponent<DonateItemCurrency>().title.text = DontDestroy.GetLoc(495 + but.GetComponent<DonateItemCurrency>().id);
+            button.GetComponent<DonateItemCurrency>().title.text = DontDestroy.GetLoc(495 + button.GetComponent<DonateItemCurrency>().id);
         }
     }
 

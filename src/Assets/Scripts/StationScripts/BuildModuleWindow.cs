@@ -301,7 +301,7 @@ public class BuildModuleWindow : MonoBehaviour
 
     private IEnumerator Boost()
     {
-        string vtype = _type[_type.Length - 1] == 's' ? _type.Remove(_type.Length - 1) : _type;
+        string singularType = _type[_type.Length - 1] == 's' ? _type.Remove(_type.Length - 1) : _type;
 
         List<int> builds = new List<int>();
 
@@ -314,7 +314,7 @@ public class BuildModuleWindow : MonoBehaviour
 
         var request = new Dictionary<string, string>();
         request.Add("token", Tokenizer.GetMd5Hash());
-        request.Add("type", vtype);
+        request.Add("type", singularType);
 
         string json = JsonParcer.JsonParcer.ToJson(request);
         Debug.Log(json);
@@ -333,7 +333,7 @@ public class BuildModuleWindow : MonoBehaviour
     {
         CalculateBoostPrice();
 
-        if (_price <= Globals.resources[3])
+        if (_price <= Globals.resources[(int)Globals.General.crystals])
             WindowController.ConfirmCall(BoostProd, DBParser.lang == "ru" ? "Ускорить производство за " + _price + " артефактов?" : "Speed up the production for " + _price + " artifacts?");
     }
 
@@ -382,10 +382,10 @@ public class BuildModuleWindow : MonoBehaviour
         bool isActive = false;
 
 
-        List<ModuleContainer> mdls = ContainerGenerator.Current.GetModulesByParentType(this._win_type);
-        mdls.RemoveAll(cnts => cnts.info.type == DBType.buildings);
+        List<ModuleContainer> modules = ContainerGenerator.Current.GetModulesByParentType(this._win_type);
+        modules.RemoveAll(cnts => cnts.info.type == DBType.buildings);
 
-        foreach (ModuleContainer module in mdls)
+        foreach (ModuleContainer module in modules)
         {
             isActive = false;
 
@@ -393,13 +393,13 @@ public class BuildModuleWindow : MonoBehaviour
 
             if (!lockItem)
             {
-                GameObject fb = Instantiate(forBuildPrefab, forBuild);
+                GameObject forBuildItem = Instantiate(forBuildPrefab, forBuild);
 
-                fb.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+                forBuildItem.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
-                modulesForBuild.Add(fb.GetComponent<ModuleForBuild>());
+                modulesForBuild.Add(forBuildItem.GetComponent<ModuleForBuild>());
 
-                fb.GetComponent<ModuleForBuild>().Init(module, info, CheckLockedModule(module, reqLvl), module.needParentLevel == 0);
+                forBuildItem.GetComponent<ModuleForBuild>().Init(module, info, CheckLockedModule(module, reqLvl), module.needParentLevel == 0);
             }
             else if (lockItem != null)
             {
@@ -491,7 +491,7 @@ public class BuildModuleWindow : MonoBehaviour
 
             QueueItem curItem = null;
 
-            List<QueueItem> queueItem = new List<QueueItem>();
+            List<QueueItem> queueItems = new List<QueueItem>();
 
             foreach (var bld in buildings.FindAll(bld => bld.type == _win_type))
             {
@@ -500,7 +500,7 @@ public class BuildModuleWindow : MonoBehaviour
                 {
                     try
                     {
-                        queueItem.Add(curItem);
+                        queueItems.Add(curItem);
                     }
                     catch
                     {
@@ -517,26 +517,26 @@ public class BuildModuleWindow : MonoBehaviour
                 {
                     for (int i = 1; i < bld.queue.Count; i++)
                     {
-                        queueItem.Add(bld.queue[i]);
+                        queueItems.Add(bld.queue[i]);
                     }
                 }
             }
 
-            if (currentQueue.Count > queueItem.Count)
+            if (currentQueue.Count > queueItems.Count)
             {
                 SoundManager.instance.GetSoundController("StationSounds").PlayTrack("ProdComplete", 0);
             }
 
-            MedCenter.MedCenterManager.instance.Refresh(currentQueue, disabledQueue, queueItem.Count, inQueuePrefab, queue);
+            MedCenter.MedCenterManager.instance.Refresh(currentQueue, disabledQueue, queueItems.Count, inQueuePrefab, queue);
 
             for (int i = 0; i < currentQueue.Count; i++)
             {
                 currentQueue[i].GetComponent<BuildModule>().StopAllCoroutines();
 
-                ModuleContainer mdl = ContainerGenerator.Current.GetModuleByIdAndType(queueItem[i].id, type);
+                ModuleContainer module = ContainerGenerator.Current.GetModuleByIdAndType(queueItems[i].id, type);
                 currentQueue[i].gameObject.SetActive(true);
 
-                currentQueue[i].GetComponent<BuildModule>().Init(queueItem[i].endTime, mdl, queueItem[i].building,
+                currentQueue[i].GetComponent<BuildModule>().Init(queueItems[i].endTime, module, queueItems[i].building,
                     i < buildings.FindAll((blds) => blds.queue.Count > 0 && blds.type == _win_type).Count ? true : false);
             }
 
@@ -558,8 +558,8 @@ public class BuildModuleWindow : MonoBehaviour
     private void RefreshBoostButton(Button button, Text text)
     {
         text.text = CalculateBoostPrice().ToString();
-        text.color = _price <= Globals.resources[3] ? Color.white : Color.red;
-        button.interactable = _price > 0 && _price <= Globals.resources[3];
+        text.color = _price <= Globals.resources[(int)Globals.General.crystals] ? Color.white : Color.red;
+        button.interactable = _price > 0 && _price <= Globals.resources[(int)Globals.General.crystals];
     }
 
     private string GetLockedText()

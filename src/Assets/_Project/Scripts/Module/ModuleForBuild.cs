@@ -136,14 +136,14 @@ public class ModuleForBuild : MonoBehaviour
         yield return null;
     }
 
-    public void Init(ModuleContainer obj, ModuleInfo info, bool locked, bool isBlueprint)
+    public void Init(ModuleContainer module, ModuleInfo info, bool locked, bool isBlueprint)
     {
         _isLocked = locked;
-        _module = obj;
-        icon = obj.info.icon;
-        _id = obj.id;
+        _module = module;
+        icon = module.info.icon;
+        _id = module.id;
         armor.enabled = false;
-        moduleName = obj.info.name;
+        moduleName = module.info.name;
 
         openInfo.onClick.AddListener(() => { info.Init(_module.parentType, _module.info.desc_id, _module.info.type, -1); });
         lockedBG.SetActive(locked);
@@ -168,26 +168,26 @@ public class ModuleForBuild : MonoBehaviour
     private string GetLockedText()
     {
         string staticText = _module.needParentLevel + " " + (DBParser.lang == "ru" ? "ур." : "lvl") + "\r\n";
-        string parentType = string.Empty;
+        string parentName = string.Empty;
 
         if (DBParser.lang == "ru")
         {
             switch (_module.parentType)
             {
                 case GridBuilder.WindowType.Arsenal:
-                    parentType = "Арсенал";
+                    parentName = "Арсенал";
                     break;
                 case GridBuilder.WindowType.Workroom:
-                    parentType = "Мастерская";
+                    parentName = "Мастерская";
                     break;
                 case GridBuilder.WindowType.Shipyard:
-                    parentType = "Верфь";
+                    parentName = "Верфь";
                     break;
                 case GridBuilder.WindowType.ArmorPlates:
-                    parentType = "Цех";
+                    parentName = "Цех";
                     break;
                 case GridBuilder.WindowType.Laboratory:
-                    parentType = "Лаб. Биоимплантов";
+                    parentName = "Лаб. Биоимплантов";
                     break;
             }
         }
@@ -195,13 +195,13 @@ public class ModuleForBuild : MonoBehaviour
         {
             if (_module.parentType == GridBuilder.WindowType.ArmorPlates)
             {
-                parentType = "Manufactury";
+                parentName = "Manufactury";
             }
             else
-                parentType = Enum.GetName(typeof (GridBuilder.WindowType), _module.parentType);
+                parentName = Enum.GetName(typeof (GridBuilder.WindowType), _module.parentType);
         }
 
 
-        return staticText + parentType;
+        return staticText + parentName;
     }
 }
