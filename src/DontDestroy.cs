@@ -223,39 +223,39 @@ public class DontDestroy : MonoBehaviour
 			}
 			
 			List<Gex_Info> hexList = buildings_hex;
-			for (int j = 0; j < hexList.Count; j++)
+			for (int i = 0; i < hexList.Count; i++)
 			{
-				build_h.Add(hexList[j]);
+				build_h.Add(hexList[i]);
 			}
 
 			list = module;
-			for (int k = 0; k < list.Count; k++)
+			for (int i = 0; i < list.Count; i++)
 			{
-				modules.Add(list[k]);
+				modules.Add(list[i]);
 			}
 
 			list = corps;
-			for (int l = 0; l < list.Count; l++)
+			for (int i = 0; i < list.Count; i++)
 			{
-				modules.Add(list[l]);
+				modules.Add(list[i]);
 			}
 
 			list = perks;
-			for (int m = 0; m < list.Count; m++)
+			for (int i = 0; i < list.Count; i++)
 			{
-				modules.Add(list[m]);
+				modules.Add(list[i]);
 			}
 
 			list = biochips;
-			for (int n = 0; n < list.Count; n++)
+			for (int i = 0; i < list.Count; i++)
 			{
-				modules.Add(list[n]);
+				modules.Add(list[i]);
 			}
 			
 			list = steelplates;
-			for (int num = 0; num < list.Count; num++)
+			for (int i = 0; i < list.Count; i++)
 			{
-				modules.Add(list[num]);
+				modules.Add(list[i]);
 			}
 		}
 
@@ -268,7 +268,7 @@ public class DontDestroy : MonoBehaviour
 		}
 	}
 	
-	public static string GetCrewIconWay(Assets.Battlefield.Scripts.Crew.CrewType type)
+	public static string GetCrewIconPath(Assets.Battlefield.Scripts.Crew.CrewType type)
 	{
 		return crewIcon[type];
 	}

@@ -13,7 +13,7 @@ public class FileVersion : MonoBehaviour {
     public static CheckFiles onFilesChecked;
     private static readonly string POST_LOC_LOAD = StationManager.URL + "/api/download/localization";
     private static readonly string POST_DB_LOAD = StationManager.URL + "/api/download/database";
-    static Dictionary<int, string> download = new Dictionary<int, string>();
+    static Dictionary<int, string> downloadUrls = new Dictionary<int, string>();
 
     public void Awake()
     {
@@ -29,21 +29,21 @@ public class FileVersion : MonoBehaviour {
     {
         DownloadUrl(fileId);
 
-        while (download[fileId] == null)
+        while (downloadUrls[fileId] == null)
         {
             yield return null;
         }
 
         if (!File.Exists(filePath) || !TryParce(filePath))
         {
-            var json = new TokenFromJson()
+            var request = new TokenFromJson()
             {
                 token = "token",
                 name = String.Empty
             };
 
-            var jsonStr = JsonUtility.ToJson(json);
-            yield return StartCoroutine(ResponseRequestClass.SendResponce(download[fileId], jsonStr));
+            var json = JsonUtility.ToJson(request);
+            yield return StartCoroutine(ResponseRequestClass.SendResponce(downloadUrls[fileId], json));
 
             Debug.Log("Reading request...");
 
@@ -52,8 +52,7 @@ public class FileVersion : MonoBehaviour {
                 Debug.Log("Write request...");
                 using (StreamWriter sw = new StreamWriter(filePath, false, Encoding.UTF8))
                 {
-                    string responseStrings = ResponseRequestClass.request;
-                    sw.WriteLine(responseStrings);
+                    sw.WriteLine(ResponseRequestClass.request);
                 }
                 yield return null;
             }
@@ -84,7 +83,7 @@ public class FileVersion : MonoBehaviour {
     public static string LocalVersion(string filePath)
     {
         string jsonText = string.Empty;
-        string loc = string.Empty;
+        string hash = string.Empty;
 
         using (StreamReader reader = File.OpenText(filePath))
         {
@@ -102,9 +101,9 @@ public class FileVersion : MonoBehaviour {
             {
                 sBuilder.Append(data[i].ToString("x2"));
             }
-            loc = sBuilder.ToString();
+            hash = sBuilder.ToString();
         }
-        return loc;
+        return hash;
     }
 
     public static string Parser(string filePath, string jsonText)
@@ -116,7 +115,7 @@ public class FileVersion : MonoBehaviour {
 
     public static IEnumerator CheckAndRewrite(string filePath, int fileId)
     {
-        string fromServer = Parser(filePath, ResponseRequestClass.request as string);
+        string fromServer = Parser(filePath, ResponseRequestClass.request);
 
         if (fromServer == "false")
         {
@@ -131,12 +130,12 @@ public class FileVersion : MonoBehaviour {
 
     static void DownloadUrl(int fileId)
     {
-        if (download.Count < 2)
+        if (downloadUrls.Count < 2)
         {
             switch (fileId)
             {
-                case 0: download.Add(fileId, POST_LOC_LOAD); break;
-                case 1: download.Add(fileId, POST_DB_LOAD); break;
+                case 0: downloadUrls.Add(fileId, POST_LOC_LOAD); break;
+                case 1: downloadUrls.Add(fileId, POST_DB_LOAD); break;
             }
         }
     }

@@ -43,7 +43,7 @@ public class Digger : MonoBehaviour {
 	{
 		gameObject.transform.localPosition = _firstPoint;
 		Vector3 target_position = new Vector3(_secondPoint.transform.localPosition.x, _secondPoint.transform.localPosition.y);
-		StartCoroutine(Color(true));
+		StartCoroutine(FadeInDrone(true));
 		while (Vector3.Distance(transform.localPosition, target_position) > 0)
 		{
 			transform.LookAt(_secondPoint.transform);
@@ -92,7 +92,7 @@ public class Digger : MonoBehaviour {
 			target = new Vector3(x, y, explosionPositionZ);
 	}
 
-	IEnumerator Color(bool active)
+	IEnumerator FadeInDrone(bool active)
 	{
 		if (active)
 		{

@@ -38,10 +38,10 @@ public class ProfileAndAchievements : MonoBehaviour {
 
 	#region Methods
 	public void GetStatistic(Window window){
-		StartCoroutine(Wait(window));
+		StartCoroutine(LoadStatisticAndTop(window));
 	}
 
-	private IEnumerator Wait(Window window){
+	private IEnumerator LoadStatisticAndTop(Window window){
 		Dictionary<string, string> request = new Dictionary<string, string>();
 		request.Add("token", Tokenizer.GetMd5Hash());
 
@@ -56,8 +56,8 @@ public class ProfileAndAchievements : MonoBehaviour {
 	}
 
 	private void ParceTop(){
-		var hasUserYet = ResponseRequestClass.user_place["position"].AsInt <= 5 ? false : true;
-		MedCenterManager.instance.Refresh(enabledTop, disabledTop, ResponseRequestClass.top.AsArray.Count + (hasUserYet ? 1 : 0), topPlace, topContainer);
+		var userOutsideTop = ResponseRequestClass.user_place["position"].AsInt <= 5 ? false : true;
+		MedCenterManager.instance.Refresh(enabledTop, disabledTop, ResponseRequestClass.top.AsArray.Count + (userOutsideTop ? 1 : 0), topPlace, topContainer);
 		for(int i = 0; i < enabledTop.Count; i++){
 			TopPlace t = enabledTop[i].GetComponent<TopPlace>();
 			if(i < 5)
@@ -133,14 +133,14 @@ public class ProfileAndAchievements : MonoBehaviour {
 		MedCenterManager.instance.Refresh(enabledAchieves, disabledAchieves, achieves.Count, achieve, achieveContainer);
 		for(int i = 0; i < enabledAchieves.Count; i++){
 			ach = ResponseRequestClass.achievements[i];
-			Achievement a = achieves.Find(x => x.id == ach["id"].AsInt);
-			if(a == null){
+			Achievement achievement = achieves.Find(x => x.id == ach["id"].AsInt);
+			if(achievement == null){
 				Debug.Log("Cant find achieve " + ach["id"]);
 				continue;
 			}
 
 			enabledAchieves[i].GetComponent<AchieveItem>().
-				Init(a, ach["cur"].AsInt, ach["max"].AsInt, ach["get"].AsBool);
+				Init(achievement, ach["cur"].AsInt, ach["max"].AsInt, ach["get"].AsBool);
 		}
 		achievesLoaded = true;
 	}

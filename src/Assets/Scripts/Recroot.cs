@@ -135,7 +135,7 @@ public class Recroot : MonoBehaviour {
         _recClass = rec_class;
         ClassIdentify(_recClass);
 
-        icon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconWay(_crewType));
+        icon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconPath(_crewType));
         _face = icon.sprite;
 
         _id = id;
@@ -268,7 +268,7 @@ public class Recroot : MonoBehaviour {
         _index = index;
 
         ClassIdentify(_recClass);
-        icon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconWay(_crewType));
+        icon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconPath(_crewType));
     }
 
     public void CallConfirm() {

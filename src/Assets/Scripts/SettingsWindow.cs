@@ -93,11 +93,11 @@ public class SettingsWindow : MonoBehaviour
 
     public void CheckBindData()
     {
-        bool eCheck = EmailCheck();
-        bool pCheck = PasswordCheck();
-        emailError.gameObject.SetActive(!eCheck);
-        passwordError.gameObject.SetActive(!pCheck);
-        if (eCheck && pCheck)
+        bool emailValid = EmailCheck();
+        bool passwordsMatch = PasswordCheck();
+        emailError.gameObject.SetActive(!emailValid);
+        passwordError.gameObject.SetActive(!passwordsMatch);
+        if (emailValid && passwordsMatch)
         {
             StartCoroutine(SendEmailAndPassword());
         }
@@ -117,11 +117,11 @@ public class SettingsWindow : MonoBehaviour
             bindEmail.text = String.Empty;
             bindPassword.text = String.Empty;
             confirmBindPassword.text = String.Empty;
-            WindowController.ShowWarning((string)DontDestroy.localization["300"][DBParser.lang]);
+            WindowController.ShowWarning(DontDestroy.localization["300"][DBParser.lang]);
         }
         else
         {
-            WindowController.ShowWarning((string)DontDestroy.localization["301"][DBParser.lang]);
+            WindowController.ShowWarning(DontDestroy.localization["301"][DBParser.lang]);
         }        
     }
 
@@ -139,7 +139,7 @@ public class SettingsWindow : MonoBehaviour
 
     public void TryExit()
     {
-        WindowController.confirmCalled((Action)ExitAccount, (string)DontDestroy.localization["302"][DBParser.lang], false);
+        WindowController.confirmCalled(ExitAccount, DontDestroy.localization["302"][DBParser.lang], false);
     }
 
     public IEnumerator EnterProcess()
@@ -161,7 +161,7 @@ public class SettingsWindow : MonoBehaviour
         }
         else
         {
-            WindowController.ShowWarning((string)DontDestroy.localization["303"][DBParser.lang]);
+            WindowController.ShowWarning(DontDestroy.localization["303"][DBParser.lang]);
             yield return null;
         }
         yield return null;

@@ -73,11 +73,11 @@ public class Tokenizer {
         {
             return null;
         }
-        string tmp = string.Empty;
+        string token = string.Empty;
 
-        tmp += SystemInfo.deviceUniqueIdentifier + GetName();
+        token += SystemInfo.deviceUniqueIdentifier + GetName();
 
-        return tmp;
+        return token;
     }
 
     public static void ClearToken()

@@ -48,12 +48,12 @@ public class Window : MonoBehaviour
         tab.ChangeOpenButtonActive(false);
         tab.gameObject.SetActive(true);
 
-        SubTabButton moduleCard = tab.subTabButtons.Find((o) => {
+        SubTabButton unlockedButton = tab.subTabButtons.Find((o) => {
             return !o.GetComponent<MultiToggle>().isLocked;
         });
-        if (moduleCard)
+        if (unlockedButton)
         {
-            tab.OpenSubTab(moduleCard.type);
+            tab.OpenSubTab(unlockedButton.type);
         }
 
         if (tab.w_type != stationGrid.GridBuilder.WindowType.Hangare)

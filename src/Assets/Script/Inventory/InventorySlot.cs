@@ -65,13 +65,13 @@ public class InventorySlot : MonoBehaviour
         _hp = hp;
         if (hp > 0)
         {
-            float i = (float)hp / (float)_container.hp;
-            hpBar.fillAmount = i;
-            if (i > 0.9f)
+            float hpRatio = (float)hp / (float)_container.hp;
+            hpBar.fillAmount = hpRatio;
+            if (hpRatio > 0.9f)
             {
                 hpBar.color = Color.green;
             }
-            else if (i > 0.6f)
+            else if (hpRatio > 0.6f)
             {
                 hpBar.color = Color.yellow;
             }

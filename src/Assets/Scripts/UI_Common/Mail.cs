@@ -54,14 +54,14 @@ public class Mail : MonoBehaviour {
 
     public void Open()
     {
-        foreach(var v in MailManager.Current.mailList)
+        foreach(var mail in MailManager.Current.mailList)
         {
-            v.bg.color = new Color(255, 255, 255, 255);
+            mail.bg.color = new Color(255, 255, 255, 255);
         }
         bg.color = new Color(255, 255, 255, 100);
         if(!isRead)
         {
-            StartCoroutine(IsRead());
+            StartCoroutine(MarkAsRead());
         }
         else
         {
@@ -69,7 +69,7 @@ public class Mail : MonoBehaviour {
         }
     }
 
-    public IEnumerator IsRead()
+    public IEnumerator MarkAsRead()
     {
         MailsRequest request;
         request.token = Tokenizer.GetMd5Hash();

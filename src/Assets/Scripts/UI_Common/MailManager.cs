@@ -36,18 +36,18 @@ public class MailManager : AutoSingletonBehaviour<MailManager> {
         if(!ResponseRequestClass.request.Contains("error"))
         {
             int unReadMessages = 0;
-            SimpleJSON.JSONNode list = SimpleJSON.JSON.Parse(ResponseRequestClass.request);
+            SimpleJSON.JSONNode response = SimpleJSON.JSON.Parse(ResponseRequestClass.request);
 
-            if(list["messages"].Count > 0)
+            if(response["messages"].Count > 0)
             {
-                for (int i = 0; i < list["messages"].Count; i++)
+                for (int i = 0; i < response["messages"].Count; i++)
                 {
                     if (i < mailList.Count)
                     {
                         mailList[i].mailObj.SetActive(true);
-                        mailList[i].Init(list["messages"][i]["id"].AsInt,list["messages"][i]["date"], list["messages"][i]["content"][DBParser.lang], list["messages"][i]["importance"].AsInt, list["messages"][i]["is_read"].AsBool);
+                        mailList[i].Init(response["messages"][i]["id"].AsInt,response["messages"][i]["date"], response["messages"][i]["content"][DBParser.lang], response["messages"][i]["importance"].AsInt, response["messages"][i]["is_read"].AsBool);
                     }
-                    if (!list["messages"][i]["is_read"].AsBool)
+                    if (!response["messages"][i]["is_read"].AsBool)
                     {
                         unReadMessages++;
                         unReadCount.text = unReadMessages.ToString();
@@ -69,26 +69,26 @@ public class MailManager : AutoSingletonBehaviour<MailManager> {
             int unReadMessages = 0;
             unReadCount.text = "0";
 
-            SimpleJSON.JSONNode list;
+            SimpleJSON.JSONNode response;
             try
             {
-                list = SimpleJSON.JSON.Parse(ResponseRequestClass.request);
+                response = SimpleJSON.JSON.Parse(ResponseRequestClass.request);
             }
             catch
             {
-                list = string.Empty;
+                response = string.Empty;
                 Debug.Log("Error parce mail");
             }
-            if (string.IsNullOrEmpty(list.ToString()))
+            if (string.IsNullOrEmpty(response.ToString()))
             {
                 yield break;
             }
 
-            if (list["messages"].Count > 0)
+            if (response["messages"].Count > 0)
             {
-                for (int i = 0; i < list["messages"].Count; i++)
+                for (int i = 0; i < response["messages"].Count; i++)
                 {
-                    if (!list["messages"][i]["is_read"].AsBool)
+                    if (!response["messages"][i]["is_read"].AsBool)
                     {
                         unReadMessages++;
                         unReadCount.text = unReadMessages.ToString();
@@ -132,15 +132,15 @@ public class MailManager : AutoSingletonBehaviour<MailManager> {
     {
         MailManagerRequest request;
         request.token = Tokenizer.GetMd5Hash();
-        int[] id = new int[mailList.Count];
+        int[] messageIds = new int[mailList.Count];
         for(int i = 0; i < mailList.Count; i++)
         {
             if (mailList[i].id != 0)
             {
-                id[i] = mailList[i].id;
+                messageIds[i] = mailList[i].id;
             }
         }
-        request.messages_id = id;
+        request.messages_id = messageIds;
         string json = JsonUtility.ToJson(request);
         yield return StartCoroutine(ResponseRequestClass.SendResponce(StationManager.POST_MAIL_DELETE, json));
         if(!ResponseRequestClass.request.Contains("error"))

@@ -163,13 +163,13 @@ public class Client : AutoSingletonBehaviour<Client>
 
     public void SendActions()
     {
-        foreach (var t in BattleManager.Current.allActions)
+        foreach (var shipActions in BattleManager.Current.allActions)
         {
-            while (t.queue.Count > 0)
+            while (shipActions.queue.Count > 0)
             {
-                GameAction action = t.queue.Peek();
+                GameAction action = shipActions.queue.Peek();
                 DataStorage data = DataStorage.CreateForWrite();
-                t.queue.Dequeue().PushToDs(data);
+                shipActions.queue.Dequeue().PushToDs(data);
                 TcpConnection.SendMessage(new Message((short)RequestTypes.ActionRecieved, data.Serialize()));
 
             }

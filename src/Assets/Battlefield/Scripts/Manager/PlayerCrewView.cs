@@ -112,7 +112,7 @@ namespace Assets.Battlefield.Scripts.Manager
 
             BeginNewTurn();
 
-            icon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconWay(crewmember.type));
+            icon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconPath(crewmember.type));
 
             foreach (Biochip b in crewmember.biochips)
             {

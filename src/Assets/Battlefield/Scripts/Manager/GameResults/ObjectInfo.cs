@@ -35,7 +35,7 @@ namespace Assets.Battlefield.Scripts.Manager.GameResults
         public void Init(CrewChanges crewmember)
         {
             nameText.text = crewmember.name + ":";
-            objectIcon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconWay(crewmember.type));
+            objectIcon.sprite = Resources.Load<Sprite>(DontDestroy.GetCrewIconPath(crewmember.type));
             pointsValue.text = crewmember.battleCountAfter + " / " + DontDestroy.GetNextLevelByLvl(false, crewmember.lvlAfter).fights;
             levelValueText.text = "" + crewmember.lvlAfter;
 
